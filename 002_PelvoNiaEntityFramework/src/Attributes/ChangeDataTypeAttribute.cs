@@ -1,0 +1,10 @@
+using PelvoNia.Reflection;
+
+
+namespace PelvoNia.EntityFramework.Attributes
+{
+    public class ChangeDataTypeAttribute : ColumnActionAttribute
+    {
+    }
+
+}

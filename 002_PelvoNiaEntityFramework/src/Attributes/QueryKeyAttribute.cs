@@ -1,0 +1,8 @@
+namespace PelvoNia.EntityFramework.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
+    public class QueryKeyAttribute : Attribute
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace PelvoNia.EntityFramework
+{
+    [Serializable]
+    public class DatabaseException : Exception
+    {
+        public DatabaseException(string message) : base(message)
+        {
+        }
+    }
+}

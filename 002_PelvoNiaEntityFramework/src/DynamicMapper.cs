@@ -1,0 +1,116 @@
+using System.Dynamic;
+using System.Reflection;
+using PelvoNia.EntityFramework.Attributes;
+
+namespace PelvoNia.EntityFramework
+{
+    /// <summary>
+    /// Builds T from flat fields. A name like "Addr_City" goes into a nested group "Addr" with the
+    /// key "City".
+    /// </summary>
+    internal class DynamicMapper
+    {
+        private readonly IDictionary<string, object> mainDictionary;
+        Dictionary<string, IDictionary<string, object?>> dictionaryList;
+        bool isRestructuring = false;
+        public DynamicMapper()
+        {
+            mainDictionary = new Dictionary<string, object>();
+            dictionaryList = new Dictionary<string, IDictionary<string, object?>>();
+        }
+
+        public void Init(string fieldName, object? value)
+        {
+            if (fieldName.Contains("_"))
+            {
+                // Only the first two parts are used, so "a_b_c" is stored as group "a", key "b".
+                var splitted = fieldName.Split("_");
+                dictionaryList.TryGetValue(splitted[0], out var val);
+                if (val == null)
+                {
+                    val = new Dictionary<string, object?>();
+                    val.Add(splitted[1], value);
+                    dictionaryList.Add(splitted[0], val);
+                }
+                else
+                {
+                    // Add throws if the same child key comes twice for one group.
+                    val.Add(splitted[1], value);
+                    dictionaryList.Remove(splitted[0]);
+                    dictionaryList.Add(splitted[0], val);
+                }
+            }
+            else
+            {
+                mainDictionary.TryAdd(fieldName, value);
+            }
+        }
+
+        internal void ReStructuring(Type type)
+        {
+            foreach (var item in dictionaryList.Keys)
+            {
+
+                // Every group is assigned to the first foreign property found, so with several
+                // groups the last one overwrites the earlier ones.
+                var foreign = type.GetProperties().FirstOrDefault(x => IsForeignProperty(x));
+                if (foreign != null)
+                {
+                    var newObj = BuildAnonymousClass(foreign.PropertyType, dictionaryList[item]);
+                    mainDictionary.Remove(foreign.Name);
+                    mainDictionary.Add(foreign.Name, newObj);
+                }
+                isRestructuring = true;
+            }
+            dictionaryList.Clear();
+        }
+
+        public T ToObject<T>()
+        {
+            ReStructuring(typeof(T));
+            var instance = BuildAnonymousClass(typeof(T), mainDictionary, isRestructuring);
+            T o = (T)instance;
+            return o;
+        }
+
+        internal bool IsForeignProperty(PropertyInfo propertyInfo)
+        {
+            var attribut = propertyInfo.GetCustomAttribute<KeyAttribute>();
+            if (attribut == null) return false;
+            if (attribut.Name == KeyName.Foreign) return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Foreign-key properties are set only when ignoreForeignKey is true. Properties with no
+        /// matching key keep their default values.
+        /// </summary>
+        internal object BuildAnonymousClass(Type type, IDictionary<string, object> dictionary, bool ignoreForeignKey = false)
+        {
+            var newObj = Activator.CreateInstance(type);
+            if (newObj == null) throw new DatabaseException("the instance can not be created");
+            var deptProperties = type.GetProperties();
+            foreach (var depti in deptProperties)
+            {
+                //check if the dictionary holds a value for the property
+                bool hasvalue = dictionary.TryGetValue(depti.Name, out var value);
+                if (hasvalue)
+                {
+                    var convert = DbReader.ConvertDBNull<object>(value, value?.GetType(), false);
+                    var isFore = IsForeignProperty(depti);
+                    if (!isFore)
+                    {
+                        depti.SetValue(newObj, convert);
+                    }
+                    else if (isFore && ignoreForeignKey)
+                    {
+                        depti.SetValue(newObj, convert);
+                    }
+
+                }
+            }
+            return newObj;
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvoNia.EntityFramework.EntityConnection
+{
+    public enum SwitchType
+    {
+      Insert, Create, Update, Delete
+    }
+}

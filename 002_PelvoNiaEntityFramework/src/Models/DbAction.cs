@@ -1,0 +1,15 @@
+using PelvoNia.EntityFramework.Attributes;
+
+
+namespace PelvoNia.EntityFramework.Models
+{
+    public enum DbAction
+    {
+        AddColumn,
+        DropColumn,
+        RenameColumn,
+        ChangeType,
+        NoAction
+    }
+
+}

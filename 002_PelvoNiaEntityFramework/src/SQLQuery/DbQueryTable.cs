@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading;
+using PelvoNia.EntityFramework.Helpers;
+using PelvoNia.EntityFramework.TableDesign;
+
+namespace PelvoNia.EntityFramework.SQLQuery
+{
+    /// <summary>
+    /// Resolves table and column names from expressions into QueryTable descriptions.
+    /// </summary>
+    public class DbQueryTable
+    {
+        public static QueryTable GetTable<T>(Expression<Func<T, object>> columnExpression) where T : class
+        {
+            var queryTable = new QueryTable();
+            // The lock is taken on a fresh local object, so it never excludes other callers; Join
+            // makes each call synchronous.
+            lock (queryTable)
+            {
+                var myThread = new Thread(() =>
+                {
+                    string tableName = DbTableHelper.GetTableName(typeof(T));
+                    queryTable.Name = tableName;
+                    if (columnExpression != null)
+                    {
+
+                        string columnName = ExtensionHelper.GetNameFromExpression(columnExpression);
+                        queryTable.LeftColumn = new QueryColumn()
+                        {
+                            Name = columnName,
+                            Condition = "",
+                            Value = ""
+                        };
+                    }
+                });
+                myThread.Start(); // start the thread  
+                myThread.Join(); // wait for the thread to finish  
+                return queryTable;
+            }
+        }
+
+        public static QueryTable GetQueryTableFromExpression<T>(Expression<Func<T, bool>> expression, Object IncludeObject, bool isWildCardEnble = false)
+         where T : class
+        {
+            var queryTable = new QueryTable();
+            lock (queryTable)
+            {
+                var myThread = new Thread(() =>
+                {
+                    var obj = Activator.CreateInstance(typeof(T));
+                    // IncludedObject is static shared state set right before parsing, so
+                    // concurrent calls can see each other's value.
+                    ExpressionHelper.IncludedObject = IncludeObject;
+                    var (operand, builders) = ExpressionHelper.GetFromExpressions(expression, obj);
+                    string callOperand = operand;
+                    var columns = builders.ToArray();
+                    queryTable.Name = DbTableHelper.GetTableName(typeof(T));
+                    // Only the first two comparisons are kept; a third or later one is ignored.
+                    if (columns.Length == 1)
+                    {
+                        queryTable.LeftColumn = new QueryColumn()
+                        {
+                            Name = columns[0].columnName,
+                            Condition = columns[0].Operator,
+                            Value = isWildCardEnble ? "%" + columns[0].value?.ToString() + "%" : columns[0].value
+                        };
+
+                    }
+                    else if (columns.Length > 1)
+                    {
+                        queryTable.LeftColumn = new QueryColumn()
+                        {
+                            Name = columns[0].columnName,
+                            Condition = columns[0].Operator,
+                            Value = isWildCardEnble ? "%" + columns[0].value?.ToString() + "%" : columns[0].value,
+                        };
+                        queryTable.RightColumn = new QueryColumn()
+                        {
+                            Name = columns[1].columnName,
+                            Condition = columns[1].Operator,
+                            Value = isWildCardEnble ? "%" + columns[1].value?.ToString() + "%" : columns[1].value,
+                        };
+                        queryTable.Operand = callOperand;
+                    }
+                });
+                myThread.Start(); // start the thread  
+                myThread.Join(); // wait for the thread to finish  
+                return queryTable;
+            }
+        }
+    }
+}

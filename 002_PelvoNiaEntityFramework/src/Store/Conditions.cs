@@ -1,0 +1,100 @@
+using PelvoNia.EntityFramework.Helpers;
+using PelvoNia.EntityFramework.Store.Models;
+using Lordetix;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Numerics;
+using System.Text;
+
+namespace PelvoNia.EntityFramework.Store
+{
+    public class Conditions
+    {
+        /// <summary>
+        /// Each node is paired with the next node's Value as its right-hand side. Node i supplies
+        /// the name, operator and join, and node i+1 supplies the value. The final node only
+        /// provides a value. With 0 or 1 nodes the result is empty, which makes "IF " incomplete.
+        /// </summary>
+        public static string GetConditionString(IEnumerable<ExpressionNode> expressionNodes)
+        {
+            StringBuilder sb = new StringBuilder();
+            var index = 0;
+            var length = expressionNodes.Count();
+            var nodes = expressionNodes.ToArray();
+
+            foreach (var node in expressionNodes)
+            {
+                index++;
+                if (index < length)
+                {
+                    var val = Helper.GetValue(nodes[index].Value);
+                    // The "@Constant" marker is removed from the left-hand name. Join, for example
+                    // AND or OR, follows each comparison, so the last comparison's Join ends the
+                    // string.
+                    sb.Append($"{node.NameString.ToString().Replace("@Constant", "").Trim()} {GetOperator(node.Operands, val)} {val} {node.Join} ");
+                }
+            }
+
+            return sb.ToString();
+        }
+
+
+        /// <summary>
+        /// eg. // IF This col=0
+        /// </summary>
+        public static string IF<T>(string tableName, Expression<Func<T, bool>> expression, ExpressionUsedType expressionUsedType)
+        {
+
+            var ifEval = "-- IF Condition";
+            ifEval += "\r\nIF  " + Conditions.GetConditionString(ExpressionQuery.GetExpressionNode(tableName,expression.Body,expressionUsedType).Item1);
+            return ifEval;
+        }
+        /// <summary>
+        /// eg. // ELSE IF This col=10
+        /// </summary>
+        public static string ElseIf<T>(string tableName,Expression<Func<T, bool>> expression, ExpressionUsedType expressionUsedType)
+        {
+            var elsifEval = "-- Else If Condition";
+            elsifEval += "\r\nELSE  IF " + Conditions.GetConditionString(ExpressionQuery.GetExpressionNode(tableName,expression.Body,expressionUsedType).Item1);
+            return elsifEval;
+        }
+
+        /// <summary>
+        /// ELSE 
+        /// </summary>
+        public static string Else()
+        {
+            var elsifEval = "-- Else Condition";
+            elsifEval += "\r\nELSE ";
+            return elsifEval;
+        }
+
+        /// <summary>
+        /// eg. //  // = or <>; or >= or > or <
+        /// </summary>
+        public static string GetOperator(string _operator,object value)
+        {
+            switch (_operator)
+            {
+                case "=":
+                    return value is null ? " IS NULL " : "=";
+                case "<>":
+                    return value is null ? " IS NOT NULL " : "<>";
+                case ">=":
+                    return ">=";
+                case ">":
+                    return ">";
+                case "<":
+                    return "<";
+                case "<=":
+                    return "<=";
+
+                default:
+                    break;
+            }
+            return null;
+        }
+    }
+}

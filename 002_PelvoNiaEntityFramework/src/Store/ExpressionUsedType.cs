@@ -1,0 +1,9 @@
+namespace PelvoNia.EntityFramework.Store
+{
+    public enum ExpressionUsedType
+    {
+        Parameter,
+        Declared
+    }
+  
+}

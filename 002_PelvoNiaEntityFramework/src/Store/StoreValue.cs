@@ -1,0 +1,50 @@
+using System.Text;
+
+using PelvoNia.EntityFramework.EntityConnection;
+using PelvoNia.Web.Security.Assets;
+using PelvoNia.Web.Security.Helpers;
+
+#nullable disable
+namespace PelvoNia.EntityFramework.Store;
+
+public class StoreValue
+{
+    public object[] _values;
+    public StoreValue(object[] values)
+    {
+        _values = values;
+    }
+
+    public static StoreValue Concat( params object[] values)
+    {
+        return new StoreValue(values);
+    }
+
+    internal static string GetValue(params object[] values)
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (object val in values)
+        {
+            if (val is string strVal)
+            {
+                if (!strVal.StartsWith('@')) // meaning it is not a declared
+                {
+
+                    sb.Append("'" + strVal.Replace("'", "''") +"'" + " + ");
+                }
+                else
+                {
+                    sb.Append(val!+" + ");
+                }
+                
+            }
+            else 
+            {
+                
+                sb.Append(val!+" + ");
+            }
+        }
+        return sb.ToString().Trim().Trim('+');
+    }
+   
+}

@@ -1,0 +1,10 @@
+namespace PelvoNia.Web.TELLETIX
+{
+    public class Program
+    {
+        static void Main(string[] args)
+        {
+
+        }
+    }
+}

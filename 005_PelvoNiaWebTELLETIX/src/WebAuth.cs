@@ -1,0 +1,24 @@
+#nullable enable
+namespace PelvoNia.Web.TELLETIX
+{
+    using System;
+    using System.Linq;
+    using System.Security.Claims;
+    using System.Security.Principal;
+    using Microsoft.AspNetCore.Authorization;
+
+    public class WebAuth
+    {
+        /// <summary>
+        /// Returns the first role claim. Throws InvalidOperationException when the user has no role
+        /// claim.
+        /// </summary>
+        public static string GetRole(ClaimsPrincipal user)
+        {
+            var role = user.Claims.First(x => x.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role").Value;
+            return role;
+        }
+
+    }
+
+}

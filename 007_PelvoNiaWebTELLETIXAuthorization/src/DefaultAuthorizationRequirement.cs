@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Authorization;
+
+namespace PelvoNia.Web.TELLETIX.Authorization
+{
+    /// <summary>
+    /// Default Authorization Requirement
+    /// </summary>
+    public class DefaultAuthorizationRequirement: IAuthorizationRequirement
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace PelvoNia.Web.TELLETIX.Authorization
+{
+    public class Program
+    {
+        /// <summary>
+        /// Entry point with an empty body; it starts nothing.
+        /// </summary>
+        static void Main(string[] args)
+        {
+        }
+    }
+}
