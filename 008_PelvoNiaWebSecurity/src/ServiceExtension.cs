@@ -6,7 +6,7 @@ namespace PelvoNia.Web.Security
 {
     public static class ServiceExtension
     {
-        public static IServiceCollection AddSecurity(this IServiceCollection services,SecurityOptions securityOptions)
+        public static IServiceCollection AddSecurity(this IServiceCollection services,SecurityOptions securityOptions = null)
         {
             securityOptions=securityOptions ?? new SecurityOptions();
             var securityUtilities = new SecurityUtilities(securityOptions.Password, securityOptions.Signature);
