@@ -38,5 +38,9 @@ namespace PelvoNia.EntityFramework
         /// gets or set the minimum pool connection default : 100 connections
         /// </summary>
         public int MinPoolSize { get; set; } = 100;
+        /// <summary>
+        /// true when the connection string comes from the appsettings file
+        /// </summary>
+        public bool IsAppsetting { get; set; }
     }
 }

@@ -20,7 +20,7 @@ namespace PelvoNia.EntityFramework
         /// &amp;&amp; or || make GetFromExpression throw. A single comparison whose operator is not
         /// mapped yields an empty list instead of an exception.
         /// </summary>
-        public static(string?, IEnumerable<(string?, object?, string?)>) GetFromExpressions<T>(Expression<Func<T, bool>> expression,
+        public static(string?, IEnumerable<(string? columnName, object? value, string? Operator)>) GetFromExpressions<T>(Expression<Func<T, bool>> expression,
             object? objectValue = null)
         {
 

@@ -19,7 +19,7 @@ namespace PelvoNia.EntityFramework
         /// </summary>
         /// <param name="expression">Linq expression</param>
         /// <returns></returns>
-        public static (List<ExpressionNode>, string) GetExpressionNode(Expression expression)
+        public static (List<ExpressionNode> paramNodes, string queryString) GetExpressionNode(Expression expression)
         {
             // A fresh instance per call, so the lock taken in GetExpression never serializes
             // unrelated calls.
@@ -261,7 +261,7 @@ namespace PelvoNia.EntityFramework
                                     var value = fieldInfo.GetValue(obj);
                                     node.Value = $"{Helper.GetObject(value, fieldInfo.FieldType) ?? ""}%";
                                     node.Name = "@" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
-                                    node.NameString = " [" + callerName + "] LIKE " + node.Name + ")";
+                                    node.NameString = " [" + callerName + "] LIKE (" + node.Name + ")";
                                     node.Type = fieldInfo.FieldType;
                                 }
                                 else if (memberExpression.Member is PropertyInfo)
@@ -269,7 +269,7 @@ namespace PelvoNia.EntityFramework
                                     PropertyInfo propertyInfo = (PropertyInfo)memberExpression.Member;
                                     node.Value = $"{Helper.GetObject(propertyInfo.GetValue(obj), propertyInfo.PropertyType) ?? ""}%";
                                     node.Name = "@" + this.removeCharacter(propertyInfo.DeclaringType.Name) + "_" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
-                                    node.NameString = "[" + callerName + "] LIKE " + node.Name + ")";
+                                    node.NameString = "[" + callerName + "] LIKE (" + node.Name + ")";
                                     node.Type = propertyInfo.PropertyType;
                                 }
 
@@ -277,7 +277,7 @@ namespace PelvoNia.EntityFramework
                             case ConstantExpression constantExpression:
                                 node.Name = $"@constant_{new Random().Next().ToString()}";
                                 node.Value = $"{Helper.GetObject(constantExpression.Value, constantExpression.Value?.GetType()) ?? ""}%";
-                                node.NameString = " [" + callerName + "] LIKE " + node.Name + ")";
+                                node.NameString = " [" + callerName + "] LIKE (" + node.Name + ")";
                                 node.Type = constantExpression.Value?.GetType();
                                 break;
                         }
@@ -298,7 +298,7 @@ namespace PelvoNia.EntityFramework
                                     var value = fieldInfo.GetValue(obj);
                                     node.Value = $"%{Helper.GetObject(value, fieldInfo.FieldType) ?? ""}";
                                     node.Name = "@" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
-                                    node.NameString = " [" + callerName + "] LIKE " + node.Name + ")";
+                                    node.NameString = " [" + callerName + "] LIKE (" + node.Name + ")";
                                     node.Type = fieldInfo.FieldType;
                                 }
                                 else if (memberExpression.Member is PropertyInfo)
@@ -306,7 +306,7 @@ namespace PelvoNia.EntityFramework
                                     PropertyInfo propertyInfo = (PropertyInfo)memberExpression.Member;
                                     node.Value = $"%{Helper.GetObject(propertyInfo.GetValue(obj), propertyInfo.PropertyType) ?? ""}";
                                     node.Name = "@" + this.removeCharacter(propertyInfo.DeclaringType.Name) + "_" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
-                                    node.NameString = "[" + callerName + "] LIKE " + node.Name + ")";
+                                    node.NameString = "[" + callerName + "] LIKE (" + node.Name + ")";
                                     node.Type = propertyInfo.PropertyType;
                                 }
 
@@ -314,7 +314,7 @@ namespace PelvoNia.EntityFramework
                             case ConstantExpression constantExpression:
                                 node.Name = $"@constant_{new Random().Next().ToString()}";
                                 node.Value = $"%{Helper.GetObject(constantExpression.Value, constantExpression.Value?.GetType()) ?? ""}";
-                                node.NameString = " [" + callerName + "] LIKE " + node.Name + ")";
+                                node.NameString = " [" + callerName + "] LIKE (" + node.Name + ")";
                                 node.Type = constantExpression.Value?.GetType();
                                 break;
                         }

@@ -7,7 +7,7 @@ namespace PelvoNia.EntityFramework
     /// <summary>
     /// Extension helper class for Extracting field and names from expression 
     /// </summary>
-    internal class ExtensionHelper
+    internal static class ExtensionHelper
     {
         /// <summary>
         /// Gets attribute  or property name  from expression
@@ -18,7 +18,7 @@ namespace PelvoNia.EntityFramework
         /// <exception cref="DatabaseException">returns when an error occurred</exception>
         /// <exception cref="System.InvalidCastException">Returns when the value is not inherited from T</exception>
         /// <returns></returns>
-        public static string GetNameFromExpression<TIn, TOut>(Expression<Func<TIn, TOut>> expression)
+        public static string GetNameFromExpression<TIn, TOut>(this Expression<Func<TIn, TOut>> expression)
         {
             // A new lock object is created on every call, so the lock never excludes another
             // caller.

@@ -1,4 +1,4 @@
-using DordStream.Builder.ClassBuilder;
+using PelvoNia.Reflection;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.Common;

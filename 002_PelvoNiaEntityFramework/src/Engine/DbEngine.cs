@@ -309,7 +309,7 @@ namespace PelvoNia.EntityFramework.Engine
             {
                 using (var result = this.ExecuteReader(sql, queryTable,isArithAbortOn).Result)
                 {
-                    var list = DbReader.GetReader<T>(result);
+                    var list = DbReader.GetReader<T>(result, null);
                     queryTable = null;
                     return list;
                 } 
@@ -324,7 +324,7 @@ namespace PelvoNia.EntityFramework.Engine
             {
                 using (var result = this.ExecuteReader(sql, nodes, isArithAbortOn).Result)
                 {
-                    var list = DbReader.GetReader<T>(result);
+                    var list = DbReader.GetReader<T>(result, null);
                     return list;
                 }
             }
@@ -337,7 +337,7 @@ namespace PelvoNia.EntityFramework.Engine
             {
                 using (var result = this.ExecuteStoreProcedureReader(storeProcedure, nodes, isArithAbortOn).Result)
                 {
-                    var list = DbReader.GetReader<T>(result);
+                    var list = DbReader.GetReader<T>(result, null);
                     return list;
                 }
             }
@@ -351,7 +351,7 @@ namespace PelvoNia.EntityFramework.Engine
             {
                 using (var result = this.ExecuteReader(sql, isArithAbortOn).Result)
                 {
-                    var list = DbReader.GetReader<T>(result);
+                    var list = DbReader.GetReader<T>(result, null);
                     return list;
                 }
             }

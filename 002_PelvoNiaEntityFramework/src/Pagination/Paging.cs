@@ -93,7 +93,7 @@ namespace PelvoNia.EntityFramework.Pagination
         {
             if (columnExpression != null)
             {
-                var queryTable = DbQueryTable.GetQueryTableFromExpression(columnExpression);
+                var queryTable = DbQueryTable.GetQueryTableFromExpression(columnExpression, null);
                 return queryTable;
             }
             else

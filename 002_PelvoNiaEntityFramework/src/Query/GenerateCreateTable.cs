@@ -155,8 +155,8 @@ namespace PelvoNia.EntityFramework.Query
                 /* NOT NULL */
                 sqlBuilder.Append(" " + GetNull(item.DbNull) + ",");
             }
-            // Removes the comma after the last column before the constraint lines are appended.
-            var res = sqlBuilder.ToString().Trim().Trim(',');
+            // Keeps the comma after the last column, because the primary key constraint always follows.
+            var res = sqlBuilder.ToString().Trim();
             sqlBuilder.Clear();
             sqlBuilder.AppendLine(res);
             sqlBuilder.AppendLine(GetCONSTRAINT(tableName, keyColumns));

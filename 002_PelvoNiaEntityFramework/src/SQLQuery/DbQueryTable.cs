@@ -10,9 +10,9 @@ namespace PelvoNia.EntityFramework.SQLQuery
     /// <summary>
     /// Resolves table and column names from expressions into QueryTable descriptions.
     /// </summary>
-    public class DbQueryTable
+    public static class DbQueryTable
     {
-        public static QueryTable GetTable<T>(Expression<Func<T, object>> columnExpression) where T : class
+        public static QueryTable GetTable<T>(this Expression<Func<T, object>> columnExpression) where T : class
         {
             var queryTable = new QueryTable();
             // The lock is taken on a fresh local object, so it never excludes other callers; Join
@@ -41,7 +41,7 @@ namespace PelvoNia.EntityFramework.SQLQuery
             }
         }
 
-        public static QueryTable GetQueryTableFromExpression<T>(Expression<Func<T, bool>> expression, Object IncludeObject, bool isWildCardEnble = false)
+        public static QueryTable GetQueryTableFromExpression<T>(this Expression<Func<T, bool>> expression, Object IncludeObject, bool isWildCardEnble = false)
          where T : class
         {
             var queryTable = new QueryTable();

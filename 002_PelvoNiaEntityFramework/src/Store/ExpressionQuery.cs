@@ -16,7 +16,7 @@ namespace PelvoNia.EntityFramework.Store
             return expressionQuery.GetExpression(tableName, expression, expressionUsedType);
         }
 
-        public static (object clasInstance, string query) GetObjectFromExpressionNode(string tableName,
+        public static (object schema, string whereClause) GetObjectFromExpressionNode(string tableName,
             Expression expression, ExpressionUsedType expressionUsedType)
         {
             ExpressionQuery expressionQuery = new();

@@ -206,7 +206,7 @@ public class Helper
             if (propertyInfo == null) return DbType.FixedString;  // return default type
             DbType type_Name = DbTypeHelper.GetDbType(propertyInfo.PropertyType);
             var key = DbTableHelper.GetDbKeyType(propertyInfo, type_Name);
-            if (key.Item1 != DbKeyType.None)
+            if (key.Item1 != DbKeyType.NONE)
             {
                 return key.Item2;
             }

@@ -36,7 +36,7 @@ namespace PelvoNia.EntityFramework.Store
             sb.Clear();
             return body;
         }
-        public (string, IEnumerable<ExpressionNode>) Generate()
+        public (string commandText, IEnumerable<ExpressionNode> parameters) Generate()
         {
             string results = "";
             // Disposes the template writer, so Generate can be called only once per instance.

@@ -140,7 +140,7 @@ namespace PelvoNia.EntityFramework.Store
                         // Name is the declaring type's name passed through removeCharacter, an
                         // underscore, and the method name, for example "Repo_GetUser"; the same
                         // rule must hold in _executeReader or lookups fail.
-                        string storeName = sf.DeclaringType.Name.removeCharacter() + "_" + sf.Name;
+                        string storeName = ExpressionQuery.removeCharacter(sf.DeclaringType.Name) + "_" + sf.Name;
                         Console.WriteLine(storeName);
                         if (ExecuteStore.IsExecuted)
                         {
@@ -149,7 +149,7 @@ namespace PelvoNia.EntityFramework.Store
                             var sqlCommands = StoreProcedure.Reader(_function).Split("END;");
                             foreach (var sqlCommand in sqlCommands)
                             {
-                                _engine.ExecuteNoQuery(sqlCommand + "\r\n END;").Wait();
+                                _engine.ExecuteNoQuery(sqlCommand + "\r\n END;", new List<ExpressionNode>()).Wait();
                             }
                         }
                         var storeProcedure = new StoreProcedure(storeName, _writer, _parameters);
@@ -158,7 +158,7 @@ namespace PelvoNia.EntityFramework.Store
                         // would produce a procedure without parameters.
                         _parameters.Clear();                        
 
-                        _engine.ExecuteNoQuery(query).Wait();
+                        _engine.ExecuteNoQuery(query, expressionNodes).Wait();
                     }
                 }
 
@@ -178,7 +178,7 @@ namespace PelvoNia.EntityFramework.Store
                 {
                     if (sf.DeclaringType != null)
                     {
-                        string storeName = sf.DeclaringType.Name.removeCharacter() + "_" + sf.Name;
+                        string storeName = ExpressionQuery.removeCharacter(sf.DeclaringType.Name) + "_" + sf.Name;
                         // Must list parameters in the same order and with the same names as at
                         // creation time, or the binding fails.
                         var expressionNodes = StoreParameters.GetParameters(_parameters);

@@ -337,11 +337,11 @@ namespace PelvoNia.EntityFramework.V2
         /// <param name="columnExpression">Order column expression</param>
         /// <param name="orderBy">order list type</param>
         /// <returns></returns>
-        public static DbSet<T> OrderBy<T>(this DbSet<T> dbSet, Expression<Func<T, object>> columnExpression, EntityFramework.OrderBy orderBy = EntityFramework.OrderBy.Ascending) where T : class
+        public static DbSet<T> OrderBy<T>(this DbSet<T> dbSet, Expression<Func<T, object>> columnExpression, PelvoNia.EntityFramework.OrderBy orderBy = PelvoNia.EntityFramework.OrderBy.Ascending) where T : class
         {
             if (columnExpression == null) throw new DatabaseException("the expression can not be null");
             var queryTable = columnExpression.GetTable<T>();
-            var orderType = orderBy == EntityFramework.OrderBy.Ascending ? "ASC" : "DESC";
+            var orderType = orderBy == PelvoNia.EntityFramework.OrderBy.Ascending ? "ASC" : "DESC";
             // Only the last OrderBy call is kept; it replaces earlier ordering.
             dbSet._orderBy = DbQueryStore.OrderQuery(queryTable.LeftColumn.Name, orderType);
             return dbSet;
@@ -356,7 +356,7 @@ namespace PelvoNia.EntityFramework.V2
         /// <returns></returns>
         public static DbSet<T> OrderByDescending<T>(this DbSet<T> dbSet, Expression<Func<T, object>> columnExpression) where T : class
         {
-            var dbSetOut = OrderBy(dbSet, columnExpression, EntityFramework.OrderBy.Descending);
+            var dbSetOut = OrderBy(dbSet, columnExpression, PelvoNia.EntityFramework.OrderBy.Descending);
             return dbSetOut;
         }
 

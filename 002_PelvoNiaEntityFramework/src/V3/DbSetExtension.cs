@@ -134,7 +134,7 @@ namespace PelvoNia.EntityFramework.V3
         public static decimal Avg<T>(this DbSet<T> dbSet, Expression<Func<T, object>> columnExpression, Expression<Func<T, bool>> conditonExpression) where T : class
         {
             if (conditonExpression == null) return Avg(dbSet, columnExpression);
-            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression);
+            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
 
             string queryString = AVGQuery.AVGWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), result1.queryString);
             var result = dbSet._engine.ExecuteReaderToObject<decimal>(queryString, result1.paramNodes, false);
@@ -270,7 +270,7 @@ namespace PelvoNia.EntityFramework.V3
             if (expression == null) throw new DatabaseException("expresson can not be null");
             string tableName = DbTableHelper.GetTableName(typeof(T));
             var expressionResult = Store.ExpressionQuery.GetObjectFromExpressionNode(tableName, expression.Body, ExpressionUsedType.Declared);
-            string queryStringStore = $"-- SET  values from query\r\nSELECT  {Assignment.GetAssignString(tableName, Store.Helper.GetDataInfo<T>(tableName, expressionUsedType), excludeProperties)} FROM {tableName}  WHERE  {expressionResult.whereClause.Trim()};";
+            string queryStringStore = $"-- SET  values from query\r\nSELECT  {Assignment.GetAssignString<T>(tableName, Store.Helper.GetDataInfo<T>(tableName, expressionUsedType), excludeProperties)} FROM {tableName}  WHERE  {expressionResult.whereClause.Trim()};";
 
 
             if (ExecuteStore.IsExecuted)

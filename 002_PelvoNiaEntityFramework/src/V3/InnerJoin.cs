@@ -35,7 +35,7 @@ namespace PelvoNia.EntityFramework.V3
             string _tableNameB = "_" + tableNameB.ToLower();
             string _returnTableName = "_" + returnTableName.ToLower();
 
-            string queryString = InnerJoinQuery.Take<Treturn>(number, tableName, _tableName, tableNameB, _tableNameB, Helper.ConvertToInnerJoinString(joinExpressionQueries.nodes, _tableName, _tableNameB), tableExpressionQueries.queryString, replaceColumnValues, _returnTableName);
+            string queryString = InnerJoinQuery.Take<Treturn>(number, tableName, _tableName, tableNameB, _tableNameB, Helper.ConvertToInnerJoinString(joinExpressionQueries.paramNodes, _tableName, _tableNameB), tableExpressionQueries.queryString, replaceColumnValues, _returnTableName);
 
             var result = dbSet._engine.ExecuteReaderToObject<Treturn>(queryString, tableExpressionQueries.paramNodes, false);
             return result;
@@ -59,7 +59,7 @@ namespace PelvoNia.EntityFramework.V3
             string _tableName = "_" + tableName.ToLower();
             string _tableNameB = "_" + tableNameB.ToLower();
             string _returnTableName = "_" + returnTableName.ToLower();
-            string queryString = InnerJoinQuery.TakeOrder<Treturn>(number, tableName, _tableName, tableNameB, _tableNameB, Helper.ConvertToInnerJoinString(joinExpressionQueries.nodes, _tableName, _tableNameB), tableExpressionQueries.queryString, orderByExpression.GetNameFromExpression(), resultOrderBy, replaceColumnValues, _returnTableName);
+            string queryString = InnerJoinQuery.TakeOrder<Treturn>(number, tableName, _tableName, tableNameB, _tableNameB, Helper.ConvertToInnerJoinString(joinExpressionQueries.paramNodes, _tableName, _tableNameB), tableExpressionQueries.queryString, orderByExpression.GetNameFromExpression(), resultOrderBy, replaceColumnValues, _returnTableName);
 
             var result = dbSet._engine.ExecuteReaderToObject<Treturn>(queryString, tableExpressionQueries.paramNodes, false);
             return result;
