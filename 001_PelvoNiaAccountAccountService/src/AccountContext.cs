@@ -502,8 +502,8 @@ namespace PelvoNia.Account.AccountService
             // The placeholder is the lower-case {code}. Replace is case-sensitive, so a template
             // written for SendCodeByEmail's {Code} is left unchanged.
             string body = bodyHtml.Replace("{code}", code);
-            EmailService.SendSimpleMail(toEmailAddress: userIdentity.Email!,
-                subject: subject, body: body, isHtml: true);
+            EmailService.SendSimpleMail(recipientMail: userIdentity.Email!,
+                subject: subject, body: body, isHtmlBoddy: true);
           }
 
           return true;
@@ -534,8 +534,8 @@ namespace PelvoNia.Account.AccountService
         {
           code = UserManager.GenerateChangePhoneNumberTokenAsync(userIdentity, userIdentity.PhoneNumber!.Trim()).Result;
           string body = bodyHtml.Replace("{code}", code);
-          EmailService.SendSimpleMail(toEmailAddress: userIdentity.Email!,
-              subject: subject, body: body, isHtml: true);
+          EmailService.SendSimpleMail(recipientMail: userIdentity.Email!,
+              subject: subject, body: body, isHtmlBoddy: true);
         }
         return true;
       }
@@ -565,8 +565,8 @@ namespace PelvoNia.Account.AccountService
               .Replace("{Code}", code)
               .Replace("{TimeSpan}", TimeSpan.FromMinutes(15).ToString());
 
-          EmailService.SendSimpleMail(toEmailAddress: userIdentity.Email!,
-              subject: subject, body: body, isHtml: true);
+          EmailService.SendSimpleMail(recipientMail: userIdentity.Email!,
+              subject: subject, body: body, isHtmlBoddy: true);
         }
         return true;
       }

@@ -97,7 +97,7 @@ namespace PelvoNia.Web.TELLETIX
                 {
                     // Repeated form values are joined by StringValues.ToString with commas before
                     // conversion.
-                    var value = StringConverter.Convert(values.ToString(), prop.PropertyType);
+                    var value = Utilities.StringConverter.Convert(values.ToString(), prop.PropertyType);
                     prop.SetValue(ModelObject, value);
                     hashSet.Add(prop.Name);
                 }
@@ -163,7 +163,7 @@ namespace PelvoNia.Web.TELLETIX
             formFile.FieldName = fieldName;
             formFile.FileName = fileName;
             formFile.Length = fileLength;
-            formFile.Extension = Path.GetExtension(fileName);
+            formFile.Extension = System.IO.Path.GetExtension(fileName);
             formFile.ContentStream = stream;
             formFile.ContentType = contentType;
             return formFile;

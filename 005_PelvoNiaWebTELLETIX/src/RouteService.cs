@@ -1,6 +1,5 @@
 using PelvoNia.Web.TELLETIX.Http;
 using PelvoNia.Web.Security.Extensions;
-using PelvoNia.Web.Security.Models;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;

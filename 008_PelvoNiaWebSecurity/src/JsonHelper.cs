@@ -13,7 +13,3 @@ namespace PelvoNia.Web.Security.Extensions
         }
     }
 }
-
-namespace PelvoNia.Web.Security.Models
-{
-}

@@ -1,4 +1,5 @@
 using PelvoNia.Web.TELLETIX;
+using FormFileCollection = PelvoNia.Web.TELLETIX.FormFileCollection;
 
 
 namespace Web.Models

@@ -7,10 +7,12 @@ using System.Linq;
 using Web.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Route = PelvoNia.Web.TELLETIX.Route;
+using FormFileCollection = PelvoNia.Web.TELLETIX.FormFileCollection;
 
 namespace Web.Service
 {
-    [Service]
+    [PelvoNia.Web.TELLETIX.Service]
     public class EditorService
     {
         /// <summary>
@@ -49,8 +51,8 @@ namespace Web.Service
             return fullPath;
         }
 
-        [Route("/editor/upload", RouteMethod.Get, Method = RouteMethod.Post, EnableAntiforgery = true, EnableAuthorization=true, AccessRole ="")]
-        public JsonResponse Upload(Models.Editor model, JsonResponse response, HttpContext context)
+        [Route("/editor/upload", RouteMethod.GET, Method = RouteMethod.POST, EnableAntiforgery = true, EnableAuthorization=true, AccessRole ="")]
+        public JsonResponse Upload(Models.Editor model, JsonResponse response, TELLETIXContext context)
         {
            
            FormFileCollection files = model.Files;
@@ -126,7 +128,7 @@ namespace Web.Service
                 type = "audio";
             }
             // 生成绝对 URL
-            var request = context.Request;
+            var request = context.HttpContext.Request;
             // The returned address uses the scheme and host of this request, so it points back to
             // whichever host the client called.
             string baseUrl = $"{request.Scheme}://{request.Host}";
@@ -139,8 +141,8 @@ namespace Web.Service
         }
       
 
-        [Route("/editor/remove", RouteMethod.Get, Method = RouteMethod.Post, EnableAntiforgery = true,EnableAuthorization=true,AccessRole ="")]
-        public JsonResponse Remove(Models.Editor model, JsonResponse response, HttpContext context)
+        [Route("/editor/remove", RouteMethod.GET, Method = RouteMethod.POST, EnableAntiforgery = true,EnableAuthorization=true,AccessRole ="")]
+        public JsonResponse Remove(Models.Editor model, JsonResponse response, TELLETIXContext context)
         {
             if (string.IsNullOrWhiteSpace(model.FilePath))
             {

@@ -9,25 +9,25 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Access;
 [Table("AuthorizeEntries")]
 public class Entry
 {
-    [Key(Name = KeyName.PrimaryKey, Type = KeyType.ID)]
+    [Key(Name = KeyName.Primary, Type = KeyType.Guid)]
     public string EntryID { get; set; }
     
-    [Key(Name = KeyName.ForeignKey, Type = KeyType.String)]
+    [Key(Name = KeyName.Foreign, Type = KeyType.String)]
     public string PayloadID { get; set; }
     
-    [Key(Name = KeyName.None, Type = KeyType.String)]
+    [Key(Name = KeyName.NoKey, Type = KeyType.String)]
     public string Status { get; set; }
     
-    [Key(Name = KeyName.None, Type = KeyType.DateTime)]
+    [Key(Name = KeyName.NoKey, Type = KeyType.NoType)]
     public DateTime Elapsed { get; set; }
     
-    [Key(Name = KeyName.None, Type = KeyType.Integer)]
+    [Key(Name = KeyName.NoKey, Type = KeyType.Int)]
     public int ElapsedDay { get; set; }
     
-    [Key(Name = KeyName.None, Type = KeyType.DateTime)]
+    [Key(Name = KeyName.NoKey, Type = KeyType.NoType)]
     public DateTime CreatedAt { get; set; }
     
-    [Key(Name = KeyName.None, Type = KeyType.DateTime)]
+    [Key(Name = KeyName.NoKey, Type = KeyType.NoType)]
     public DateTime UpdatedAt { get; set; }
 }
 

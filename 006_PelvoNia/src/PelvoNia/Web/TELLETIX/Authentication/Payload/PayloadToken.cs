@@ -10,28 +10,28 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Payload
         [Key(Name = KeyName.Primary, Type = KeyType.Guid)]
         public string TokenID { get; set; }
 
-        [Key(Name = KeyName.None, Type = KeyType.None)]
+        [Key(Name = KeyName.NoKey, Type = KeyType.NoType)]
         public bool IsExpire { get; set; }
 
-        [Key(Name = KeyName.None, Type = KeyType.String)]
+        [Key(Name = KeyName.NoKey, Type = KeyType.String)]
         public string Status { get; set; }
 
-        [Key(Name = KeyName.None, Type = KeyType.String)]
+        [Key(Name = KeyName.NoKey, Type = KeyType.String)]
         public string Role { get; set; }
 
 
-        [Key(Name = KeyName.None, Type = KeyType.None)]
+        [Key(Name = KeyName.NoKey, Type = KeyType.NoType)]
         public DateTime CreatedAt { get; set; }
 
 
         
 
-        [Key(Name = KeyName.None, Type = KeyType.None)]
+        [Key(Name = KeyName.NoKey, Type = KeyType.NoType)]
         public DateTime UpdatedAt { get; set; }
 
        
 
-        [Key(Name = KeyName.None, Type = KeyType.None)]
+        [Key(Name = KeyName.NoKey, Type = KeyType.NoType)]
         public bool IsDisabled { get; set; } = false;
 
     }
