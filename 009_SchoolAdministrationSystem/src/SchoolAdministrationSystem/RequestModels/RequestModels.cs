@@ -1,10 +1,37 @@
+using System;
+
 namespace SchoolAdministrationSystem.RequestModels
 {
     // One model a contract in Interface/, named after it; members are written where a screen or service reads them.
+    public class Admission
+    {
+        public string AdmissionID { get; set; }
+        public string ClassID { get; set; }
+        public string ClassName { get; set; }
+        public string FullName { get; set; }
+        public string EmailAddress { get; set; }
+        public string PhoneNumber { get; set; }
+        public DateTime DateOfBirth { get; set; }
+        public string Gender { get; set; }
+        public string EnrollmentType { get; set; }
+        public string Status { get; set; }
+        public string Disability { get; set; }
+        public string Country { get; set; }
+        public string State { get; set; }
+    }
     public class Attendance { }
     public class ClassCurr { }
     public class ClassRoom { }
-    public class ClassSubject { }
+    public class ClassSubject
+    {
+        public string Id { get; set; }
+        public string ClassID { get; set; }
+        public string SubjectID { get; set; }
+        public string Name { get; set; }
+        public string TeacherID { get; set; }
+        public string TeacherName { get; set; }
+        public string Status { get; set; }
+    }
     public class ClassTeacher { }
     public class Event { }
     public class Exam { }

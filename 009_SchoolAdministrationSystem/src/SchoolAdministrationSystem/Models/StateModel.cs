@@ -1,0 +1,7 @@
+namespace SchoolAdministrationSystem.Models
+{
+    public class StateModel
+    {
+        public string Name { get; set; }
+    }
+}
