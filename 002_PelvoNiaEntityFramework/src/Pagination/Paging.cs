@@ -154,7 +154,7 @@ namespace PelvoNia.EntityFramework.Pagination
             {
                 if (isDate)
                 {
-                    return $"{(!String.IsNullOrEmpty(rowCondition) ? rowCondition + " AND " : "")}" + $"  ({extralcolumnName}  BETWEEN @Date_1 AND @Date_2 )";
+                    return $"{(!String.IsNullOrEmpty(rowCondition) ? rowCondition + " AND " : "")}" + $"  ([{extralcolumnName}]  BETWEEN @Date_1 AND @Date_2 )";
                 }
                 else
                     return "[" + extralcolumnName + "]=@" + extralcolumnName + (!String.IsNullOrEmpty(rowCondition) ? " AND " + rowCondition : "");
