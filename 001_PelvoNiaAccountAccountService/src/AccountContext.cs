@@ -18,7 +18,7 @@ namespace PelvoNia.Account.AccountService
   /// Wraps UserManager, SignInManager and RoleManager for account work. Paging and search queries
   /// run as SQL text against AspNetUsers through the application context.
   /// </summary>
-  public class AccountContext<TUser> : IAccountContext<TUser> where TUser : UserIdentity
+  public class AccountContext<TUser> : IAccountContext<TUser> where TUser : UserIdentity, new()
   {
     readonly UserManager<TUser> UserManager;
     readonly SignInManager<TUser> SignInManager;
@@ -293,7 +293,7 @@ namespace PelvoNia.Account.AccountService
     public async Task<bool> Register(Register register, string role,
         string subject = null, string bodyHtml = null, bool ISendCodeEnable = true)
     {
-      UserIdentity userIdentity = new()
+      TUser userIdentity = new()
       {
         UserName = register.UserName,
         Password = register.Password,
@@ -309,15 +309,13 @@ namespace PelvoNia.Account.AccountService
         RegisteredDate = register.RegisteredDate
       };
 
-      // The as cast gives an object only when TUser is UserIdentity itself. For any other TUser it
-      // gives null, and the inner Register throws ArgumentNullException.
-      var result = await Register(userIdentity as TUser);
+      var result = await Register(userIdentity);
 
       // A code is sent only when sending is enabled and both subject and bodyHtml are supplied.
       // Otherwise registration completes silently without a code.
       if (ISendCodeEnable && !string.IsNullOrEmpty(subject) && !string.IsNullOrEmpty(bodyHtml))
       {
-        SendCode(userIdentity as TUser, subject, bodyHtml);
+        SendCode(userIdentity, subject, bodyHtml);
       }
       return result;
     }
@@ -855,10 +853,8 @@ namespace PelvoNia.Account.AccountService
       {
         (List<ExpressionNode> expressions, string conditionQuery) = ExpressionQuery.GetExpressionNode(expression.Body);
 
-        // The filter from the expression is added after the RowNumber condition, so it is applied
-        // to rows already numbered over the whole table.
-        var command = $@"SELECT  TOP ({recordPerPage}) * FROM (SELECT ROW_NUMBER() Over(Order By  RegisteredDate) As RowNumber,*  From AspNetUsers) m 
- Where m.RowNumber > {previousPageTotal}   AND " + conditionQuery;
+        var command = $@"SELECT  TOP ({recordPerPage}) * FROM (SELECT ROW_NUMBER() Over(Order By  RegisteredDate) As RowNumber,*  From AspNetUsers WHERE {conditionQuery}) m 
+ Where m.RowNumber > {previousPageTotal}";
 
         histories = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>(command, expressions);
         return histories;

@@ -62,7 +62,7 @@ public static class IdentityAuthExtension
             // The command timeout is in seconds, so 50000 is close to fourteen hours.
             optionsAction.UseSqlServer(connectionString, 
                 builder => builder.CommandTimeout(50000));
-        }, ServiceLifetime.Transient, ServiceLifetime.Scoped);
+        }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
         //account service
         services.AddScoped(typeof(PelvoNia.Account.AccountService.IAccountContext<>), typeof(PelvoNia.Account.AccountService.AccountContext<>));
         // Blocks the calling thread for 100 ms during registration.
