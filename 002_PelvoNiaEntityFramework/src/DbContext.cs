@@ -105,11 +105,10 @@ namespace PelvoNia.EntityFramework
         /// </summary>
         public async void SaveChanges()
         {
-            // When a store procedure has already run, nothing queued here is sent.
-            if (!ExecuteStore.IsExecuted)
+            if (ExecuteStore.IsExecuted)
             {
                 var stackTrace = new System.Diagnostics.StackTrace();
-                var caller = stackTrace.GetFrame(1)?.GetMethod();
+                var caller = stackTrace.GetFrame(3)?.GetMethod();
                 if (caller != null)
                 {
                     //caller type name and method name give the store name
@@ -127,11 +126,11 @@ namespace PelvoNia.EntityFramework
 
         public async Task SaveChangesAsync()
         {
-            if (!ExecuteStore.IsExecuted)
+            if (ExecuteStore.IsExecuted)
             {
-                // An empty procedure name is passed here, unlike SaveChanges, which names the
-                // procedure after its caller.
-                StoreProcedure storeProcedure = new StoreProcedure("", _writer, _parameters);
+                // Named after the caller, as in SaveChanges.
+                var caller = new System.Diagnostics.StackTrace().GetFrame(3)?.GetMethod();
+                StoreProcedure storeProcedure = new StoreProcedure(caller?.DeclaringType?.Name + "_" + caller?.Name, _writer, _parameters);
                 var stored = storeProcedure.Generate();
                 await _engine.ExecuteNoQuery(stored.commandText, stored.parameters);
                 _writer.Flush();

@@ -81,6 +81,7 @@ namespace PelvoNia.EntityFramework.EntityConnection
                     case RenameColumnAttribute _:
                         return DbAction.RenameColumn;
                     case ChangeDataTypeAttribute _:
+                    case ChangeColumnTypeAttribute _:
                         return DbAction.ChangeType;
                     case DropColumnAttribute _:
                         return DbAction.DropColumn;

@@ -146,7 +146,7 @@ namespace PelvoNia.EntityFramework.Store
                         {
                             // Split on "END;" removes the terminator, so it is appended again to
                             // each piece before it is executed.
-                            var sqlCommands = StoreProcedure.Reader(_function).Split("END;");
+                            var sqlCommands = StoreProcedure.Reader(_function).Split("END;", StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
                             foreach (var sqlCommand in sqlCommands)
                             {
                                 _engine.ExecuteNoQuery(sqlCommand + "\r\n END;", new List<ExpressionNode>()).Wait();

@@ -301,7 +301,7 @@ namespace PelvoNia.EntityFramework.V2
             var sqlQueryCopy = sqlQuery.CopyTableSQL(toTable) + " WHERE " + dbSetQuery._where;
             // Runs immediately rather than on a later ToIEnumerable, and leaves _where set on the
             // set afterwards.
-            dbSet._engine.ExecuteNoQuery(sqlQueryCopy, dbSetQuery.queryTable);
+            dbSet._engine.ExecuteNoQuery(sqlQueryCopy, dbSetQuery.queryTable).Wait();
 
             return dbSet;
         }

@@ -12,7 +12,7 @@ public class Entry
     [Key(Name = KeyName.Primary, Type = KeyType.Guid)]
     public string EntryID { get; set; }
     
-    [Key(Name = KeyName.Foreign, Type = KeyType.String)]
+    [Key(Name = KeyName.NoKey, Type = KeyType.String)]
     public string PayloadID { get; set; }
     
     [Key(Name = KeyName.NoKey, Type = KeyType.String)]
