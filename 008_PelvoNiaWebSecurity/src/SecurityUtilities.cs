@@ -91,7 +91,7 @@ namespace PelvoNia.Web.Security
         public byte[] Encrypt(string content)
         {
             using var tripleDes = TripleDES.Create();
-            var bytes = Encoding.ASCII.GetBytes(content);
+            var bytes = Encoding.UTF8.GetBytes(content);
             tripleDes.Key = GenerateKey(Key, 16);
             tripleDes.IV = GenerateKey(IV, 8);
             var encryptor = tripleDes.CreateEncryptor();

@@ -10,10 +10,10 @@ namespace Backend.Tests.Security
         public void EncryptThenDecryptGivesTheTextBackAndAWrongKeyDoesNot()
         {
             var security = new SecurityUtilities("secret", "signature");
-            var encrypted = security.Encrypt("hello school");
+            var encrypted = security.Encrypt("hello Zoë");
 
-            Assert.Equal("hello school", security.Decrypt(encrypted));
-            Assert.NotEqual("hello school", new SecurityUtilities("other", "signature").Decrypt(encrypted));
+            Assert.Equal("hello Zoë", security.Decrypt(encrypted));
+            Assert.NotEqual("hello Zoë", new SecurityUtilities("other", "signature").Decrypt(encrypted));
         }
 
         [Fact]
