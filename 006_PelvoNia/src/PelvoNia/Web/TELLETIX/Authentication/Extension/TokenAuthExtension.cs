@@ -72,7 +72,7 @@ public static class TokenAuthExtension
             // 500000 seconds is almost six days, ten times the identity setup's timeout.
             optionsAction.UseSqlServer(connectionString, 
                 builder => builder.CommandTimeout(500000));
-        }, ServiceLifetime.Transient, ServiceLifetime.Scoped);
+        }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
         return services;
     }
 
