@@ -40,10 +40,12 @@ namespace PelvoNia.EntityFramework
 
         public void CreatDatabase(string databaseName)
         {
+            _engine.ExcuteScalar("CREATE DATABASE [" + databaseName.Replace("]", "]]") + "]").Wait();
         }
 
         public void DeleteDatabase(string databaseName)
         {
+            _engine.ExcuteScalar("DROP DATABASE [" + databaseName.Replace("]", "]]") + "]").Wait();
         }
 
         /// <summary>
@@ -52,29 +54,23 @@ namespace PelvoNia.EntityFramework
         /// </summary>
         public void SwitchEngine(string newDatabaseName)
         {
-            var connection = _engine._connection.ConnectionString;
+            // The string the engine was built from: an opened connection no longer holds the password.
+            var connection = _engine._connectionString ?? _engine._connection?.ConnectionString;
             if (!string.IsNullOrEmpty(connection))
             {
-                // If no "Initial Catalog" pair exists, the default tuple is returned and the text
-                // that is replaced is built from null parts.
-                var tyname = Helper.GetDataConnectionString(connection).FirstOrDefault(x => x.Item1 == "Initial Catalog");
-                var oldname = tyname.Item1 + "=" + tyname.Item2;
-                var newname = tyname.Item1 + "=" + newDatabaseName;
-                // This is a plain text replace, so the key and value must match the connection
-                // string exactly, spacing included.
-                var newconnection = connection.Replace(oldname, newname);
-                _engine = new DbEngine(new DatabaseOptions { ConnectionString = newconnection });
+                var newconnection = new System.Data.SqlClient.SqlConnectionStringBuilder(connection) { InitialCatalog = newDatabaseName };
+                _engine = new DbEngine(new DatabaseOptions { ConnectionString = newconnection.ConnectionString });
             }
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool EnsureCreateTable(Assembly? assemblyInheritDatabaseContext = null)
         {
             bool done = false;
-            // With no assembly given, this library's own assembly is scanned, not the caller's
-            // assembly.
+            // With no assembly given, the caller's assembly is scanned.
             if (assemblyInheritDatabaseContext == null)
             {
-                assemblyInheritDatabaseContext = Assembly.GetExecutingAssembly();
+                assemblyInheritDatabaseContext = Assembly.GetCallingAssembly();
             }
             // Only the first DbContext type found is used; any other context types in the assembly
             // are ignored.

@@ -10,16 +10,15 @@ namespace PelvoNia.EntityFramework
     public static class DbFileCompressor
     {
         /// <summary>
-        /// Removes only the PNG data URI prefix. Other data URI prefixes are kept and will make the
-        /// Base64 decode fail.
+        /// Removes a data URI prefix (data:...;base64,) of any media type.
         /// </summary>
         private static string GetBase64String(string base64String)
         {
             if (!string.IsNullOrEmpty(base64String))
             {
-                if (base64String.Trim().Contains("data:image/png;base64,"))
+                if (base64String.Trim().StartsWith("data:") && base64String.Contains(";base64,"))
                 {
-                    base64String = base64String.Trim().Replace("data:image/png;base64,", "").Trim();
+                    base64String = base64String.Substring(base64String.IndexOf(";base64,") + ";base64,".Length).Trim();
                 }
 
                 return base64String;

@@ -98,8 +98,21 @@ namespace PelvoNia.EntityFramework
                 BinaryExpression binaryExpression = (BinaryExpression)expression;
 
                 var item = new ExpressionNode();
-                item.NameString = string.Empty;
                 item.Join = GetOperatorType(binaryExpression.NodeType);
+                // An AND/OR group nested in another is wrapped in parentheses: "(" goes before its
+                // first node, and ")" is the text of the group node that the parent copies after it.
+                bool isGroup = item.Join != null && expressionType is ExpressionType.AndAlso or ExpressionType.OrElse;
+                if (isGroup)
+                    nodes?.Add(new ExpressionNode() { NameString = "(" });
+                item.NameString = isGroup ? ")" : string.Empty;
+                // x == null and x != null test for null: the left side carries IS NULL or IS NOT NULL
+                // and the null constant is not sent.
+                string? nullTest = !(binaryExpression.Right is ConstantExpression { Value: null }) ? null : binaryExpression.NodeType switch
+                {
+                    ExpressionType.Equal => " IS NULL",
+                    ExpressionType.NotEqual => " IS NOT NULL",
+                    _ => null
+                };
                 // No isLeft argument is passed, so the left side of every comparison is read as a
                 // column name and never evaluated.
                 var leftBranch = this.GetNode(binaryExpression.Left, nodes, expression.NodeType);
@@ -115,7 +128,7 @@ namespace PelvoNia.EntityFramework
                         Join = GetOperatorType(binaryExpression.NodeType),
                         Name = leftBranch.Name,
                         Value = leftBranch.Value,
-                        Operands = leftBranch.Operands,
+                        Operands = nullTest ?? leftBranch.Operands,
                         NameString = leftBranch.NameString,
                         Type = leftBranch.Type
                     };
@@ -127,7 +140,7 @@ namespace PelvoNia.EntityFramework
                 // isLeft is false, so a member here is evaluated as a captured value instead of
                 // being named as a column.
                 var rightBranch = this.GetNode(binaryExpression.Right, nodes, expression.NodeType, false);
-                if (rightBranch != null)
+                if (rightBranch != null && nullTest == null)
                 {
                     var rightFork = new ExpressionNode()
                     {
@@ -326,8 +339,8 @@ namespace PelvoNia.EntityFramework
             {
                 ConstantExpression constantExpression = (ConstantExpression)expression;
                 node.Name = $"@constant_{new Random().Next().ToString()}";
-                // A null constant becomes an empty string value and its Type stays null, so x ==
-                // null compares against an empty string rather than testing for null.
+                // A null constant becomes an empty string value and its Type stays null; x == null
+                // and x != null never send it, since the binary branch writes IS NULL instead.
                 node.Value = Helper.GetObject(constantExpression.Value, constantExpression.Value?.GetType()) ?? "";
                 node.NameString = node.Name;
                 node.Type = constantExpression.Value?.GetType();
@@ -373,9 +386,11 @@ namespace PelvoNia.EntityFramework
             {
                 var nodes = new List<ExpressionNode>();
 
-                // The root node returned here is not used. Only the side-effect list feeds the
-                // text.
+                // A binary root has pushed its sides onto the list; any other root, such as a lone
+                // Contains, is the condition itself.
                 var item = this.GetNode(expression, nodes);
+                if (!(expression is BinaryExpression))
+                    nodes.Add(item);
 
                 StringBuilder builder = new StringBuilder();
 

@@ -174,8 +174,9 @@ public static class SqlRewriter
         "1 AS schema_id, 0 AS parent_object_id, 0 AS is_ms_shipped FROM sqlite_master WHERE type IN ('table','view') AND " + Mine +
         " UNION ALL SELECT name, 1000000 + rowid, type, CASE type WHEN 'P' THEN 'SQL_STORED_PROCEDURE' ELSE 'SQL_SCALAR_FUNCTION' END, 1, 0, 0 FROM __standin_objects)";
 
-    static string SysView(string schema, string name, string db) => (schema + "." + name).ToLowerInvariant() switch
+    static string SysView(string schema, string name, string db, IEnumerable<string> dbs) => (schema + "." + name).ToLowerInvariant() switch
     {
+        "sys.databases" => "(" + string.Join(" UNION ALL ", dbs.Select(n => $"SELECT '{n.Replace("'", "''")}' AS name")) + ")",
         "sys.objects" or "sys.all_objects" => Objects,
         "sys.tables" => $"(SELECT * FROM {Objects} WHERE type = 'U')",
         "sys.views" => $"(SELECT * FROM {Objects} WHERE type = 'V')",
@@ -196,7 +197,7 @@ public static class SqlRewriter
       "ONLINE", "PAD_INDEX", "FILLFACTOR", "SORT_IN_TEMPDB", "IGNORE_DUP_KEY", "STATISTICS_NORECOMPUTE", "DROP_EXISTING", "ALLOW_ROW_LOCKS", "ALLOW_PAGE_LOCKS", "DATA_COMPRESSION" };
 
     /// <summary>Context for rewriting: current database, all database names, session values for @@ functions.</summary>
-    public sealed record Ctx(string Db, int Spid, int TranCount);
+    public sealed record Ctx(string Db, int Spid, int TranCount, IEnumerable<string> Dbs);
 
     static int Match(List<Token> t, int open)
     {
@@ -236,7 +237,7 @@ public static class SqlRewriter
                 if (i + 4 < t.Count && t[i + 3].Kind == Tk.Dot && t[i + 2].IsName && t[i + 2].Text.Equals("dbo", StringComparison.OrdinalIgnoreCase))
                 { t.RemoveRange(i, 4); i--; continue; }
                 if (schema.Equals("dbo", StringComparison.OrdinalIgnoreCase) && t[i + 2].IsName) { t.RemoveRange(i, 2); i--; continue; }
-                var view = t[i + 2].IsName ? SysView(schema, t[i + 2].Text, ctx.Db) : null;
+                var view = t[i + 2].IsName ? SysView(schema, t[i + 2].Text, ctx.Db, ctx.Dbs) : null;
                 if (view != null)
                 {
                     bool alias = i + 3 < t.Count && t[i + 3].IsName && (t[i + 3].Is("AS") || !NotAlias.Contains(t[i + 3].Text));

@@ -51,6 +51,7 @@ public sealed class SqlServerStandIn : IDisposable
     }
 
     internal Db GetDb(string name) => dbs.GetOrAdd(string.IsNullOrEmpty(name) ? "master" : name, n => new Db(n, folder));
+    internal ICollection<string> DbNames => dbs.Keys;
     internal void DropDb(string name) { if (dbs.TryRemove(name, out var db)) { db.Dispose(); if (folder != null) File.Delete(Path.Combine(folder, name + ".db")); } }
 
     public void Dispose()
@@ -378,7 +379,7 @@ sealed class Session(SqlServerStandIn server, TcpClient client, int spid)
         else w.Done(TokenWriter.DONE, st, 0, 0);
     }
 
-    SqlRewriter.Ctx Ctx => new(db.Name, spid, tranCount);
+    SqlRewriter.Ctx Ctx => new(db.Name, spid, tranCount, server.DbNames);
 
     void Exec(Stmt s)
     {

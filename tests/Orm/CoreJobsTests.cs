@@ -90,6 +90,16 @@ namespace Backend.Tests.Orm.Core
         }
 
         [Fact]
+        public void Image_AnyDataUriPrefixIsStripped()
+        {
+            using var db = fixture.Open<CoreContext>();
+            var jpeg = new byte[] { 255, 216, 255, 224, 1, 2 };
+            db.Documents.Add(new CoreDocument { DocumentId = 3, Title = "jpeg", Photo = "data:image/jpeg;base64," + Convert.ToBase64String(jpeg) });
+            var raw = db.Database.ExecuteReaderToObject<byte[]>("SELECT Photo FROM CoreDocument WHERE DocumentId = 3").Single();
+            Assert.Equal(jpeg, DbFileCompressor.Decompress(raw));
+        }
+
+        [Fact]
         public void Counts_And_Aggregates()
         {
             using var db = fixture.Open<CoreContext>();
@@ -125,6 +135,28 @@ namespace Backend.Tests.Orm.Core
             Assert.Equal("Bob", db.Customers.LastOrDefault(x => x.City == "Paris", x => x.Score).Name);
             Assert.Equal(new[] { 2, 3, 4 }, db.Customers.Between(x => x.Score, 20, 40).Select(x => x.CustomerId).OrderBy(x => x));
             Assert.Equal(new[] { 4, 3 }, db.Customers.BetweenOrderBy(x => x.Score, 20, 40, 2, x => x.City == "Rome", x => x.Score).Select(x => x.CustomerId));
+        }
+
+        [Fact]
+        public void Where_LoneContainsIsTheCondition()
+        {
+            using var db = fixture.Open<CoreContext>();
+            Assert.Equal(new[] { "Dee", "Eve" }, db.Customers.Where(x => x.Name.Contains("e")).Select(x => x.Name).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void Where_NestedGroupKeepsItsParentheses()
+        {
+            using var db = fixture.Open<CoreContext>();
+            Assert.Equal(new[] { "Cid", "Dee" }, db.Customers.Where(x => (x.City == "Paris" || x.City == "Rome") && x.Score > 25).Select(x => x.Name).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void Where_NullIsTestedWithIs()
+        {
+            using var db = fixture.Open<CoreContext>();
+            Assert.Equal("Eve", db.Customers.Where(x => x.City == null).Single().Name);
+            Assert.Equal(4, db.Customers.Where(x => x.City != null).Count());
         }
 
         [Fact]

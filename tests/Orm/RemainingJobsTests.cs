@@ -223,6 +223,47 @@ namespace Backend.Tests.Orm.Remaining
         }
 
         [Fact]
+        public void EnsureCreateTable_WithNoAssemblyScansTheCallers()
+        {
+            using var db = new RemStoreContext(new DatabaseOptions { ConnectionString = fixture.Server.ConnectionString("OrmCallerAssembly") });
+            Assert.True(db.EnsureCreateTable((System.Reflection.Assembly)null));
+            Assert.NotEmpty(db.Database.ExecuteReaderToObject<string>("SELECT name FROM sys.tables"));
+        }
+
+        [Fact]
+        public async Task SwitchEngine_KeepsEverySettingForEitherForm()
+        {
+            var built = new ConnectionStringBuilder { DataSource = "127.0.0.1," + fixture.Server.Port, DatabaseName = "OrmRemaining", UserName = "sa", Password = "x", Encrypt = false };
+            foreach (var connectionString in new[] { fixture.ConnectionString, built.BuildConnectionString() })
+            {
+                using var db = new RemainingContext(new DatabaseOptions { ConnectionString = connectionString });
+                Assert.Equal("OrmRemaining", await db.Database.ExcuteScalar("SELECT DB_NAME()"));
+                db.SwitchEngine("OrmRemainingOther");
+                Assert.Equal("x", new SqlConnectionStringBuilder(db.Database._connection.ConnectionString).Password);
+                Assert.Equal("OrmRemainingOther", await db.Database.ExcuteScalar("SELECT DB_NAME()"));
+            }
+        }
+
+        [Fact]
+        public void CreateAndDeleteDatabase()
+        {
+            using var db = fixture.Open();
+            string Databases() => string.Join(",", db.Database.ExecuteReaderToObject<string>("SELECT name FROM sys.databases"));
+            db.CreatDatabase("OrmMade]Db");
+            Assert.Contains("OrmMade]Db", Databases());
+            db.DeleteDatabase("OrmMade]Db");
+            Assert.DoesNotContain("OrmMade", Databases());
+        }
+
+        [Fact]
+        public async Task DatabaseOptions_ConnectionStringBuilderIsUsed()
+        {
+            var built = new ConnectionStringBuilder { DataSource = "127.0.0.1," + fixture.Server.Port, DatabaseName = "OrmRemaining", UserName = "sa", Password = "x", Encrypt = false };
+            using var db = new RemainingContext(new DatabaseOptions { ConnectionStringBuilder = built });
+            Assert.Equal("OrmRemaining", await db.Database.ExcuteScalar("SELECT DB_NAME()"));
+        }
+
+        [Fact]
         public void AuthorizeEntryContext_CreatesItsTableAndKeepsEntries()
         {
             using var entries = new AuthorizeEntryContext(new DatabaseOptions { ConnectionString = fixture.ConnectionString });

@@ -13,16 +13,18 @@ namespace PelvoNia.EntityFramework.Engine
         DbCommand? _command;
         public int _connectionTimeOut;
         public DatabaseOptions? _options;
+        public string? _connectionString;
         public DbEngine(DatabaseOptions options)
         {
             if (options == null) throw new DatabaseException("database option can not be null");
-            if (string.IsNullOrEmpty(options.ConnectionString))
+            _connectionString = string.IsNullOrEmpty(options.ConnectionString) ? ConnectionStringBuilder.BuildConnectionString(options.ConnectionStringBuilder) : options.ConnectionString;
+            if (string.IsNullOrEmpty(_connectionString))
             {
                 if (options.Connection == null) throw new DatabaseException("the connectionString can not be null or empty with null dbConnection. provide one out of the two");
                 _connection = options.Connection as SqlConnection;
             }else
             {
-                _connection = new SqlConnection(appendPoolSize(options.ConnectionString, options.MinPoolSize, options.MaxPoolSize));
+                _connection = new SqlConnection(appendPoolSize(_connectionString, options.MinPoolSize, options.MaxPoolSize));
             }
             _connectionTimeOut = options.ConnectionTimeOut;
             _options = options;
