@@ -12,6 +12,7 @@ namespace PelvoNia.Account
     {
         public UserIdentity() { }
 
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public string Password { get; set; }
         public string Role { get; set; }
         public string FirstName { get; set; }

@@ -33,9 +33,6 @@ namespace PelvoNia.Mail
                 };
                 client.Port = options.Port;
                 client.Host = options.Host;
-                // SendCompleted is raised by the SendAsync(message, token) form of the client,
-                // which this class never calls, so this handler is only reached through that path.
-                client.SendCompleted += Client_SendCompleted;                
                 client.Credentials = credential;
                 client.EnableSsl = options.EnableSSL;
                 // Assigned after Credentials, so with UseDefaultCredentials true the client
@@ -93,14 +90,9 @@ namespace PelvoNia.Mail
             {
                 _message = GetMailMessage(receiptEmail, subject, message, false, displayName);
 
-                // This block disposes one client and sends with a second from a new property read,
-                // which is never disposed; the send may still be running when the method returns.
-                using (SmtpClient)
-                {
-                    // The task is returned, not awaited, so send failures surface when the caller
-                    // awaits it, not in this catch.
-                    return SmtpClient.SendMailAsync(_message);
-                }
+                // The task is returned, not awaited, so send failures surface when the caller
+                // awaits it, not in this catch.
+                return SendWithNewClientAsync(_message);
             }
             catch
             {
@@ -132,10 +124,7 @@ namespace PelvoNia.Mail
             {
                 _message = GetMailMessage(receiptEmail, subject, message, true, displayName);
 
-                using (SmtpClient)
-                {
-                    return SmtpClient.SendMailAsync(_message);
-                }
+                return SendWithNewClientAsync(_message);
             }
             catch
             {
@@ -143,6 +132,27 @@ namespace PelvoNia.Mail
             }
         }
 
+
+        /// <summary>
+        /// Sends with one new client, disposes it once the send has completed, and hands the
+        /// outcome to Client_SendCompleted, since SendMailAsync raises no SendCompleted event.
+        /// </summary>
+        private async Task SendWithNewClientAsync(System.Net.Mail.MailMessage mailMessage)
+        {
+            using (var smtp = SmtpClient)
+            {
+                Exception error = null;
+                try
+                {
+                    await smtp.SendMailAsync(mailMessage);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+                Client_SendCompleted(smtp, new System.ComponentModel.AsyncCompletedEventArgs(error, false, mailMessage));
+            }
+        }
 
         private void Client_SendCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {

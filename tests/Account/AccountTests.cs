@@ -55,6 +55,18 @@ namespace Backend.Tests.Account
             Assert.Contains("reg.ada", taken.Message);
         }
 
+        [Fact]
+        public async Task TheUserTableKeepsNoPlainPassword()
+        {
+            await host.Registered("plain.pat");
+
+            using var connection = new System.Data.SqlClient.SqlConnection(host.Sql.ConnectionString("AccountDb"));
+            connection.Open();
+            using var reader = new System.Data.SqlClient.SqlCommand("SELECT * FROM AspNetUsers", connection).ExecuteReader();
+            Assert.Contains("PasswordHash", Enumerable.Range(0, reader.FieldCount).Select(reader.GetName));
+            Assert.DoesNotContain("Password", Enumerable.Range(0, reader.FieldCount).Select(reader.GetName));
+        }
+
         private async Task<string> SignIn(Func<IAccountContext<Pupil>, Task<SignInResult>> login)
         {
             SignInResult result = null;

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
@@ -43,6 +45,40 @@ namespace Backend.Tests.Mail
             await EmailFor(server).SendAsync("parent@school.test", "Report card", "Term one results");
 
             AssertReceived(server, "Term one results", "text/plain");
+        }
+
+        [Fact]
+        public async Task AsyncSendsReleaseTheirClientSoASendRightAfterGoesThrough()
+        {
+            using var server = SimpleSmtpServer.Start();
+            var email = EmailFor(server);
+
+            await email.SendAsync("parent@school.test", "One", "Term one results");
+            email.Send("parent@school.test", "Two", "Term one results");
+            await email.SendHtmlBodyAsync("parent@school.test", "Three", "<p>Term one</p>");
+            email.Send("parent@school.test", "Four", "Term one results");
+
+            Assert.Equal(new[] { "Four", "One", "Three", "Two" }, server.ReceivedEmail.Select(m => m.Subject).Order());
+        }
+
+        [Fact]
+        public async Task AsyncSendsHandTheirOutcomeToTheCompletedHandler()
+        {
+            using var server = SimpleSmtpServer.Start();
+            var outcomes = new List<Exception>();
+            var email = EmailFor(server);
+            email.SendCompletedEventHandler = (_, e) => outcomes.Add(e.Error);
+            await email.SendHtmlBodyAsync("parent@school.test", "Report card", "<p>Term one</p>");
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var failing = new Email(Options(((IPEndPoint)listener.LocalEndpoint).Port)) { SendCompletedEventHandler = email.SendCompletedEventHandler };
+            listener.Stop();
+            await Assert.ThrowsAnyAsync<Exception>(() => failing.SendAsync("parent@school.test", "Report card", "Term one results"));
+
+            Assert.Equal(2, outcomes.Count);
+            Assert.Null(outcomes[0]);
+            Assert.IsType<SmtpException>(outcomes[1]);
         }
 
         [Fact]
