@@ -40,16 +40,16 @@ namespace PelvoNia.Web.TELLETIX
             }
             return fileCollections;
         }
-        private static object GetJsonData(HttpRequest httpRequest)
+        private static object GetJsonData(HttpRequest httpRequest, Type modalType)
         {
             // Buffering lets the body be read again later, hence the rewind to 0 after reading.
             httpRequest.EnableBuffering();
             using (var reader = new StreamReader(httpRequest.Body, Encoding.UTF8))
             {
-                string bodyContent = reader.ReadToEnd();
+                // Read asynchronously, as the server refuses synchronous body reads.
+                string bodyContent = reader.ReadToEndAsync().GetAwaiter().GetResult();
                 httpRequest.Body.Position = 0;
-                // Untyped deserialization returns JSON tokens, not modalType.
-                return JsonConvert.DeserializeObject(bodyContent);
+                return JsonConvert.DeserializeObject(bodyContent, modalType);
             }
         }
         public static object GetData(HttpRequest request, Type modalType)
@@ -59,7 +59,7 @@ namespace PelvoNia.Web.TELLETIX
             {
                 if (request.ContentType.Contains(HttpContentType.Json))
                 {
-                    return GetJsonData(request);
+                    return GetJsonData(request, modalType);
                 }
                 else if (request.ContentType.Contains(HttpContentType.Form) || request.ContentType.Contains(HttpContentType.FileUpload))
                 {

@@ -43,9 +43,8 @@ namespace PelvoNia.Web.TELLETIX.Authorization
 
                     if (context.User.Identity.IsAuthenticated && !string.IsNullOrEmpty(authData.Roles))
                     {
-                        // Roles are split on commas without trimming, so "Admin, User" checks "
-                        // User" with a leading space.
-                        string[] roles = authData.Roles.Split(",");
+                        // Roles are split on commas and trimmed, so "Admin, User" checks "User".
+                        string[] roles = authData.Roles.Split(",", StringSplitOptions.TrimEntries);
                         foreach (string role in roles)
                         {
                             // One matching role is enough; unmatched users get neither Succeed nor

@@ -2,6 +2,7 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
+using PelvoNia.Web.TELLETIX;
 using PelvoNia.Web.TELLETIX.Authorization;
 using Xunit;
 
@@ -27,6 +28,16 @@ namespace Backend.Tests.Authorization
         {
             Assert.True((await Evaluate("Teacher,Admin", User("Admin"))).HasSucceeded);
             Assert.False((await Evaluate("Teacher,Admin", User("Student"))).HasSucceeded);
+        }
+
+        [Fact]
+        public async Task RoleListsWrittenWithSpacesMatchInTheHandlerAndOnARoute()
+        {
+            Assert.True((await Evaluate("Teacher, Admin", User("Admin"))).HasSucceeded);
+
+            var route = new Route("/report", RouteMethod.POST) { EnableAuthorization = true, AccessRole = "Principal, Admin" };
+            PelvoNia.Web.TELLETIX.Http.Authorization.validateAuthorization(new DefaultHttpContext { User = User("Admin") }, route);
+            Assert.ThrowsAny<System.Exception>(() => PelvoNia.Web.TELLETIX.Http.Authorization.validateAuthorization(new DefaultHttpContext { User = User("Teacher") }, route));
         }
 
         [Fact]

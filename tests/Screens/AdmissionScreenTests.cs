@@ -67,6 +67,15 @@ namespace Backend.Tests.Screens
         }
 
         [Fact]
+        public async Task AJsonBodyBindsToTheRouteModel()
+        {
+            var id = await Apply("Json Applicant", state: "Kwara");
+            var response = await registrar.PostAsync("/admission/getbystate", new StringContent("{\"State\":\"Kwara\"}", System.Text.Encoding.UTF8, "application/json"));
+            var found = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+            Assert.Equal(new[] { id }, found.Each("admissionID"));
+        }
+
+        [Fact]
         public async Task SearchFindsByNameOrEmailAndAnUnknownValueFindsNothing()
         {
             var id = await Apply("Searched Applicant");

@@ -50,6 +50,8 @@ namespace Backend.Tests.Web
             stale.AppendContentById("box", "<i>more</i>");
             Assert.StartsWith("<div id=\"box\" title=\"old\"><b>new</b></div><ul>", stale.HtmlString);
 
+            Assert.Equal("<div id=\"box\" title=\"old\"><p>Hi </p></div>", HtmlDocument.CreateFromHtmlContent("<div id=\"box\" title=\"old\"><p>Hi <b class=\"note\">there</b></p></div>", false).RemoveChildrenAdSelfByTagNameAndAttribute("b", "class", "note"));
+
             Assert.Equal("<p>kept</p>", HtmlDocument.RemoveFroalaFootPrint("<p>kept</p><p data-f-id=\"pbf\">Powered by Froala</p>"));
         }
 
@@ -85,6 +87,8 @@ namespace Backend.Tests.Web
             Assert.Equal(new[] { "clip.mp4" }, doc.GetAllUrls(HtmlUrlType.Video));
             Assert.Equal(new[] { "song.mp3" }, doc.GetAllUrls(HtmlUrlType.Audio));
             Assert.Equal("/home", doc.GetSingleUrl(HtmlUrlType.Anchor));
+            Assert.Equal(new[] { "/home" }, doc.GetAllUrls(HtmlUrlType.Anchor));
+            Assert.Equal("/next", HtmlDocument.CreateFromHtmlContent("<audio src=\"song.mp3\"></audio><a href=\"/next\">Next</a>", false).GetSingleUrl(HtmlUrlType.Anchor));
             Assert.Equal("clip.mp4", HtmlDocument.GetAllUrl(HtmlUrlType.Video, doc.HtmlString, "none.mp4"));
             Assert.Equal("none.mp4", HtmlDocument.GetAllUrl(HtmlUrlType.Video, "<p>text</p>", "none.mp4"));
         }
@@ -94,6 +98,7 @@ namespace Backend.Tests.Web
         {
             Assert.Equal(new[] { "a.png", "blank.png" }, HtmlDocument.CreateFromHtmlContent("<img src=\"a.png\"><p><img alt=\"b\"></p>", false).GetImageLinks("blank.png"));
             Assert.Equal(new[] { "blank.png" }, HtmlDocument.CreateFromHtmlContent("<p>none</p>", false).GetImageLinks("blank.png"));
+            Assert.Equal(new[] { "c.png" }, HtmlDocument.CreateFromHtmlContent("<img src=\"a.png\">", false).GetImageLinks("<p><img src=\"c.png\"></p>", "blank.png"));
         }
     }
 }

@@ -31,9 +31,9 @@ public class Authorization
                 throw new APIException("you are not authorized to access this resource", "/account/login");
             }
 
-            // Roles are comma separated with no trimming. For example, "Admin, User" checks
-            // "Admin" and " User", with a leading space.
-            var roles = route.AccessRole.Split(',');
+            // Roles are comma separated and trimmed. For example, "Admin, User" checks "Admin"
+            // and "User".
+            var roles = route.AccessRole.Split(',', StringSplitOptions.TrimEntries);
 
             bool isValidatedRole = false;
 

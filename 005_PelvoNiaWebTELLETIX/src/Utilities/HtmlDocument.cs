@@ -104,26 +104,6 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         }
 
         /// <summary>
-        /// Removal matches by node reference, so only nodes that belong to htmlNode's own child
-        /// list are taken out.
-        /// </summary>
-        private string RemoveContent(HtmlNode htmlNode, string HtmlContent)
-        {
-            if (HtmlContent != null)
-            {
-                var doc = new global::HtmlAgilityPack.HtmlDocument();
-                var nodee = doc.CreateElement("temp");
-                nodee.InnerHtml = HtmlContent;
-                foreach (var node in nodee.ChildNodes)
-                {
-                    htmlNode.ChildNodes.Remove(node);
-                }
-                return htmlNode.OuterHtml;
-            }
-            return string.Empty;
-        }
-
-        /// <summary>
         /// The node is found in the tree, edited on a clone, and the edit is applied by text
         /// replacement of its OuterHtml in the string. Every identical occurrence of that markup is
         /// replaced, not just the matched one.
@@ -313,10 +293,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 var allNode = this.Document.DocumentNode;
                 if (node != null)
                 {
-                    // The markup is reparsed into new nodes before removal, and new nodes are not
-                    // in the document's own child list, so the returned markup is that of the
-                    // whole document.
-                    output = this.RemoveContent(allNode, node.OuterHtml);
+                    // The matched node itself is taken out of the tree, wherever it is nested.
+                    node.Remove();
+                    output = allNode.OuterHtml;
                 }
             }
             return output;
@@ -464,12 +443,13 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         }
 
         /// <summary>
-        /// This overwrites the stored string, but the query runs on the already loaded tree, so the
-        /// two can disagree; with no images, the result is null.
+        /// This overwrites the stored string and reloads the tree from it; with no images, the
+        /// result is null.
         /// </summary>
         public IEnumerable<string> GetImageLinks(string htmlContent,string defaultValue)
         {
             this._htmlString = htmlContent;
+            this.Document.LoadHtml(htmlContent);
             string[] decendentImages = null;
             if (_htmlString.Contains("<img"))
             {
@@ -626,8 +606,8 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                             {
                                 case HtmlUrlType.Image:
                                     // The type checks look for text anywhere in the node's
-                                    // OuterHtml, so a parent whose markup holds an img (or a,
-                                    // script, link) also counts.
+                                    // OuterHtml, so a parent whose markup holds an img (or script,
+                                    // link) also counts; Anchor checks the element's own name.
                                     if (htmlNode.OuterHtml.Contains("<img"))
                                     {
                                         EnumerableValues.Add(htmlAttr.Value);
@@ -673,7 +653,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                                     }
                                     break;
                                 case HtmlUrlType.Anchor:
-                                    if (htmlNode.OuterHtml.Contains("<a"))
+                                    if (htmlNode.Name == "a")
                                     {
                                         EnumerableValues.Add(htmlAttr.Value);
                                     }
@@ -750,7 +730,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                                     }
                                     break;
                                 case HtmlUrlType.Anchor:
-                                    if (htmlNode.OuterHtml.Contains("<a"))
+                                    if (htmlNode.Name == "a")
                                     {
                                         return htmlAttr.Value;
                                     }
