@@ -107,12 +107,12 @@ namespace PelvoNia.EntityFramework
                 item.NameString = isGroup ? ")" : string.Empty;
                 // x == null and x != null test for null: the left side carries IS NULL or IS NOT NULL
                 // and the null constant is not sent.
-                string? nullTest = !(binaryExpression.Right is ConstantExpression { Value: null }) ? null : binaryExpression.NodeType switch
+                string? nullTest = binaryExpression.Right is ConstantExpression { Value: null } ? binaryExpression.NodeType switch
                 {
                     ExpressionType.Equal => " IS NULL",
                     ExpressionType.NotEqual => " IS NOT NULL",
                     _ => null
-                };
+                } : null;
                 // No isLeft argument is passed, so the left side of every comparison is read as a
                 // column name and never evaluated.
                 var leftBranch = this.GetNode(binaryExpression.Left, nodes, expression.NodeType);
