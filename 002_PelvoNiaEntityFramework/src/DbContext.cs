@@ -60,6 +60,8 @@ namespace PelvoNia.EntityFramework
             {
                 var newconnection = new System.Data.SqlClient.SqlConnectionStringBuilder(connection) { InitialCatalog = newDatabaseName };
                 _engine = new DbEngine(new DatabaseOptions { ConnectionString = newconnection.ConnectionString });
+                // The sets hold the engine they were built with, so they are built again on the new one.
+                InitializeEntitySetsProperties();
             }
         }
 

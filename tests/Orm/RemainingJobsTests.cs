@@ -245,6 +245,17 @@ namespace Backend.Tests.Orm.Remaining
         }
 
         [Fact]
+        public void SwitchEngine_MovesTheSetsToo()
+        {
+            using var db = new RemStoreContext(new DatabaseOptions { ConnectionString = fixture.Server.ConnectionString("OrmSetsA") });
+            db.SwitchEngine("OrmSetsB");
+            db.EnsureCreateTable();
+            db.Stock.Add(new RemStock { StockId = 7, Item = "moved", Quantity = 1 });
+            Assert.Equal("moved", db.Stock.FirstOrDefault(x => x.StockId == 7)?.Item);
+            Assert.Equal(new[] { "moved" }, db.Database.ExecuteReaderToObject<string>("SELECT Item FROM RemStock"));
+        }
+
+        [Fact]
         public void CreateAndDeleteDatabase()
         {
             using var db = fixture.Open();

@@ -94,6 +94,25 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public void GettersGivenMarkupReadThatMarkup()
+        {
+            var doc = HtmlDocument.CreateFromHtmlContent("<img src=\"a.png\"><a href=\"/next\">N</a><i data-x=\"1\" class=\"note\"><input name=\"q\" value=\"page\"></i>", false);
+            Assert.Equal(new[] { "n.png" }, doc.GetAllUrls(HtmlUrlType.Image, "<img src=\"n.png\">"));
+            Assert.Equal("/other", doc.GetSingleUrl(HtmlUrlType.Anchor, "<a href=\"/other\">O</a>"));
+            Assert.Equal("z.png", doc.GetAttributeValue("img", "src", "<img src=\"z.png\">"));
+            Assert.Equal("bold", doc.GetUnknownAttributeValue("data-x", "class", "<b data-x=\"1\" class=\"bold\">B</b>"));
+            Assert.Equal("given", doc.GetAttributeValue("input", "value", "q", "<input name=\"q\" value=\"given\">"));
+        }
+
+        [Fact]
+        public void ImageUrlsComeFromTheImageItself()
+        {
+            var doc = HtmlDocument.CreateFromHtmlContent("<a href=\"/page\"><img src=\"t.png\"></a>", false);
+            Assert.Equal(new[] { "t.png" }, doc.GetAllUrls(HtmlUrlType.Image));
+            Assert.Equal("t.png", doc.GetSingleUrl(HtmlUrlType.Image));
+        }
+
+        [Fact]
         public void ImageLinksFallBackToTheDefault()
         {
             Assert.Equal(new[] { "a.png", "blank.png" }, HtmlDocument.CreateFromHtmlContent("<img src=\"a.png\"><p><img alt=\"b\"></p>", false).GetImageLinks("blank.png"));

@@ -524,8 +524,12 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             {
                 throw new ArgumentNullException("TagName or Id And Name");
             }
-            // A supplied htmlContent replaces the stored string but does not reload the tree.
+            // A supplied htmlContent replaces the stored string and the tree is reloaded from it.
             this._htmlString = htmlContent ?? this._htmlString;
+            if (htmlContent != null)
+            {
+                this.Document.LoadHtml(htmlContent);
+            }
             string AttrValue = string.Empty;
             if (this._htmlString.Contains(TagNameOrId))
             {
@@ -548,6 +552,10 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 throw new ArgumentNullException("TagName or Id And Name");
             }
             this._htmlString = htmlContent ?? this._htmlString;
+            if (htmlContent != null)
+            {
+                this.Document.LoadHtml(htmlContent);
+            }
             string AttrValue = string.Empty;
             if (this._htmlString.Contains(attributeName))
             {
@@ -568,6 +576,10 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 throw new ArgumentNullException("TagName or Id And Name");
             }
             this._htmlString = htmlContent ?? this._htmlString;
+            if (htmlContent != null)
+            {
+                this.Document.LoadHtml(htmlContent);
+            }
             string AttrValue = string.Empty;
             if (this._htmlString.Contains(TagNameOrId))
             {
@@ -592,6 +604,10 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         public IEnumerable<string> GetAllUrls(HtmlUrlType? htmlUrlType = null, string HtmlContent = null)
         {
             this._htmlString = HtmlContent ?? this._htmlString;
+            if (HtmlContent != null)
+            {
+                this.Document.LoadHtml(HtmlContent);
+            }
             IList<string> EnumerableValues = new List<string>();
             var htmlNodes = this.Document.DocumentNode.DescendantsAndSelf().Where(x => (!string.IsNullOrEmpty(x.GetAttributeValue("href", "")) && x.GetAttributeValue("href", "") != "#") || (!string.IsNullOrEmpty(x.GetAttributeValue("src", "")) && x.GetAttributeValue("src", "") != "#"));
             if (htmlNodes != null)
@@ -605,10 +621,10 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                             switch (htmlUrlType)
                             {
                                 case HtmlUrlType.Image:
-                                    // The type checks look for text anywhere in the node's
-                                    // OuterHtml, so a parent whose markup holds an img (or script,
-                                    // link) also counts; Anchor checks the element's own name.
-                                    if (htmlNode.OuterHtml.Contains("<img"))
+                                    // The script and link checks look for text anywhere in the
+                                    // node's OuterHtml, so a parent whose markup holds one also
+                                    // counts; Image and Anchor check the element's own name.
+                                    if (htmlNode.Name == "img")
                                     {
                                         EnumerableValues.Add(htmlAttr.Value);
                                     }
@@ -678,6 +694,10 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         public string GetSingleUrl(HtmlUrlType? htmlUrlType = null, string HtmlContent = null)
         {
             this._htmlString = HtmlContent ?? this._htmlString;
+            if (HtmlContent != null)
+            {
+                this.Document.LoadHtml(HtmlContent);
+            }
             var htmlNodes = this.Document.DocumentNode.DescendantsAndSelf().Where(x => (!string.IsNullOrEmpty(x.GetAttributeValue("href", "")) && x.GetAttributeValue("href", "") != "#") || (!string.IsNullOrEmpty(x.GetAttributeValue("src", "")) && x.GetAttributeValue("src", "") != "#"));
             if (htmlNodes != null)
             {
@@ -690,7 +710,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                             switch (htmlUrlType)
                             {
                                 case HtmlUrlType.Image:
-                                    if (htmlNode.OuterHtml.Contains("<img"))
+                                    if (htmlNode.Name == "img")
                                     {
                                         return htmlAttr.Value;
                                     }
@@ -776,8 +796,8 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         }
         
         /// <summary>
-        /// A supplied HtmlContent is reloaded here, unlike the getters, but only when updating;
-        /// otherwise the text comes from the tree first loaded.
+        /// A supplied HtmlContent is reloaded here only when updating; otherwise the text comes
+        /// from the tree first loaded.
         /// </summary>
         public string GetInnerText(string HtmlContent=null)
         {
