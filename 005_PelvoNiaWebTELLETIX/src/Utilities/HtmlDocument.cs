@@ -66,6 +66,17 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             }
         }
         /// <summary>
+        /// The getters that take markup read it: given markup is loaded into the tree, whether or
+        /// not the instance is updating.
+        /// </summary>
+        private void LoadGiven(string htmlContent)
+        {
+            if (htmlContent != null)
+            {
+                this.Document.LoadHtml(htmlContent);
+            }
+        }
+        /// <summary>
         /// Replaces all children of the node with the parsed Content; a null Content leaves the
         /// node alone and returns an empty string.
         /// </summary>
@@ -526,10 +537,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             }
             // A supplied htmlContent replaces the stored string and the tree is reloaded from it.
             this._htmlString = htmlContent ?? this._htmlString;
-            if (htmlContent != null)
-            {
-                this.Document.LoadHtml(htmlContent);
-            }
+            this.LoadGiven(htmlContent);
             string AttrValue = string.Empty;
             if (this._htmlString.Contains(TagNameOrId))
             {
@@ -552,10 +560,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 throw new ArgumentNullException("TagName or Id And Name");
             }
             this._htmlString = htmlContent ?? this._htmlString;
-            if (htmlContent != null)
-            {
-                this.Document.LoadHtml(htmlContent);
-            }
+            this.LoadGiven(htmlContent);
             string AttrValue = string.Empty;
             if (this._htmlString.Contains(attributeName))
             {
@@ -576,10 +581,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 throw new ArgumentNullException("TagName or Id And Name");
             }
             this._htmlString = htmlContent ?? this._htmlString;
-            if (htmlContent != null)
-            {
-                this.Document.LoadHtml(htmlContent);
-            }
+            this.LoadGiven(htmlContent);
             string AttrValue = string.Empty;
             if (this._htmlString.Contains(TagNameOrId))
             {
@@ -604,10 +606,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         public IEnumerable<string> GetAllUrls(HtmlUrlType? htmlUrlType = null, string HtmlContent = null)
         {
             this._htmlString = HtmlContent ?? this._htmlString;
-            if (HtmlContent != null)
-            {
-                this.Document.LoadHtml(HtmlContent);
-            }
+            this.LoadGiven(HtmlContent);
             IList<string> EnumerableValues = new List<string>();
             var htmlNodes = this.Document.DocumentNode.DescendantsAndSelf().Where(x => (!string.IsNullOrEmpty(x.GetAttributeValue("href", "")) && x.GetAttributeValue("href", "") != "#") || (!string.IsNullOrEmpty(x.GetAttributeValue("src", "")) && x.GetAttributeValue("src", "") != "#"));
             if (htmlNodes != null)
@@ -694,10 +693,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         public string GetSingleUrl(HtmlUrlType? htmlUrlType = null, string HtmlContent = null)
         {
             this._htmlString = HtmlContent ?? this._htmlString;
-            if (HtmlContent != null)
-            {
-                this.Document.LoadHtml(HtmlContent);
-            }
+            this.LoadGiven(HtmlContent);
             var htmlNodes = this.Document.DocumentNode.DescendantsAndSelf().Where(x => (!string.IsNullOrEmpty(x.GetAttributeValue("href", "")) && x.GetAttributeValue("href", "") != "#") || (!string.IsNullOrEmpty(x.GetAttributeValue("src", "")) && x.GetAttributeValue("src", "") != "#"));
             if (htmlNodes != null)
             {
