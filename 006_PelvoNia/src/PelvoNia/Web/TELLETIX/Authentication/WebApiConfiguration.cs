@@ -18,24 +18,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication
         public static void ConfigureWebApi(IServiceCollection services, AccountConfigurationOptions options, EmailOptions emailOptions, Action<AuthorizationOptions, IServiceProvider> authorizeOptions = null)
         {
             services.AddAuthentication(Schema).AddCookie(Schema, (cookieOptions) => {
-
-                var defaultCookie = new CookiesConfiguration();
-                if (options != null)
-                {
-                    if (options.Cookies != null)
-                    {
-                        cookieOptions = options.Cookies.GetAuthenticationOptions(cookieOptions);
-                    }
-                    else
-                    {
-                        cookieOptions = defaultCookie.GetAuthenticationOptions(cookieOptions);
-                    }
-
-                }
-                else
-                {
-                    cookieOptions = defaultCookie.GetAuthenticationOptions(cookieOptions);
-                }
+                (options?.Cookies ?? new CookiesConfiguration()).GetAuthenticationOptions(cookieOptions);
             });
 
             if (authorizeOptions != null) services.AddOptions<AuthorizationOptions>().Configure<IServiceProvider>(authorizeOptions);
