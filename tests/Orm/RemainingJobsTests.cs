@@ -88,6 +88,14 @@ namespace Backend.Tests.Orm.Remaining
         }
 
         [Fact]
+        public void Where_RefusedExpressionReachesTheCaller()
+        {
+            using var db = fixture.Open();
+            var refused = Assert.Throws<DatabaseException>(() => db.Players.Where(x => x.Name.StartsWith("A")));
+            Assert.StartsWith("the expression does not support method call", refused.Message);
+        }
+
+        [Fact]
         public void Aggregates_Count_Max_Min_Avg_Sum()
         {
             using var db = fixture.Open();

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using PelvoNia.EntityFramework.Helpers;
 using PelvoNia.EntityFramework.TableDesign;
@@ -19,24 +20,31 @@ namespace PelvoNia.EntityFramework.SQLQuery
             // makes each call synchronous.
             lock (queryTable)
             {
+                ExceptionDispatchInfo thrown = null;
                 var myThread = new Thread(() =>
                 {
-                    string tableName = DbTableHelper.GetTableName(typeof(T));
-                    queryTable.Name = tableName;
-                    if (columnExpression != null)
+                    try
                     {
-
-                        string columnName = ExtensionHelper.GetNameFromExpression(columnExpression);
-                        queryTable.LeftColumn = new QueryColumn()
+                        string tableName = DbTableHelper.GetTableName(typeof(T));
+                        queryTable.Name = tableName;
+                        if (columnExpression != null)
                         {
-                            Name = columnName,
-                            Condition = "",
-                            Value = ""
-                        };
+
+                            string columnName = ExtensionHelper.GetNameFromExpression(columnExpression);
+                            queryTable.LeftColumn = new QueryColumn()
+                            {
+                                Name = columnName,
+                                Condition = "",
+                                Value = ""
+                            };
+                        }
                     }
+                    // What the thread throws is kept and thrown again on the caller's thread after Join.
+                    catch (Exception e) { thrown = ExceptionDispatchInfo.Capture(e); }
                 });
                 myThread.Start(); // start the thread  
                 myThread.Join(); // wait for the thread to finish  
+                thrown?.Throw();
                 return queryTable;
             }
         }
@@ -47,46 +55,53 @@ namespace PelvoNia.EntityFramework.SQLQuery
             var queryTable = new QueryTable();
             lock (queryTable)
             {
+                ExceptionDispatchInfo thrown = null;
                 var myThread = new Thread(() =>
                 {
-                    var obj = Activator.CreateInstance(typeof(T));
-                    // IncludedObject is static shared state set right before parsing, so
-                    // concurrent calls can see each other's value.
-                    ExpressionHelper.IncludedObject = IncludeObject;
-                    var (operand, builders) = ExpressionHelper.GetFromExpressions(expression, obj);
-                    string callOperand = operand;
-                    var columns = builders.ToArray();
-                    queryTable.Name = DbTableHelper.GetTableName(typeof(T));
-                    // Only the first two comparisons are kept; a third or later one is ignored.
-                    if (columns.Length == 1)
+                    try
                     {
-                        queryTable.LeftColumn = new QueryColumn()
+                        var obj = Activator.CreateInstance(typeof(T));
+                        // IncludedObject is static shared state set right before parsing, so
+                        // concurrent calls can see each other's value.
+                        ExpressionHelper.IncludedObject = IncludeObject;
+                        var (operand, builders) = ExpressionHelper.GetFromExpressions(expression, obj);
+                        string callOperand = operand;
+                        var columns = builders.ToArray();
+                        queryTable.Name = DbTableHelper.GetTableName(typeof(T));
+                        // Only the first two comparisons are kept; a third or later one is ignored.
+                        if (columns.Length == 1)
                         {
-                            Name = columns[0].columnName,
-                            Condition = columns[0].Operator,
-                            Value = isWildCardEnble ? "%" + columns[0].value?.ToString() + "%" : columns[0].value
-                        };
+                            queryTable.LeftColumn = new QueryColumn()
+                            {
+                                Name = columns[0].columnName,
+                                Condition = columns[0].Operator,
+                                Value = isWildCardEnble ? "%" + columns[0].value?.ToString() + "%" : columns[0].value
+                            };
 
-                    }
-                    else if (columns.Length > 1)
-                    {
-                        queryTable.LeftColumn = new QueryColumn()
+                        }
+                        else if (columns.Length > 1)
                         {
-                            Name = columns[0].columnName,
-                            Condition = columns[0].Operator,
-                            Value = isWildCardEnble ? "%" + columns[0].value?.ToString() + "%" : columns[0].value,
-                        };
-                        queryTable.RightColumn = new QueryColumn()
-                        {
-                            Name = columns[1].columnName,
-                            Condition = columns[1].Operator,
-                            Value = isWildCardEnble ? "%" + columns[1].value?.ToString() + "%" : columns[1].value,
-                        };
-                        queryTable.Operand = callOperand;
+                            queryTable.LeftColumn = new QueryColumn()
+                            {
+                                Name = columns[0].columnName,
+                                Condition = columns[0].Operator,
+                                Value = isWildCardEnble ? "%" + columns[0].value?.ToString() + "%" : columns[0].value,
+                            };
+                            queryTable.RightColumn = new QueryColumn()
+                            {
+                                Name = columns[1].columnName,
+                                Condition = columns[1].Operator,
+                                Value = isWildCardEnble ? "%" + columns[1].value?.ToString() + "%" : columns[1].value,
+                            };
+                            queryTable.Operand = callOperand;
+                        }
                     }
+                    // What the thread throws is kept and thrown again on the caller's thread after Join.
+                    catch (Exception e) { thrown = ExceptionDispatchInfo.Capture(e); }
                 });
                 myThread.Start(); // start the thread  
                 myThread.Join(); // wait for the thread to finish  
+                thrown?.Throw();
                 return queryTable;
             }
         }
