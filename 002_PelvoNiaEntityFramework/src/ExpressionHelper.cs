@@ -10,9 +10,10 @@ namespace PelvoNia.EntityFramework
     internal class ExpressionHelper
     {
         /// <summary>
-        /// Static and shared across all callers and threads; it supplies the owner object when the
-        /// right-hand value is read through a nested member such as obj.Prop.
+        /// Kept per thread, so a parse reads the object set on its own thread; it supplies the owner
+        /// object when the right-hand value is read through a nested member such as obj.Prop.
         /// </summary>
+        [field: ThreadStatic]
         public static object? IncludedObject { get; set; }
         /// <summary>
         /// Returns the joiner ("AND", "OR" or null) and the conditions. Only one level of
@@ -75,13 +76,14 @@ namespace PelvoNia.EntityFramework
 
                 if (nodeType != null)
                 {
-                    // The column must be on the left, e.g. x.Age > 18 works but 18 < x.Age throws.
+                    // The column must be on the left, e.g. x.Age > 18 works but 18 < x.Age or
+                    // name == x.Name throws. An enum column comes wrapped in a conversion.
                     Expression left = binaryExpression.Left;
                     Expression right = binaryExpression.Right;
                     string? name = null;
                     object? value = null;
-                    MemberExpression? memberExp = left as MemberExpression;
-                    if (memberExp != null)
+                    MemberExpression? memberExp = (left is UnaryExpression unaryLeft ? unaryLeft.Operand : left) as MemberExpression;
+                    if (memberExp?.Expression is ParameterExpression)
                     {
                         name = memberExp.Member.Name;
                     }
@@ -89,7 +91,7 @@ namespace PelvoNia.EntityFramework
                     {
                         ConstantExpression? constExp = left as ConstantExpression;
 
-                        if (constExp != null)
+                        if (constExp != null || memberExp != null)
                         {
                             throw new DatabaseException("the parameter name must be from the entity object. e.g x.Name. local variable can not be used as database parameter");
                         }
@@ -122,8 +124,8 @@ namespace PelvoNia.EntityFramework
         }
 
         /// <summary>
-        /// Resolves the right-hand side of a comparison to a value. A constant is returned
-        /// directly; a member is read by reflection from the object found by GetObjectInstance. If
+        /// Resolves the right-hand side of a comparison to a value. A constant, also one converted
+        /// to a nullable column's type, is returned directly; a member is read by reflection from the object found by GetObjectInstance. If
         /// no object can be found, the value stays null.
         /// </summary>
         private static (string? nodeTypee, string? nodeTypes, object? value) GetMemeberFromExpression(Expression expression, object? objectInstance)
@@ -131,7 +133,7 @@ namespace PelvoNia.EntityFramework
             string? nodeTypee = null;
             string? nodeTypes = null;
             object? value = null;
-            ConstantExpression? constExpression = expression as ConstantExpression;
+            ConstantExpression? constExpression = (expression is UnaryExpression unary ? unary.Operand : expression) as ConstantExpression;
             if (constExpression != null)
             {
                 nodeTypes = "Null";

@@ -86,6 +86,9 @@ namespace PelvoNia.EntityFramework
             if (expression == null)
                 throw new Exception("Expression can not be null");
 
+            // A conversion, such as a nullable column's value or an enum column, stands for its operand.
+            if (expression is UnaryExpression { NodeType: ExpressionType.Convert } conversion)
+                expression = conversion.Operand;
             var node = new ExpressionNode();
             // The parent's comparison operator is stamped on every child, so the left member node
             // of x.A == v carries "=" and emits "[A]=".
@@ -170,11 +173,10 @@ namespace PelvoNia.EntityFramework
                 else
                 {
                     // Compiles and runs the closure target so the captured field or property can
-                    // be read. This costs a compile on every call. The compiled lambda needs a
-                    // reference-type target, because Func<object> does not box a value-type
-                    // expression.
-                    var getter = Expression.Lambda<Func<object>>(memberExpression.Expression).Compile();
-                    var obj = getter();
+                    // be read. This costs a compile on every call. A value-type target is boxed,
+                    // and a static member has no target.
+                    var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
+                    var obj = getter?.Invoke();
 
                     if (memberExpression.Member is FieldInfo)
                     {
@@ -222,8 +224,8 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var getter = Expression.Lambda<Func<object>>(memberExpression.Expression).Compile();
-                                var obj = getter();
+                                var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
+                                var obj = getter?.Invoke();
 
                                 if (memberExpression.Member is FieldInfo)
                                 {
@@ -264,8 +266,8 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var getter = Expression.Lambda<Func<object>>(memberExpression.Expression).Compile();
-                                var obj = getter();
+                                var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
+                                var obj = getter?.Invoke();
 
                                 if (memberExpression.Member is FieldInfo)
                                 {
@@ -301,8 +303,8 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var getter = Expression.Lambda<Func<object>>(memberExpression.Expression).Compile();
-                                var obj = getter();
+                                var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
+                                var obj = getter?.Invoke();
 
                                 if (memberExpression.Member is FieldInfo)
                                 {

@@ -61,8 +61,7 @@ namespace PelvoNia.EntityFramework.SQLQuery
                     try
                     {
                         var obj = Activator.CreateInstance(typeof(T));
-                        // IncludedObject is static shared state set right before parsing, so
-                        // concurrent calls can see each other's value.
+                        // IncludedObject is kept per thread, and this thread is the one that parses.
                         ExpressionHelper.IncludedObject = IncludeObject;
                         var (operand, builders) = ExpressionHelper.GetFromExpressions(expression, obj);
                         string callOperand = operand;

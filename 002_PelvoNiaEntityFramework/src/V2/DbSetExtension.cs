@@ -395,9 +395,8 @@ namespace PelvoNia.EntityFramework.V2
                 dbSet._where = string.Empty;
                 dbSet._orderBy = string.Empty;
                 dbSet.queryTable = null;
-                // First throws when the reader returns an empty sequence; only a null result maps
-                // to default.
-                return data == null ? default : data.First();
+                // No row, or a null result, maps to default.
+                return data == null ? default : data.FirstOrDefault();
             });
             return newTask.Result;
         }
