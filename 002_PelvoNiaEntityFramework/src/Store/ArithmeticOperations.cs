@@ -8,10 +8,8 @@ namespace PelvoNia.EntityFramework.Store
     public class ArithmeticOperations
     {
         /// <summary>
-        /// This is static and shared by every factory below, so each factory reads whatever table
-        /// name was stored last. Assignment.Set only writes it after the operation object already
-        /// exists. The value must be set before a factory is called, or the names are built with
-        /// the previous or null table name.
+        /// The last table name Assignment.Set wrote. The factories below take each name's table
+        /// from its own entity type instead.
         /// </summary>
         public static string _tableName;
         public string Parameter { get; set; }
@@ -33,7 +31,7 @@ namespace PelvoNia.EntityFramework.Store
             var parameter = ExtensionHelper.GetNameFromExpression(expression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="*",
             };
@@ -41,8 +39,7 @@ namespace PelvoNia.EntityFramework.Store
         
         /// <summary>
         /// Builds "declared = target * value", where the target is another property's declared
-        /// name. Both names are resolved with the same static _tableName, even though T and
-        /// TargetParameter may be different entity types.
+        /// name. Each name is resolved with its own entity type's table, T or TargetParameter.
         /// </summary>
         public static ArithmeticOperations Multiply<T, TargetParameter>(Expression<Func<T, decimal>> expression, Expression<Func<TargetParameter, decimal>> targetExpression, decimal  value)
         {
@@ -50,8 +47,8 @@ namespace PelvoNia.EntityFramework.Store
             var parameterTarget = ExtensionHelper.GetNameFromExpression(targetExpression);
             return new ArithmeticOperations
             {                
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Value = value,
                 Operator="*",
             };
@@ -62,7 +59,7 @@ namespace PelvoNia.EntityFramework.Store
             var parameter = ExtensionHelper.GetNameFromExpression(expression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="*",
 
@@ -80,8 +77,8 @@ namespace PelvoNia.EntityFramework.Store
             return new ArithmeticOperations
             {
                 Value = value,
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Operator="*",
             };
         }
@@ -97,7 +94,7 @@ namespace PelvoNia.EntityFramework.Store
 
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="+",
 
@@ -105,8 +102,7 @@ namespace PelvoNia.EntityFramework.Store
         }
 
         /// <summary>
-        /// Builds "declared = target + value". Both names resolve against the single static
-        /// _tableName.
+        /// Builds "declared = target + value". Each name resolves against its own entity's table.
         /// </summary>
         public static ArithmeticOperations Add<T, TargetParameter>(Expression<Func<T, decimal>> expression, Expression<Func<TargetParameter, decimal>> targetExpression, decimal value)
         {
@@ -115,8 +111,8 @@ namespace PelvoNia.EntityFramework.Store
 
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Value = value,
                 Operator="+",
             };
@@ -128,7 +124,7 @@ namespace PelvoNia.EntityFramework.Store
 
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="+",
 
@@ -146,8 +142,8 @@ namespace PelvoNia.EntityFramework.Store
             return new ArithmeticOperations
             {
                 Value = value,
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Operator="+",
             };
         }
@@ -161,7 +157,7 @@ namespace PelvoNia.EntityFramework.Store
             var parameter = ExtensionHelper.GetNameFromExpression(expression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="-",
 
@@ -174,8 +170,8 @@ namespace PelvoNia.EntityFramework.Store
             var parameterTarget = ExtensionHelper.GetNameFromExpression(targetExpression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Value = value,
                 Operator="-",
             };
@@ -189,7 +185,7 @@ namespace PelvoNia.EntityFramework.Store
             var parameter = ExtensionHelper.GetNameFromExpression(expression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="-",
             };
@@ -202,8 +198,8 @@ namespace PelvoNia.EntityFramework.Store
             return new ArithmeticOperations
             {
                 Value = value,
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Operator="-",
             };
         }
@@ -223,7 +219,7 @@ namespace PelvoNia.EntityFramework.Store
             var parameter = ExtensionHelper.GetNameFromExpression(expression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="%",
 
@@ -231,8 +227,7 @@ namespace PelvoNia.EntityFramework.Store
         }
 
         /// <summary>
-        /// Builds "declared = target % value". Both names resolve against the single static
-        /// _tableName.
+        /// Builds "declared = target % value". Each name resolves against its own entity's table.
         /// </summary>
         public static ArithmeticOperations Reminder<T, TargetParameter>(Expression<Func<T, decimal>> expression, Expression<Func<TargetParameter, decimal>> targetExpression, decimal value)
         {
@@ -240,8 +235,8 @@ namespace PelvoNia.EntityFramework.Store
             var parameterTarget = ExtensionHelper.GetNameFromExpression(targetExpression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Value = value,
                 Operator="%",
             };
@@ -255,7 +250,7 @@ namespace PelvoNia.EntityFramework.Store
             var parameter = ExtensionHelper.GetNameFromExpression(expression);
             return new ArithmeticOperations
             {
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
                 Value = value,
                 Operator="%",
 
@@ -272,8 +267,8 @@ namespace PelvoNia.EntityFramework.Store
             return new ArithmeticOperations
             {
                 Value = value,
-                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameter),
-                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, _tableName, parameterTarget),
+                Parameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(T)), parameter),
+                TargetParameter = Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, DbTableHelper.GetTableName(typeof(TargetParameter)), parameterTarget),
                 Operator="%",
             };
         }

@@ -20,10 +20,9 @@ namespace PelvoNia.EntityFramework.Store
         /// </summary>
         public static string Set(string name, object value)
         {
-            // Only strings are quoted, with embedded single quotes doubled and outer whitespace
-            // trimmed. Any other value is inserted through its ToString result, so null renders as
-            // nothing and leaves "SET @x =;".
-            var _val=value;
+            // Strings are quoted, with embedded single quotes doubled and outer whitespace
+            // trimmed. Other values are written as Helper.GetValue renders them, and null as NULL.
+            var _val=Helper.GetValue(value) ?? "NULL";
             if (value is string val)
             {
                 _val = $"'{val.Trim().Replace("'", "''")}'";
@@ -48,7 +47,7 @@ namespace PelvoNia.EntityFramework.Store
             // Here the key is the bare property name. It is used in the comment line, and Helper
             // maps it to a declared or parameter name for the SET target.
             var key = expression.GetNameFromExpression();            
-            var _val=value;
+            var _val=Helper.GetValue(value) ?? "NULL";
             if (value is string val)
             {
                 _val = $"'{val.Trim().Replace("'", "''")}'";
@@ -75,9 +74,9 @@ namespace PelvoNia.EntityFramework.Store
         /// </summary>
         public static string Set<T1>(string tableName, ArithmeticOperations arithmeticOperations, ExpressionUsedType expressionUsedType) where T1 : class
         {
-            // This assignment happens after the caller has already built the operation, so it only
-            // affects ArithmeticOperations factories called later. The T1 and expressionUsedType
-            // arguments are not used in this method.
+            // The operation already holds its names, built from its own entity types; this only
+            // records the table name. The T1 and expressionUsedType arguments are not used in this
+            // method.
             ArithmeticOperations._tableName = tableName;
             
             return $"-- SET  For ArithmeticOperations \r\nSET {arithmeticOperations.Parameter} ={(string.IsNullOrEmpty(arithmeticOperations.TargetParameter) ? arithmeticOperations.Parameter : arithmeticOperations.TargetParameter)} {arithmeticOperations.Operator}{arithmeticOperations.Value};";

@@ -106,9 +106,10 @@ namespace PelvoNia.EntityFramework.Store
                 }
                 else
                 {
-                    var lambda = Expression.Lambda<Func<Object>>(memberExpression.Expression!);
-                    var complied = lambda.Compile();
-                    object memberInstance = complied();
+                    // A static member, such as the current time, has no instance to evaluate.
+                    var lambda = memberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(memberExpression.Expression);
+                    var complied = lambda?.Compile();
+                    object memberInstance = complied?.Invoke();
                     if (memberExpression.Member is FieldInfo fieldInfo)
                     {
                         var memberInstanceValue = fieldInfo.GetValue(memberInstance);
@@ -139,40 +140,39 @@ namespace PelvoNia.EntityFramework.Store
                         var expNested = exp;
                         if (expNested is MemberExpression expNestedMemberExpression)
                         {
-                            var expNestedMemberExpressionlambda = Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression!);
-                            var complied = expNestedMemberExpressionlambda.Compile();
-                            object expNestedMemberExpressionMemberInstance = complied();
+                            var expNestedMemberExpressionlambda = expNestedMemberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression);
+                            var complied = expNestedMemberExpressionlambda?.Compile();
+                            object expNestedMemberExpressionMemberInstance = complied?.Invoke();
 
                             if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
                             {
                                 var expNestedMemberExpressionMemberInstanceValue = expNestedMemberExpressionfieldInfo.GetValue(expNestedMemberExpressionMemberInstance);
-                                expressionNode.Value = "LIKE %" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "") + "%";
-                                expressionNode.Name = expNestedMemberExpression.Member.Name;
-                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name);
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "") + "%";
+                                expressionNode.Name = callerName;
+                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                                 expressionNode.Type = expNestedMemberExpressionfieldInfo.FieldType;
                                 if (expNestedMemberExpressionfieldInfo.FieldType == typeof(string))
                                 {
-                                    expressionNode.Value = "UPPER(" + expressionNode.Value?.ToString() + ")";
-                                    expressionNode.NameString = "UPPER(" + expressionNode.NameString + ")";
+                                    expressionNode.NameString = "UPPER(" + Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + ") LIKE UPPER(" + Helper.GetValue(expressionNode.Value) + ")";
                                 }
                             }
                             else if (expNestedMemberExpression.Member is PropertyInfo expNestedMemberExpressionpropertyInfo)
                             {
-                                expressionNode.Value = "LIKE %" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "") + "%";
-                                expressionNode.Name = expNestedMemberExpression.Member.Name;
-                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name);
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "") + "%";
+                                expressionNode.Name = callerName;
+                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                                 expressionNode.Type = expNestedMemberExpressionpropertyInfo.PropertyType;
                                 if (expNestedMemberExpressionpropertyInfo.PropertyType == typeof(string))
                                 {
-                                    expressionNode.Value = "UPPER(" + expressionNode.Value?.ToString() + ")";
-                                    expressionNode.NameString = "UPPER(" + expressionNode.NameString + ")";
+                                    expressionNode.NameString = "UPPER(" + Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + ") LIKE UPPER(" + Helper.GetValue(expressionNode.Value) + ")";
                                 }
                             }
                         }
                         else if (expNested is ConstantExpression expNestedConstantExpression)
                         {
-                            expressionNode.Value = "LIKE %" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "") + "%";
-                            expressionNode.NameString = "@Constant";
+                            expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "") + "%";
+                            expressionNode.Name = callerName;
+                            expressionNode.NameString = "UPPER(" + Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + ") LIKE UPPER(" + Helper.GetValue(expressionNode.Value) + ")";
                             expressionNode.Type = expNestedConstantExpression.Value?.GetType();
                         }
                     }
@@ -183,30 +183,31 @@ namespace PelvoNia.EntityFramework.Store
                         var expNested = exp;
                         if (expNested is MemberExpression expNestedMemberExpression)
                         {
-                            var expNestedMemberExpressionlambda = Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression!);
-                            var complied = expNestedMemberExpressionlambda.Compile();
-                            object expNestedMemberExpressionMemberInstance = complied();
+                            var expNestedMemberExpressionlambda = expNestedMemberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression);
+                            var complied = expNestedMemberExpressionlambda?.Compile();
+                            object expNestedMemberExpressionMemberInstance = complied?.Invoke();
 
                             if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
                             {
                                 var expNestedMemberExpressionMemberInstanceValue = expNestedMemberExpressionfieldInfo.GetValue(expNestedMemberExpressionMemberInstance);
-                                expressionNode.Value = "LIKE " + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "") + "%";
-                                expressionNode.Name = expNestedMemberExpression.Member.Name;
-                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name);
+                                expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "") + "%";
+                                expressionNode.Name = callerName;
+                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                                 expressionNode.Type = expNestedMemberExpressionfieldInfo.FieldType;
                             }
                             else if (expNestedMemberExpression.Member is PropertyInfo expNestedMemberExpressionpropertyInfo)
                             {
-                                expressionNode.Value = "LIKE " + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "") + "%";
-                                expressionNode.Name = expNestedMemberExpression.Member.Name;
-                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name);
+                                expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "") + "%";
+                                expressionNode.Name = callerName;
+                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                                 expressionNode.Type = expNestedMemberExpressionpropertyInfo.PropertyType;
                             }
                         }
                         else if (expNested is ConstantExpression expNestedConstantExpression)
                         {
-                            expressionNode.Value = "LIKE " + (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "") + "%";
-                            expressionNode.NameString = "@Constant";
+                            expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "") + "%";
+                            expressionNode.Name = callerName;
+                            expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                             expressionNode.Type = expNestedConstantExpression.Value?.GetType();
                         }
                     }
@@ -217,30 +218,31 @@ namespace PelvoNia.EntityFramework.Store
                         var expNested = exp;
                         if (expNested is MemberExpression expNestedMemberExpression)
                         {
-                            var expNestedMemberExpressionlambda = Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression!);
-                            var complied = expNestedMemberExpressionlambda.Compile();
-                            object expNestedMemberExpressionMemberInstance = complied();
+                            var expNestedMemberExpressionlambda = expNestedMemberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression);
+                            var complied = expNestedMemberExpressionlambda?.Compile();
+                            object expNestedMemberExpressionMemberInstance = complied?.Invoke();
 
                             if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
                             {
                                 var expNestedMemberExpressionMemberInstanceValue = expNestedMemberExpressionfieldInfo.GetValue(expNestedMemberExpressionMemberInstance);
-                                expressionNode.Value = "LIKE %" + PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "";
-                                expressionNode.Name = expNestedMemberExpression.Member.Name;
-                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name);
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "");
+                                expressionNode.Name = callerName;
+                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                                 expressionNode.Type = expNestedMemberExpressionfieldInfo.FieldType;
                             }
                             else if (expNestedMemberExpression.Member is PropertyInfo expNestedMemberExpressionpropertyInfo)
                             {
-                                expressionNode.Value = "LIKE %" + PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "";
-                                expressionNode.Name = expNestedMemberExpression.Member.Name;
-                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name);
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "");
+                                expressionNode.Name = callerName;
+                                expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                                 expressionNode.Type = expNestedMemberExpressionpropertyInfo.PropertyType;
                             }
                         }
                         else if (expNested is ConstantExpression expNestedConstantExpression)
                         {
-                            expressionNode.Value = "LIKE %" + PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "";
-                            expressionNode.NameString = "@Constant";
+                            expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "");
+                            expressionNode.Name = callerName;
+                            expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
                             expressionNode.Type = expNestedConstantExpression.Value?.GetType();
                         }
                     }

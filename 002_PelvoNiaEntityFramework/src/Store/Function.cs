@@ -52,11 +52,9 @@ public class Function<T> where T : class
             stringWriter.WriteLine($"CREATE OR ALTER FUNCTION dbo.{functionName} ({combine})");
             stringWriter.WriteLine("RETURNS  TABLE");
             stringWriter.WriteLine(" AS");
-            stringWriter.WriteLine(" BEGIN");
             stringWriter.WriteLine(" RETURN (");
             action.Invoke(new Procedure<T>(stringWriter, false));
             stringWriter.WriteLine(");");
-            stringWriter.WriteLine(" END;");
             stringWriter.Flush();
             _writer.WriteLine(stringWriter.ToString());
         }
@@ -96,11 +94,9 @@ public class Function<T> where T : class
             stringWriter.WriteLine($"CREATE OR ALTER FUNCTION dbo.{functionName} ({combine})");
             stringWriter.WriteLine("RETURNS  TABLE");
             stringWriter.WriteLine(" AS");
-            stringWriter.WriteLine(" BEGIN");
             stringWriter.WriteLine(" RETURN (");
             action.Invoke(new Procedure<T>(stringWriter, false));
             stringWriter.WriteLine(" );");
-            stringWriter.WriteLine(" END;");
             stringWriter.Flush();
             _writer.WriteLine(stringWriter.ToString());
         }
@@ -115,7 +111,7 @@ public class Function<T> where T : class
             Name = declareName,
             Type = Helpers.DbTypeHelper.GetDbTypeString(returnType)
         }));
-        _writer.WriteLine($"SET  @{declareName}={functionName}({FunctionHelper.getReturnParameters(parameters)});");
+        _writer.WriteLine($"SET  @{declareName}=dbo.{functionName}({FunctionHelper.getReturnParameters(parameters)});");
         return $"@{declareName}";
     }
 }

@@ -99,7 +99,8 @@ public class Helper
 
         /// <summary>
         /// Strings become SQL literals with embedded quotes doubled, so "O'Neil" becomes 'O''Neil'.
-        /// Other values are returned unchanged and rendered later by ToString.
+        /// Dates become quoted ISO 8601 literals and booleans 1 or 0. Other values are returned
+        /// unchanged and rendered later by ToString.
         /// </summary>
         public static object GetValue(object value)
         {
@@ -107,7 +108,9 @@ public class Helper
             {
                 return "'" + strVal.Replace("'", "''") + "'";  // Properly wrap the string in quotes
             }
-            return value;  // Return the value as is if not a string
+            if (value is DateTime date) return FormattableString.Invariant($"'{date:yyyy-MM-ddTHH:mm:ss.fff}'");
+            if (value is bool flag) return flag ? 1 : 0;
+            return value;  // Return any other value as is
         }
 
 

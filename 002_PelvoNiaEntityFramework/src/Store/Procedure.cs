@@ -31,8 +31,8 @@ public class Procedure<T> where T : class
     }
     /// <summary>
     /// isDeclared is still false when the check below runs, so no table declaration is written
-    /// here; the flag is only stored afterwards. Then relies on this to give nested blocks their
-    /// own declaration state.
+    /// here; the flag is only stored afterwards. Then passes the outer procedure's state, so a
+    /// nested block uses the table variables declared outside it.
     /// </summary>
     public Procedure(TextWriter writer, bool _isDeclared)
     {
@@ -55,14 +55,12 @@ public class Procedure<T> where T : class
     /// <param name="dataType">variable datatype</param>
     public Procedure<T> Declare(string name,string dataType)
     {
-        // Marks the procedure as declared even though only one custom variable was written, which
-        // lets If and ElseIf pass their check.
+        // Declares this one custom variable only; the table variables still come from Declare().
         if (ExecuteStore.IsExecuted)
         {
     
             string declare =  Declaration.DeclareString(new DataInfo(){ Name = name,Type = dataType});
             _writer.WriteLine(declare);
-            this.isDeclared = true;
         }
         return this;
     }
@@ -80,7 +78,6 @@ public class Procedure<T> where T : class
     
             string declare =  Declaration.DeclareString(name,dataType,value);
             _writer.WriteLine(declare);
-            isDeclared = true;
         }
         return this;
     }
@@ -206,7 +203,7 @@ public class Procedure<T> where T : class
     {
         if (ExecuteStore.IsExecuted)
         {
-            string assignmentString =Assignment.Set(tableName, arithmeticOperations);
+            string assignmentString =Assignment.Set<T>(tableName, arithmeticOperations, ExpressionUsedType.Declared);
             _writer.WriteLine(assignmentString);
         }
         return this;
@@ -390,8 +387,8 @@ public class Procedure<T> where T : class
         if (ExecuteStore.IsExecuted)
         {
 
-            // Declared-variable conditions require a prior Declare, Assign or Declare<...>() in
-            // this procedure; otherwise DatabaseException is thrown before anything is written.
+            // Declared-variable conditions require a prior Declare() in this procedure or in the
+            // one around its Then block; otherwise DatabaseException is thrown before anything is written.
             // The parameter variants skip this check.
             if(!isDeclared) throw new DatabaseException("the variable must be declared before using condition keyword");
             string ifString = Conditions.IF(tableName, expression, ExpressionUsedType.Declared);
@@ -525,15 +522,15 @@ public class Procedure<T> where T : class
     {
         
         // The block body is built in a separate writer and copied out as one piece after END, so a
-        // throw inside the action leaves the outer output untouched. The nested procedure starts
-        // undeclared, so If inside it needs its own Declare even when the outer one was declared.
+        // throw inside the action leaves the outer output untouched. The nested procedure takes
+        // this one's declaration state, so If inside it uses the variables declared outside.
         if (ExecuteStore.IsExecuted)
         {
             using (StringWriter writer = new StringWriter())
             {
                 writer.WriteLine(value: " -- Then Expression");
                 writer.WriteLine(value: " BEGIN");
-                action(new Procedure<T>(writer,false));
+                action(new Procedure<T>(writer,isDeclared));
                 writer.WriteLine(" END");
                 writer.Flush();
                 _writer.WriteLine(writer.ToString());
@@ -585,11 +582,12 @@ public class Procedure<T> where T : class
     public Procedure<T> WhileParameter(Expression<Func<T, bool>> expression,Action<Procedure<T>> action)
     {
         
-        // The action argument is never invoked; only the WHILE header is written.
+        // The action writes the loop body as a BEGIN ... END block after the WHILE header.
         if (ExecuteStore.IsExecuted)
         {
             
             _writer.WriteLine(Loop.While<T>(tableName,expression,ExpressionUsedType.Parameter));
+            Then(action);
         }
         return this;
 

@@ -71,9 +71,9 @@ namespace PelvoNia.EntityFramework.Store
                     node.Type = typeof(byte[]);
 
 
-                // A Guid key with no value gets a fresh Guid, so the parameter never goes in
-                // empty; e.g. an unset Id on table Users becomes "@___Users_Id" holding a new
-                // Guid.
+                // A Guid primary key with no value gets a fresh Guid, so the parameter never goes
+                // in empty; e.g. an unset Id on table Users becomes "@___Users_Id" holding a new
+                // Guid. An unset Guid foreign key goes in as NULL, so it links to no row.
                 if ((item.KeyType == DbKeyType.PRIMARY && item.Type == DbType.Guid) && string.IsNullOrEmpty(item.Value?.ToString()))
                 {
                     node.Name = "@___" + newObj.Name + "_" + item.Name;
@@ -82,7 +82,7 @@ namespace PelvoNia.EntityFramework.Store
                 else if ((item.KeyType == DbKeyType.FOREIGN && item.Type == DbType.Guid) && string.IsNullOrEmpty(item.Value?.ToString()))
                 {
                     node.Name = "@___" + newObj.Name + "_" + item.Name;
-                    node.Value = Guid.NewGuid();
+                    node.Value = null;
                 }
                 else
                 {

@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace PelvoNia.EntityFramework.Store
 {
@@ -144,12 +145,13 @@ namespace PelvoNia.EntityFramework.Store
                         Console.WriteLine(storeName);
                         if (ExecuteStore.IsExecuted)
                         {
-                            // Split on "END;" removes the terminator, so it is appended again to
-                            // each piece before it is executed.
-                            var sqlCommands = StoreProcedure.Reader(_function).Split("END;", StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+                            // Each function is sent alone, cut where the next one starts, since an
+                            // inline table function ends without END; text before the first one
+                            // is a comment only and is left out.
+                            var sqlCommands = Regex.Split(StoreProcedure.Reader(_function), "(?=CREATE OR ALTER FUNCTION)").Where(x => x.Contains("CREATE OR ALTER FUNCTION"));
                             foreach (var sqlCommand in sqlCommands)
                             {
-                                _engine.ExecuteNoQuery(sqlCommand + "\r\n END;", new List<ExpressionNode>()).Wait();
+                                _engine.ExecuteNoQuery(sqlCommand, new List<ExpressionNode>()).Wait();
                             }
                         }
                         var storeProcedure = new StoreProcedure(storeName, _writer, _parameters);

@@ -27,7 +27,7 @@ public class StoreValue
         {
             if (val is string strVal)
             {
-                if (!strVal.StartsWith('@')) // meaning it is not a declared
+                if (!System.Text.RegularExpressions.Regex.IsMatch(strVal, @"^@\w+$")) // meaning it is not a declared variable's name
                 {
 
                     sb.Append("'" + strVal.Replace("'", "''") +"'" + " + ");
@@ -41,7 +41,7 @@ public class StoreValue
             else 
             {
                 
-                sb.Append(val!+" + ");
+                sb.Append(Helper.GetValue(val)+" + ");
             }
         }
         return sb.ToString().Trim().Trim('+');

@@ -16,10 +16,10 @@ namespace PelvoNia.EntityFramework.Store.Functions
             var sb = new StringBuilder();
             sb.AppendLine(@"CREATE OR ALTER FUNCTION dbo.convertNumberToString(@number INT)
 
-RETURNS INT
+RETURNS VARCHAR(11)
 AS
 BEGIN
-RETURN (CASE WHEN @number BETWEEN 0 AND 9 THEN  '000' + @number WHEN @number BETWEEN 10 AND 99 THEN '00'+ @number WHEN @number BETWEEN 100 AND 999 THEN '0'+@number ELSE @number END);
+RETURN (CASE WHEN @number BETWEEN 0 AND 9 THEN  '000' + CONVERT(VARCHAR(11), @number) WHEN @number BETWEEN 10 AND 99 THEN '00'+ CONVERT(VARCHAR(11), @number) WHEN @number BETWEEN 100 AND 999 THEN '0'+CONVERT(VARCHAR(11), @number) ELSE CONVERT(VARCHAR(11), @number) END);
 
 END;");
             sb.AppendLine(" ");
