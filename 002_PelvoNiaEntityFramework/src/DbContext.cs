@@ -98,10 +98,9 @@ namespace PelvoNia.EntityFramework
         }
 
         /// <summary>
-        /// async void: callers cannot await this call or catch its exceptions. The procedure name
-        /// comes from the calling frame, for example Orders_Save.
+        /// The procedure name comes from the calling frame, for example Orders_Save.
         /// </summary>
-        public async void SaveChanges()
+        public async Task SaveChanges()
         {
             if (ExecuteStore.IsExecuted)
             {

@@ -63,10 +63,8 @@ namespace PelvoNia.EntityFramework
         }
 
         /// <summary>
-        /// On an error whose message contains "duplicate", the insert is retried by calling this
-        /// method again with the same entity; nothing in this method changes the entity between
-        /// attempts, so each retry can hit the same duplicate. Any other error is swallowed and the
-        /// entity is returned.
+        /// On an error whose message contains "duplicate", the row already exists and the entity is
+        /// returned as it is; any other error is thrown to the caller.
         /// </summary>
         public T AddIfExist(T entity)
         {
@@ -83,8 +81,9 @@ namespace PelvoNia.EntityFramework
                 var message = e.Message.ToLower();
                 if (message.Contains("duplicate") || message.Contains("duplicate key"))
                 {
-                    _ = AddIfExist(entity);
+                    return entity;
                 }
+                throw;
             }
             return entity;
         }

@@ -87,7 +87,7 @@ namespace PelvoNia.EntityFramework
                                 //handle fk name
                                 //this is the format for foreign key name : FK_Name_ForeignTableName_UniqueColumnName_ColumnName as 
                                 //FK_(1) => this indicate an column name has foreign key
-                                //Name(2) => not used
+                                //Name(2) => this table's name
                                 //ForeignTableName(3) => the foreign table name
                                 //UniqueColumnName(4) => the Unique column name
                                 //ColumnName(5) => name of the table column with foreign key
@@ -96,19 +96,23 @@ namespace PelvoNia.EntityFramework
                                 if (!string.IsNullOrEmpty(fkName))
                                 {
                                     // For example, "FK_Name_Orders_Id_OrderId" splits into [FK,
-                                    // Name, Orders, Id, OrderId]. Index 2 is the foreign table, 3
-                                    // is the unique column and 4 is the local column. Fewer than
-                                    // five parts throws IndexOutOfRangeException.
+                                    // Name, Orders, Id, OrderId]. Name is this table's name; the
+                                    // parts after it up to the last two are the foreign table, so
+                                    // either table name may hold underscores. A key named in
+                                    // another form is not read.
                                     string[] splitedFkName = fkName.Split('_',StringSplitOptions.RemoveEmptyEntries);
+                                    int nameParts = tableName.Split('_', StringSplitOptions.RemoveEmptyEntries).Length;
+                                    if (!fkName.StartsWith("FK_" + tableName + "_", StringComparison.OrdinalIgnoreCase) || splitedFkName.Length < nameParts + 4)
+                                        continue;
 
                                     //get the unique column 
-                                    string uniqueColumn = splitedFkName[3].Trim();
+                                    string uniqueColumn = splitedFkName[^2].Trim();
 
                                     //get the foreign table name
-                                    string foreignTableName = splitedFkName[2].Trim();
+                                    string foreignTableName = string.Join("_", splitedFkName[(1 + nameParts)..^2]).Trim();
 
                                     //get the column name with the foreign key
-                                    string column = splitedFkName[4].Trim();
+                                    string column = splitedFkName[^1].Trim();
 
                                     //add in the new tuple
                                     (string ColumnName, string ForeignTableName, string UniqueColumnName) item = new(column, foreignTableName, uniqueColumn);

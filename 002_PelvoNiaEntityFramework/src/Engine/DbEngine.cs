@@ -21,7 +21,7 @@ namespace PelvoNia.EntityFramework.Engine
             if (string.IsNullOrEmpty(_connectionString))
             {
                 if (options.Connection == null) throw new DatabaseException("the connectionString can not be null or empty with null dbConnection. provide one out of the two");
-                _connection = options.Connection as SqlConnection;
+                _connection = options.Connection;
             }else
             {
                 _connection = new SqlConnection(appendPoolSize(_connectionString, options.MinPoolSize, options.MaxPoolSize));
@@ -44,7 +44,7 @@ namespace PelvoNia.EntityFramework.Engine
             return connectionString;
         }
 
-        public async void _checkStatus(bool isArithAbortOn=false)
+        public void _checkStatus(bool isArithAbortOn=false)
         {
             if (_connection != null)
             {
@@ -59,7 +59,7 @@ namespace PelvoNia.EntityFramework.Engine
                             _arithAbort.CommandText = "SET ARITHABORT ON ";
                             _arithAbort.CommandType = CommandType.Text;
                             Console.WriteLine(_arithAbort.CommandText);
-                            await _arithAbort.ExecuteNonQueryAsync();
+                            _arithAbort.ExecuteNonQuery();
                         }
                     }
                 }

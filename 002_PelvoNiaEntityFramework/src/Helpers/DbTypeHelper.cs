@@ -46,10 +46,10 @@ namespace PelvoNia.EntityFramework.Helpers
                 case DbType.Binary:
                     dataType = "VARBINARY(max)";
                     break;
-                // double maps to REAL and float maps to FLOAT, the reverse of CLR precision. Both
+                // FLOAT is double precision, so it holds both double and float values. Both
                 // overloads follow the same mapping.
                 case DbType.Double:
-                    dataType = "REAL";
+                    dataType = "FLOAT";
                     break;
                 case DbType.Float:
                     dataType = "FLOAT";
@@ -69,9 +69,8 @@ namespace PelvoNia.EntityFramework.Helpers
                 case DbType.Xml:
                     dataType = "XML";
                     break;
-                // In SQL Server, TIMESTAMP is a row-version type and does not store a duration.
                 case DbType.Timespan:
-                    dataType = "TIMESTAMP";
+                    dataType = "TIME";
                     break;
                 case DbType.File:
                     dataType = "VARBINARY(max)";
@@ -119,7 +118,7 @@ namespace PelvoNia.EntityFramework.Helpers
             }
             else if (type == typeof(double))
             {
-                dataType = "REAL";
+                dataType = "FLOAT";
             }
             else if (type == typeof(float))
             {
@@ -140,7 +139,7 @@ namespace PelvoNia.EntityFramework.Helpers
 
             else if (type == typeof(TimeSpan))
             {
-                dataType = "TIMESTAMP";
+                dataType = "TIME";
             }
 
 
@@ -197,6 +196,9 @@ namespace PelvoNia.EntityFramework.Helpers
                     break;
                 case "System.TimeSpan":
                     dbType = DbType.Timespan;
+                    break;
+                case "System.Guid":
+                    dbType = DbType.Guid;
                     break;
             }
             return dbType;

@@ -69,7 +69,9 @@ namespace PelvoNia.EntityFramework.Parameters
                 dbParameter.ParameterName = "@" + dbColumn.Name;
                 if (dbColumn.PropertyType != null)
                 {
-                    dbParameter.DbType = GetDbType(dbColumn.PropertyType);
+                    // A duration takes its type from its TimeSpan value.
+                    if (dbColumn.PropertyType != typeof(TimeSpan))
+                        dbParameter.DbType = GetDbType(dbColumn.PropertyType);
                     // A null value becomes DBNull only when PropertyType is known; otherwise a
                     // null value is passed as-is.
                     dbParameter.Value = dbColumn.Value ?? DBNull.Value;
@@ -122,7 +124,8 @@ namespace PelvoNia.EntityFramework.Parameters
                         dbParameter.ParameterName = member.Name;
                         if (member.Type != null)
                         {
-                            dbParameter.DbType = GetDbType(member.Type);
+                            if (member.Type != typeof(TimeSpan))
+                                dbParameter.DbType = GetDbType(member.Type);
                             dbParameter.Value = member.Value ?? DBNull.Value;
                         }
                         else

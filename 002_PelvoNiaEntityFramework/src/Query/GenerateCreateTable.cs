@@ -8,7 +8,8 @@ namespace PelvoNia.EntityFramework.Query
 {
     /// <summary>
     /// Produces the column and constraint body of CREATE TABLE. Every table gets a hidden BIGINT
-    /// identity column, __TableKey, as its real primary key.
+    /// identity column, __TableKey, as its real primary key, unless the entity has an IDENTITY
+    /// column of its own, which then takes that place: a table holds one identity column.
     /// </summary>
     class GenerateCreateTable
     {
@@ -115,9 +116,9 @@ namespace PelvoNia.EntityFramework.Query
         private string GetCONSTRAINT(string tableName, List<DbColumn> keyColumns)
         {
             StringBuilder constraintBuilder = new StringBuilder();
-            // The primary key is always __TableKey. PRIMARY, AUTOPRIMARY and IDENTITY columns are
-            // therefore skipped below and get no primary-key constraint of their own.
-            constraintBuilder.AppendLine("CONSTRAINT PK_" + tableName + "_Table_Key PRIMARY KEY(__TableKey),");
+            // The primary key is __TableKey, or the entity's own IDENTITY column. PRIMARY, AUTOPRIMARY
+            // and IDENTITY columns are therefore skipped below.
+            constraintBuilder.AppendLine("CONSTRAINT PK_" + tableName + "_Table_Key PRIMARY KEY(" + (keyColumns.FirstOrDefault(x => x.KeyType == DbKeyType.IDENTITY)?.Name ?? "__TableKey") + "),");
             foreach (var item in keyColumns)
             {
                 if (item.KeyType == DbKeyType.PRIMARY || item.KeyType == DbKeyType.AUTOPRIMARY || item.KeyType == DbKeyType.IDENTITY)
@@ -131,9 +132,9 @@ namespace PelvoNia.EntityFramework.Query
                     var type = item.Tag.GetType();
                     var _tableName = DbTableHelper.GetTableName(type);
                     var primaryKeyName = DbTableHelper.GetForeignKey(item.PropertyInfo,type);
-                    // The constraint name uses only the two table names, so two foreign keys to
-                    // the same table would produce a duplicate name.
-                    constraintBuilder.AppendLine("CONSTRAINT FK_" + tableName + "_" + _tableName+ " FOREIGN KEY  (" + item.Name + ")  REFERENCES " + _tableName + "(" + primaryKeyName + "),");
+                    // Named FK_Name_ForeignTableName_UniqueColumnName_ColumnName, the form
+                    // ForeignKeyHelper reads; the column keeps two keys to one table apart.
+                    constraintBuilder.AppendLine("CONSTRAINT FK_" + tableName + "_" + _tableName + "_" + primaryKeyName + "_" + item.Name + " FOREIGN KEY  (" + item.Name + ")  REFERENCES " + _tableName + "(" + primaryKeyName + "),");
                 }
             }
             return constraintBuilder.ToString().Trim().Trim(',');
@@ -143,7 +144,8 @@ namespace PelvoNia.EntityFramework.Query
         {
             StringBuilder sqlBuilder = new StringBuilder();
             List<DbColumn> keyColumns = new List<DbColumn>();
-            sqlBuilder.Append(" [__TableKey] BIGINT  IDENTITY(1,1),");
+            if (!dbColumns.Any(x => x.KeyType == DbKeyType.IDENTITY))
+                sqlBuilder.Append(" [__TableKey] BIGINT  IDENTITY(1,1),");
             /* SET NAMES */
             foreach (var item in dbColumns)
             {
