@@ -88,14 +88,13 @@ namespace PelvoNia.EntityFramework
         }
 
         /// <summary>
-        /// The compressed bytes are read as UTF-8 text, so the result may not decompress back to
-        /// the same bytes.
+        /// The compressed bytes as Base64, which DecompressFromBase64String reads back.
         /// </summary>
         public static string CompressToString(byte[]? bytes)
         {
             var compressed = Compress(bytes);
 
-            return compressed != null ? Encoding.UTF8.GetString(compressed) : string.Empty;
+            return compressed != null ? Convert.ToBase64String(compressed) : string.Empty;
         }
 
         public static string DecompressBase64String(string base64String)

@@ -63,7 +63,7 @@ namespace PelvoNia.EntityFramework
                         {
                             value = ((Guid)value).ToString();
                         }
-                        var instanceCast = (T)Convert.ChangeType(value, typeof(T));
+                        var instanceCast = value == null ? default : (T)ChangeType(value, typeof(T))!;
                         list.Add(instanceCast);
                     }
 
@@ -187,7 +187,7 @@ namespace PelvoNia.EntityFramework
                             }
                             else
                             {
-                                value = Convert.ChangeType(value, item.Item2.PropertyType);
+                                value = ChangeType(value, item.Item2.PropertyType);
                             }
 
                         }
@@ -211,17 +211,17 @@ namespace PelvoNia.EntityFramework
                         // For dotted names only the last segment is compared, for example
                         // "Address.City" gives "City".
                         childPropertyName = propertyName.Split('.').Last();
-                        foreach (var item in tuples)
+                        foreach (var item in tuples.ToList())
                         {
                             var propName = item.Item2.Name.Trim();
                             var propColAttr = item.Item2.GetCustomAttribute<ColumnAttribute>();
                             if (propColAttr != null) propName = propColAttr.Name.Trim();
-                            if (propName == childPropertyName)
+                            if (propName.Split('.').Last() == childPropertyName)
                             {
-                                var childObejct = Activator.CreateInstance(item.Item1);
+                                var childObejct = mainInstnace;
                                 if (childObejct == null) throw new DatabaseException("the inner object with virtual keyword must be a parameterless object");
                                 var obj = ConvertDBNull<T>(propertyValue, propertyValue.GetType(), false);
-                                obj = Convert.ChangeType(obj, item.Item2.PropertyType);
+                                obj = ChangeType(obj, item.Item2.PropertyType);
                                 item.Item2.SetValue(childObejct, obj);
                                 propertiesDictionary[name].Remove(item);
                             }
@@ -282,7 +282,7 @@ namespace PelvoNia.EntityFramework
                     if (convertType)
                     {
                         var convObj = propertyValue;
-                        propertyValue = Convert.ChangeType(convObj, typeof(T));
+                        propertyValue = ChangeType(convObj, typeof(T));
                     }
                 }
             }
@@ -308,6 +308,19 @@ namespace PelvoNia.EntityFramework
                 }
             }
             return propertyValue;
+        }
+
+        /// <summary>
+        /// Convert.ChangeType for the target type: a value already of that type stays as it is, a
+        /// nullable takes its underlying type, an enum its number and a Guid its text.
+        /// </summary>
+        private static object? ChangeType(object? value, Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            if (value == null || type.IsInstanceOfType(value)) return value;
+            if (type.IsEnum) return Enum.ToObject(type, value);
+            if (type == typeof(Guid)) return Guid.Parse(value.ToString()!);
+            return Convert.ChangeType(value, type);
         }
 
         /// <summary>

@@ -51,9 +51,8 @@ namespace PelvoNia.EntityFramework
             foreach (var item in dictionaryList.Keys)
             {
 
-                // Every group is assigned to the first foreign property found, so with several
-                // groups the last one overwrites the earlier ones.
-                var foreign = type.GetProperties().FirstOrDefault(x => IsForeignProperty(x));
+                // Each group is assigned to the foreign property of the same name.
+                var foreign = type.GetProperties().FirstOrDefault(x => IsForeignProperty(x) && x.Name == item);
                 if (foreign != null)
                 {
                     var newObj = BuildAnonymousClass(foreign.PropertyType, dictionaryList[item]);

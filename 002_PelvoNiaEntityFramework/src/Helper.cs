@@ -80,6 +80,7 @@ namespace PelvoNia.EntityFramework
                     // added directly.
                     if (fieldCount > 1)
                     {
+                        propertyItemList.Clear();
                         for (int index = 0; index < fieldCount; index++)
                         {
                             object lockObject = new object();
@@ -165,6 +166,7 @@ namespace PelvoNia.EntityFramework
 
                     if (fieldCount >= 1)
                     {
+                        PropertyItemList.Clear();
                         for (int index = 0; index < fieldCount; index++)
                         {
                             object lockObject = new object();
