@@ -314,7 +314,7 @@ namespace PelvoNia.EntityFramework
         /// Convert.ChangeType for the target type: a value already of that type stays as it is, a
         /// nullable takes its underlying type, an enum its number and a Guid its text.
         /// </summary>
-        private static object? ChangeType(object? value, Type type)
+        internal static object? ChangeType(object? value, Type type)
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
             if (value == null || type.IsInstanceOfType(value)) return value;

@@ -95,7 +95,7 @@ namespace PelvoNia.EntityFramework
                 bool hasvalue = dictionary.TryGetValue(depti.Name, out var value);
                 if (hasvalue)
                 {
-                    var convert = DbReader.ConvertDBNull<object>(value, value?.GetType(), false);
+                    var convert = DbReader.ChangeType(DbReader.ConvertDBNull<object>(value, value?.GetType(), false), depti.PropertyType);
                     var isFore = IsForeignProperty(depti);
                     if (!isFore)
                     {

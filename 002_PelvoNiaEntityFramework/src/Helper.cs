@@ -507,8 +507,8 @@ namespace PelvoNia.EntityFramework
         }
         /// <summary>
         /// For example, "Server=x; Database=y" gives (Server, x) and (Database, y). A segment
-        /// without "=" or with more than one, such as "Password=a=b", is dropped. Duplicate keys
-        /// are all kept, in order.
+        /// without "=" is dropped; a value keeps any further "=", so "Password=a=b" gives
+        /// (Password, a=b). Duplicate keys are all kept, in order.
         /// </summary>
         public static IEnumerable<(string key, string value)> GetDataConnectionString(string connectionString)
         {
@@ -519,7 +519,7 @@ namespace PelvoNia.EntityFramework
 
             foreach (string value in splitedConnectionString)
             {
-                string[] splitedValue = value.Split('=', StringSplitOptions.TrimEntries);
+                string[] splitedValue = value.Split('=', 2, StringSplitOptions.TrimEntries);
                 if (splitedValue.Length == 2)
                 {
                     string key = splitedValue[0].Trim();

@@ -24,6 +24,7 @@ namespace Backend.Tests.Orm.Reader
     public class RdrDeal
     {
         public int DealId { get; set; }
+        public Guid Code { get; set; }
         [Key(Name = KeyName.Foreign)] public RdrParty Buyer { get; set; }
         [Key(Name = KeyName.Foreign)] public RdrParty Seller { get; set; }
     }
@@ -95,10 +96,18 @@ namespace Backend.Tests.Orm.Reader
         {
             var type = orm.GetType("PelvoNia.EntityFramework.DynamicMapper");
             var mapper = Activator.CreateInstance(type, nonPublic: true);
-            foreach (var (field, value) in new[] { ("DealId", (object)1), ("Buyer_Name", "Ann"), ("Seller_Name", "Bob") })
+            foreach (var (field, value) in new[] { ("DealId", (object)1), ("Code", ReaderFixture.Code), ("Buyer_Name", "Ann"), ("Seller_Name", "Bob") })
                 type.GetMethod("Init").Invoke(mapper, new[] { field, value });
             var deal = (RdrDeal)type.GetMethod("ToObject").MakeGenericMethod(typeof(RdrDeal)).Invoke(mapper, null);
-            Assert.Equal((1, "Ann", "Bob"), (deal.DealId, deal.Buyer?.Name, deal.Seller?.Name));
+            Assert.Equal((1, ReaderFixture.Code, "Ann", "Bob"), (deal.DealId, deal.Code, deal.Buyer?.Name, deal.Seller?.Name));
+        }
+
+        [Fact]
+        public void ConnectionString_ValueKeepsItsEquals()
+        {
+            var parse = orm.GetType("PelvoNia.EntityFramework.Helper").GetMethod("GetDataConnectionString");
+            var pairs = (IEnumerable<(string, string)>)parse.Invoke(null, new object[] { "Server=x; Password=a=b" });
+            Assert.Equal(new[] { ("Server", "x"), ("Password", "a=b") }, pairs);
         }
 
         [Fact]
