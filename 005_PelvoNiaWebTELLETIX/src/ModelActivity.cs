@@ -44,7 +44,8 @@ namespace PelvoNia.Web.TELLETIX
         {
             // Buffering lets the body be read again later, hence the rewind to 0 after reading.
             httpRequest.EnableBuffering();
-            using (var reader = new StreamReader(httpRequest.Body, Encoding.UTF8))
+            // The reader leaves the body open, so that it can be read again.
+            using (var reader = new StreamReader(httpRequest.Body, Encoding.UTF8, leaveOpen: true))
             {
                 // Read asynchronously, as the server refuses synchronous body reads.
                 string bodyContent = reader.ReadToEndAsync().GetAwaiter().GetResult();

@@ -51,6 +51,8 @@ namespace PelvoNia.Web.TELLETIX
         }
         private Task _routeAction(object instance, MethodInfo methodInfo, HttpContext _context, Route route)
         {
+            // Each request resolves the service from its own scope, under the type registered at startup.
+            instance = _context.RequestServices.GetRequiredService(instance.GetType().GetInterfaces().FirstOrDefault() ?? instance.GetType());
             JsonResponse jsonResponse = ThreadSafeInvoke(instance, methodInfo, _context, route);
             _context.Response.ContentType = "application/json";
             // The literal "undefined" from a client is also cleared to an empty redirect.
@@ -185,8 +187,8 @@ namespace PelvoNia.Web.TELLETIX
             return jsonResponse;
         }
         /// <summary>
-        /// Service instances come from one scope created at startup and are shared by every request
-        /// for the app's lifetime, whatever LifeTime is declared.
+        /// Service instances are resolved once at startup, so that a missing registration stops the
+        /// start; each request then resolves its own instance from the request's scope.
         /// </summary>
         private IEnumerable<(Type Service, object Instance)>? GetService(Assembly assembly, IEndpointRouteBuilder endpoint)
         {

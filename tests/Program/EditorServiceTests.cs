@@ -2,6 +2,7 @@ using System.IO;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
 using Xunit;
 
 namespace Backend.Tests.Program
@@ -47,6 +48,16 @@ namespace Backend.Tests.Program
             var again = await Json(await client.PostAsync("/editor/remove", new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("FilePath", name) })));
             Assert.True(again.GetProperty("status").GetBoolean());
             Assert.False(again.GetProperty("data").GetBoolean());
+        }
+
+        [Fact]
+        public async Task HstsIsSentOutsideDevelopmentOnly()
+        {
+            var https = new Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactoryClientOptions { BaseAddress = new System.Uri("https://school.test") };
+            using var production = program.WithWebHostBuilder(b => b.UseEnvironment("Production"));
+
+            Assert.True((await production.CreateClient(https).GetAsync("/")).Headers.Contains("Strict-Transport-Security"));
+            Assert.False((await program.CreateClient(https).GetAsync("/")).Headers.Contains("Strict-Transport-Security"));
         }
 
         [Fact]

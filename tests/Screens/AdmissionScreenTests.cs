@@ -4,6 +4,9 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Backend.Tests.Program;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using PelvoNia.EntityFramework;
 using SchoolAdministrationSystem.ResponseModels;
 using Xunit;
 
@@ -64,6 +67,23 @@ namespace Backend.Tests.Screens
             var refused = await registrar.Post("/admission/add", ("FullName", "No Class"), ("DateOfBirth", "2012-03-04"));
             Assert.False(refused.GetProperty("status").GetBoolean());
             Assert.Contains("ClassID is required", refused.GetProperty("message").GetString());
+        }
+
+        [Fact]
+        public async Task EachRequestResolvesTheServiceWithItsOwnDependencies()
+        {
+            int made = 0;
+            using var counted = school.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddTransient(x =>
+            {
+                System.Threading.Interlocked.Increment(ref made);
+                return new DatabaseOptions { ConnectionString = school.Database.ConnectionString("School") };
+            })));
+            var client = counted.CreateClient();
+            await client.Post("/admission/search", ("Search", "x"));
+            int afterOne = made;
+            await client.Post("/admission/search", ("Search", "x"));
+            await client.Post("/admission/search", ("Search", "x"));
+            Assert.Equal(afterOne + 2, made);
         }
 
         [Fact]

@@ -26,6 +26,14 @@ namespace Backend.Tests.Web
             var page = HtmlDocument.CreateFromHtmlContent(Page, false);
             Assert.Null(page.GetChildrenById("nothing"));
             Assert.Equal("", page.GetChildrenAndSelfByTagName("table"));
+
+            // Names that occur only as text match no element.
+            var words = HtmlDocument.CreateFromHtmlContent("<p>section, input and data-x are words here</p>", false);
+            Assert.Null(words.GetChildrenTagName("section"));
+            Assert.Null(words.GetChildrenTagNameBySelf("section"));
+            Assert.Equal("", words.GetAttributeValue("section", "id"));
+            Assert.Equal("", words.GetAttributeValue("input", "value", "q"));
+            Assert.Equal("", words.GetUnknownAttributeValue("data-x", "class"));
         }
 
         [Fact]
@@ -49,6 +57,11 @@ namespace Backend.Tests.Web
             stale.ReplaceContentById("box", "<b>new</b>");
             stale.AppendContentById("box", "<i>more</i>");
             Assert.StartsWith("<div id=\"box\" title=\"old\"><b>new</b></div><ul>", stale.HtmlString);
+
+            var kept = HtmlDocument.CreateFromHtmlContent(Page, true);
+            kept.ReplaceContentById("box", null);
+            kept.AppendContentById("box", null);
+            Assert.Equal(HtmlDocument.CreateFromHtmlContent(Page, true).HtmlString, kept.HtmlString);
 
             Assert.Equal("<div id=\"box\" title=\"old\"><p>Hi </p></div>", HtmlDocument.CreateFromHtmlContent("<div id=\"box\" title=\"old\"><p>Hi <b class=\"note\">there</b></p></div>", false).RemoveChildrenAdSelfByTagNameAndAttribute("b", "class", "note"));
 
@@ -91,6 +104,11 @@ namespace Backend.Tests.Web
             Assert.Equal("/next", HtmlDocument.CreateFromHtmlContent("<audio src=\"song.mp3\"></audio><a href=\"/next\">Next</a>", false).GetSingleUrl(HtmlUrlType.Anchor));
             Assert.Equal("clip.mp4", HtmlDocument.GetAllUrl(HtmlUrlType.Video, doc.HtmlString, "none.mp4"));
             Assert.Equal("none.mp4", HtmlDocument.GetAllUrl(HtmlUrlType.Video, "<p>text</p>", "none.mp4"));
+
+            var player = HtmlDocument.CreateFromHtmlContent("<video controls src=\"clip.mp4\"></video><audio src=\"song.mp3\" controls=\"controls\"></audio>", false);
+            Assert.Equal(new[] { "clip.mp4", "song.mp3" }, player.GetAllUrls());
+            Assert.Equal(new[] { "clip.mp4" }, player.GetAllUrls(HtmlUrlType.Video));
+            Assert.Equal("clip.mp4", player.GetSingleUrl());
         }
 
         [Fact]

@@ -47,6 +47,20 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public void AJsonBodyBindsToTheModelAndCanBeReadAgain()
+        {
+            const string json = "{\"Name\":\"Ann\",\"Age\":12}";
+            var context = new DefaultHttpContext();
+            context.Request.ContentType = "application/json";
+            context.Request.Body = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(json));
+
+            var model = Assert.IsType<AdmissionForm>(ModelActivity.GetData(context.Request, typeof(AdmissionForm)));
+
+            Assert.Equal(("Ann", 12), (model.Name, model.Age));
+            Assert.Equal(json, new System.IO.StreamReader(context.Request.Body).ReadToEnd());
+        }
+
+        [Fact]
         public void ControllerJsonResponseBindsTheRequestForm()
         {
             var context = new DefaultHttpContext();

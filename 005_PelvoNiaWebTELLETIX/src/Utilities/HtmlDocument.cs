@@ -78,7 +78,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         }
         /// <summary>
         /// Replaces all children of the node with the parsed Content; a null Content leaves the
-        /// node alone and returns an empty string.
+        /// node alone and returns its markup unchanged.
         /// </summary>
         private string ChangeContent(HtmlNode htmlNode,string Content)
         {
@@ -96,7 +96,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 }
                 return htmlNode.OuterHtml;
             }
-            return string.Empty;
+            return htmlNode.OuterHtml;
         }
         private string AppendContent(HtmlNode htmlNode, string HtmlContent)
         {
@@ -111,7 +111,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 }
                 return htmlNode.OuterHtml;
             }
-            return string.Empty;
+            return htmlNode.OuterHtml;
         }
 
         /// <summary>
@@ -390,8 +390,8 @@ namespace PelvoNia.Web.TELLETIX.Utilities
 
         /// <summary>
         /// Returns element names for the whole document, or for the first element matching
-        /// parentTagName and its descendants; if parentTagName is not found in the string, the
-        /// result is null.
+        /// parentTagName and its descendants; if no element parentTagName is found, the result is
+        /// null.
         /// </summary>
         public IEnumerable<string> GetChildrenTagNameBySelf(string parentTagName=null)
         {
@@ -405,10 +405,10 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 }
                 else
                 {
-                    htmlNodes = this.Document.DocumentNode.SelectSingleNode("//" + parentTagName).DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray();
+                    htmlNodes = this.Document.DocumentNode.SelectSingleNode("//" + parentTagName)?.DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray();
                 }
                 // OriginalName keeps the tag's casing from the source markup.
-                html = Array.ConvertAll(htmlNodes, b => b.OriginalName);
+                html = htmlNodes == null ? null : Array.ConvertAll(htmlNodes, b => b.OriginalName);
             }
             return html;
         }
@@ -424,9 +424,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 }
                 else
                 {
-                    htmlNodes = this.Document.DocumentNode.SelectSingleNode("//" + parentTagName).DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray();
+                    htmlNodes = this.Document.DocumentNode.SelectSingleNode("//" + parentTagName)?.DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray();
                 }
-                html = Array.ConvertAll(htmlNodes,b=>b.OriginalName);
+                html = htmlNodes == null ? null : Array.ConvertAll(htmlNodes,b=>b.OriginalName);
             }
             return html;
         }
@@ -525,8 +525,8 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         }
 
         /// <summary>
-        /// First tries TagNameOrId as an XPath tag name, then as an id. If neither matches, node is
-        /// null and reading the attribute throws.
+        /// First tries TagNameOrId as an XPath tag name, then as an id. If neither matches, the
+        /// result is an empty string.
         /// </summary>
         public string GetAttributeValue(string TagNameOrId, string Name,string htmlContent=null)
         {
@@ -546,7 +546,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 {
                     node = this.Document.DocumentNode.SelectSingleNode("//*[@id='" + TagNameOrId + "']");
                 }
-                AttrValue = node.GetAttributeValue(Name, string.Empty);
+                AttrValue = node?.GetAttributeValue(Name, string.Empty) ?? string.Empty;
             }
             return AttrValue;
 
@@ -565,9 +565,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             if (this._htmlString.Contains(attributeName))
             {
                 // As in ReplaceContentByAttribute, this looks for the attribute equal to 1; a miss
-                // throws on the next line.
+                // gives an empty string.
                 var node = this.Document.DocumentNode.SelectSingleNode("//*[@"+attributeName + "='"+1+"']");
-                AttrValue = node.GetAttributeValue(Name, string.Empty);
+                AttrValue = node?.GetAttributeValue(Name, string.Empty) ?? string.Empty;
             }
             return AttrValue;
 
@@ -592,7 +592,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 {
                     node = this.Document.DocumentNode.SelectSingleNode("// " + TagNameOrId);
                 }
-                AttrValue = node.GetAttributeValue(Name, string.Empty);
+                AttrValue = node?.GetAttributeValue(Name, string.Empty) ?? string.Empty;
             }
             return AttrValue;
 
@@ -600,8 +600,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
 
         /// <summary>
         /// Covers every element with a non-empty src or href other than "#". The values collected
-        /// are src, href and controls, filtered by htmlUrlType; with no type, all of them are
-        /// returned.
+        /// are src and href, filtered by htmlUrlType; with no type, all of them are returned.
         /// </summary>
         public IEnumerable<string> GetAllUrls(HtmlUrlType? htmlUrlType = null, string HtmlContent = null)
         {
@@ -613,7 +612,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             {
                 foreach (var htmlNode in htmlNodes)
                 {
-                    foreach (var htmlAttr in htmlNode.Attributes.Where(x =>x.Name.Equals("src") || x.Name.Equals("href") || x.Name.Equals("controls")))
+                    foreach (var htmlAttr in htmlNode.Attributes.Where(x =>x.Name.Equals("src") || x.Name.Equals("href")))
                     {
                         if (htmlUrlType!=null)
                         {
@@ -699,7 +698,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             {
                 foreach (var htmlNode in htmlNodes)
                 {
-                    foreach (var htmlAttr in htmlNode.Attributes.Where(x => x.Name.Equals("src") || x.Name.Equals("href") || x.Name.Equals("controls")))
+                    foreach (var htmlAttr in htmlNode.Attributes.Where(x => x.Name.Equals("src") || x.Name.Equals("href")))
                     {
                         if (htmlUrlType != null)
                         {

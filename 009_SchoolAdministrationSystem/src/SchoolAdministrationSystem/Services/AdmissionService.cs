@@ -14,8 +14,8 @@ using Route = PelvoNia.Web.TELLETIX.Route;
 namespace SchoolAdministrationSystem.Services
 {
     /// <summary>
-    /// The Admission screen's routes. One instance serves every request, so each call opens its
-    /// own SchoolContext.
+    /// The Admission screen's routes. Each request resolves its own instance, and each call opens
+    /// its own SchoolContext.
     /// </summary>
     [PelvoNia.Web.TELLETIX.Service]
     public class AdmissionService

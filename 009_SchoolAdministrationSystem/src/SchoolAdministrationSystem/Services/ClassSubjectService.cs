@@ -12,8 +12,8 @@ using Route = PelvoNia.Web.TELLETIX.Route;
 namespace SchoolAdministrationSystem.Services
 {
     /// <summary>
-    /// The ClassSubject screen's routes over IClassSubject. One instance serves every request, so
-    /// each call opens its own SchoolContext.
+    /// The ClassSubject screen's routes over IClassSubject. Each request resolves its own
+    /// instance, and each call opens its own SchoolContext.
     /// </summary>
     [PelvoNia.Web.TELLETIX.Service]
     public class ClassSubjectService : IClassSubject
