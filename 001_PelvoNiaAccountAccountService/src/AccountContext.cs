@@ -53,13 +53,10 @@ namespace PelvoNia.Account.AccountService
 
         if (verify)
         {
-          // The hash is written directly to the user, so no configured password validators run on
-          // the new password. The result of UpdateAsync is not checked.
-          var newPasswordHash = PasswordHasher.HashPassword(userIdentity, changePassword.Password);
-
-          userIdentity.PasswordHash = newPasswordHash;
-
-          await UserManager.UpdateAsync(userIdentity);
+          // The UserManager sets the password, so its validators run and the security stamp is
+          // renewed; a refused password throws with the Identity error descriptions.
+          var result = await UserManager.ResetPasswordAsync(userIdentity, await UserManager.GeneratePasswordResetTokenAsync(userIdentity), changePassword.Password);
+          if (!result.Succeeded) throw new Exception(GetError(result.Errors));
         }
         else
         {
@@ -83,11 +80,8 @@ namespace PelvoNia.Account.AccountService
 
         if (verify)
         {
-          var newPasswordHash = PasswordHasher.HashPassword(userIdentity, changePassword.Password);
-
-          userIdentity.PasswordHash = newPasswordHash;
-
-          await UserManager.UpdateAsync(userIdentity);
+          var result = await UserManager.ResetPasswordAsync(userIdentity, await UserManager.GeneratePasswordResetTokenAsync(userIdentity), changePassword.Password);
+          if (!result.Succeeded) throw new Exception(GetError(result.Errors));
         }
         else
         {
@@ -735,11 +729,8 @@ namespace PelvoNia.Account.AccountService
 
         if (userIdentity != null)
         {
-          var newPasswordHash = PasswordHasher.HashPassword(userIdentity, newPassword);
-
-          userIdentity.PasswordHash = newPasswordHash;
-
-          await UserManager.UpdateAsync(userIdentity);
+          var result = await UserManager.ChangePasswordAsync(userIdentity, oldPassword, newPassword);
+          if (!result.Succeeded) throw new Exception(GetError(result.Errors));
         }
         else
         {
@@ -845,7 +836,7 @@ namespace PelvoNia.Account.AccountService
         histories = _applicationContext.dbEngine.
                 ExecuteReaderToObject<TUser>(
                 $@"SELECT  TOP ({recordPerPage}) * FROM (SELECT ROW_NUMBER() Over(Order By  RegisteredDate) As RowNumber,*  From AspNetUsers) m 
- Where m.RowNumber > {previousPageTotal}");
+ Where m.RowNumber > {previousPageTotal} ORDER BY m.RowNumber");
 
         return histories;
       }
@@ -854,7 +845,7 @@ namespace PelvoNia.Account.AccountService
         (List<ExpressionNode> expressions, string conditionQuery) = ExpressionQuery.GetExpressionNode(expression.Body);
 
         var command = $@"SELECT  TOP ({recordPerPage}) * FROM (SELECT ROW_NUMBER() Over(Order By  RegisteredDate) As RowNumber,*  From AspNetUsers WHERE {conditionQuery}) m 
- Where m.RowNumber > {previousPageTotal}";
+ Where m.RowNumber > {previousPageTotal} ORDER BY m.RowNumber";
 
         histories = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>(command, expressions);
         return histories;

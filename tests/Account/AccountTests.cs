@@ -127,19 +127,22 @@ namespace Backend.Tests.Account
         [Fact]
         public async Task PasswordsChangeWithACodeOrTheOldPassword()
         {
-            await host.Registered("pass.dee");
+            var stamp = (await host.Registered("pass.dee")).SecurityStamp;
 
             await host.Run(async a =>
             {
                 Assert.True(await a.VerifyPassword("pass.dee", Password));
+                await Assert.ThrowsAsync<Exception>(() => a.ChangePassword("pass.dee", Password, "weak"));
                 Assert.False(await a.VerifyPassword("pass.dee", "Wrong#1"));
 
                 Assert.True(await a.ResetPassword(new ResetPassword { EmailAddress = "pass.dee@school.test" }, "Reset", "<p>{Code}</p>"));
                 await a.ChangePassword(new ChangePassword { EmailAddress = "pass.dee@school.test", Code = host.MailedCode("pass.dee", "Reset"), Password = "Second#2" });
                 Assert.True(await a.VerifyPassword("pass.dee", "Second#2"));
+                Assert.NotEqual(stamp, (await a.GetUser("pass.dee")).SecurityStamp);
 
                 var dee = await a.GetUser("pass.dee");
                 await Assert.ThrowsAsync<Exception>(() => a.ChangePassword(dee, new ChangePassword { Code = "abc", Password = "Third#3" }));
+                await Assert.ThrowsAsync<Exception>(async () => await a.ChangePassword(dee, new ChangePassword { Code = (await a.GetCode(dee)).Item1, Password = "" }));
                 await a.ChangePassword(dee, new ChangePassword { Code = (await a.GetCode(dee)).Item1, Password = "Third#3" });
 
                 await Assert.ThrowsAsync<Exception>(() => a.ChangePassword("pass.dee", "Second#2", "Fourth#4"));

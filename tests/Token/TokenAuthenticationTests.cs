@@ -33,6 +33,7 @@ namespace Backend.Tests.Token
         readonly WebApplication app;
         readonly string folder = Directory.CreateTempSubdirectory().FullName;
         public HttpClient Client { get; }
+        public int DatabaseOptionsBuilt;
 
         /// <summary>The caller's IRoleToken: names the request's payload role.</summary>
         class RoleToken : IRoleToken
@@ -48,7 +49,7 @@ namespace Backend.Tests.Token
 
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ApplicationName = "TokenHost", ContentRootPath = folder });
             builder.WebHost.UseTestServer();
-            builder.Services.AddSingleton(new DatabaseOptions { ConnectionString = database.ConnectionString("TokenDb") });
+            builder.Services.AddSingleton(_ => { DatabaseOptionsBuilt++; return new DatabaseOptions { ConnectionString = database.ConnectionString("TokenDb") }; });
             builder.Services.AddDateFormat(configuration);
             builder.Services.AddScoped<IRoleToken, RoleToken>();
             builder.Services.AddSingleton<IAuthorizationHandler, DefaultAuthorizationHandler>();
@@ -71,7 +72,7 @@ namespace Backend.Tests.Token
         }
 
         /// <summary>Registers a user and issues its token and payload token; returns the ids.</summary>
-        public async Task<(string token, string payload)> Issue(string role, string status, DateTime suspension = default)
+        public async Task<(string token, string payload)> Issue(string role, string status, DateTime suspension = default, string tokenStatus = "active")
         {
             using var scope = app.Services.CreateScope();
             var services = scope.ServiceProvider;
@@ -80,9 +81,15 @@ namespace Backend.Tests.Token
                 UserName = "u" + Guid.NewGuid().ToString("N"), Password = "Passw0rd!", DisplayName = "Ada " + role, Role = role, Status = status, SuspensionDate = suspension
             };
             await services.GetRequiredService<IAccountContext<UserIdentity>>().Register(user);
-            var token = services.GetRequiredService<IJwtToken>().GenerateToken(user.Id, "bearer", "active");
+            var token = services.GetRequiredService<IJwtToken>().GenerateToken(user.Id, "bearer", tokenStatus);
             var payload = services.GetRequiredService<IPayloadToken<PayloadToken>>().GenerateToken(new PayloadToken { Role = role, Status = "active" });
             return (token.TokenID, payload.TokenID);
+        }
+
+        public T Run<T>(Func<IServiceProvider, T> job)
+        {
+            using var scope = app.Services.CreateScope();
+            return job(scope.ServiceProvider);
         }
 
         public void Expire(string token)
@@ -132,6 +139,28 @@ namespace Backend.Tests.Token
         public async Task ADisabledUserIsRefused()
         {
             Assert.Equal(HttpStatusCode.Unauthorized, (await host.Me(await host.Issue("Teacher", "disabled"))).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await host.Me(await host.Issue("Teacher", "disabled", tokenStatus: "Test"))).StatusCode);
+        }
+
+        [Fact]
+        public void GenerateTokenReturnsThePayloadItAdded()
+        {
+            var payload = host.Run(services =>
+            {
+                services.GetRequiredService<TokenContext<PayloadToken>>().Payload.Add(new PayloadToken { Role = "Admin", Status = "active", CreatedAt = DateTime.Now.AddMinutes(1), UpdatedAt = DateTime.Now });
+                return services.GetRequiredService<IPayloadToken<PayloadToken>>().GenerateToken(new PayloadToken { Role = "Student", Status = "active" });
+            });
+            Assert.Equal("Student", payload.Role);
+        }
+
+        [Fact]
+        public async Task RequestsReuseTheHostsDatabaseOptions()
+        {
+            var ids = await host.Issue("Teacher", "active");
+            var built = host.DatabaseOptionsBuilt;
+            await host.Me(ids);
+            await host.Me(ids);
+            Assert.Equal(built, host.DatabaseOptionsBuilt);
         }
 
         [Fact]

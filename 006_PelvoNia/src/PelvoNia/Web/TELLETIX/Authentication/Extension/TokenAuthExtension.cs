@@ -63,12 +63,11 @@ public static class TokenAuthExtension
         TokenConfiguration.ConfigureToken<TUser, PayloadToken>(services, accountConfigurationOptions, mailOptions, options);
 
         // configure identity context
-        services.AddDbContext<ApplicationContext<TUser>>(optionsAction =>
+        services.AddDbContext<ApplicationContext<TUser>>((serviceProvider, optionsAction) =>
         {
-            // Runs each time the context options are built, creating a separate provider from the
-            // current registrations, so DatabaseOptions must be registered before the first
-            // context is resolved or this line throws.
-            var connectionString = services.BuildServiceProvider().CreateScope().ServiceProvider.GetService<DatabaseOptions>().ConnectionString;
+            // Runs each time the context options are built and reads DatabaseOptions from the
+            // scope building them, so it must be registered or this line throws.
+            var connectionString = serviceProvider.GetService<DatabaseOptions>().ConnectionString;
             // 500000 seconds is almost six days, ten times the identity setup's timeout.
             optionsAction.UseSqlServer(connectionString, 
                 builder => builder.CommandTimeout(500000));

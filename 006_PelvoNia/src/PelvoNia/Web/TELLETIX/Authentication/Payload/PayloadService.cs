@@ -48,7 +48,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Payload
 
             tokenContext.Payload.Add(payload);
            
-            return tokenContext.Payload.FirstOrDefault(x=>x.CreatedAt >= payload.CreatedAt);
+            return tokenContext.Payload.FirstOrDefault(x=>x.CreatedAt == payload.CreatedAt);
 
 
            

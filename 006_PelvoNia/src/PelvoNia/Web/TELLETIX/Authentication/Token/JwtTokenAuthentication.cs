@@ -76,11 +76,6 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Token
 
                     if(payload.IsDisabled) return AuthenticateResult.Fail("Your payload token has been disabled.\r\n Kindly contact the administration for more information.\r\n Thank you!");
 
-                    if (jwtToken.Status.Equals("Test",StringComparison.OrdinalIgnoreCase))
-                    {
-                        return ValidateToken(user, "Test");
-                    }
-
                     if (user.Status.Equals("disabled",StringComparison.OrdinalIgnoreCase)) return AuthenticateResult.Fail("Your account has been disabled.\r\n Kindly contact the administration for more information.\r\n Thank you!");
                     
 
@@ -100,7 +95,10 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Token
                      
                     }
 
-
+                    if (jwtToken.Status.Equals("Test",StringComparison.OrdinalIgnoreCase))
+                    {
+                        return ValidateToken(user, "Test");
+                    }
 
                     return  ValidateToken(user,user.Role);
 
