@@ -11,8 +11,6 @@ namespace Backend.Tests.Orm.Core
         [Key(Name = KeyName.Index, Type = KeyType.String)] public string City { get; set; }
     }
 
-    // No Identity key: every table already has the hidden identity __TableKey, and SQL Server
-    // allows one identity column a table.
     public class CoreChild
     {
         [Key(Name = KeyName.Foreign, ReferenceType = typeof(CoreParent))] public int ParentId { get; set; }

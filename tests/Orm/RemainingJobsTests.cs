@@ -185,7 +185,7 @@ namespace Backend.Tests.Orm.Remaining
                 Assert.Null(db.Stock.Store.ExecuteReader());
 
                 SaveStockAsync(db, stock);
-                SaveStock(db, stock); // async void: sent in the background, so it goes last
+                SaveStock(db, stock);
 
                 Assert.Equal("P", ObjectType("RemainingJobsTests_StoreDsl_SendsItsProceduresAndFunctions"));
                 Assert.Equal("FN", ObjectType("convertNumberToString"));
@@ -200,7 +200,7 @@ namespace Backend.Tests.Orm.Remaining
         void SaveStock(DbContext db, RemStock stock)
         {
             ((RemStoreContext)db).Stock.Store.Add(stock);
-            db.SaveChanges();
+            db.SaveChanges().Wait();
         }
 
         void SaveStockAsync(DbContext db, RemStock stock)

@@ -71,6 +71,7 @@ namespace Backend.Tests.Orm.Schema
         public void Dispose() => Server.Dispose();
     }
 
+    [Collection("StoreDsl")] // it sets ExecuteStore.IsExecuted too
     public class SchemaAndSaveTests : IClassFixture<SchemaFixture>
     {
         readonly SchemaFixture fixture;

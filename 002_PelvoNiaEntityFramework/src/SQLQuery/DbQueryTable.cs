@@ -67,7 +67,7 @@ namespace PelvoNia.EntityFramework.SQLQuery
                         string callOperand = operand;
                         var columns = builders.ToArray();
                         queryTable.Name = DbTableHelper.GetTableName(typeof(T));
-                        // Only the first two comparisons are kept; a third or later one is ignored.
+                        // GetFromExpressions gives at most two comparisons; a third is refused there.
                         if (columns.Length == 1)
                         {
                             queryTable.LeftColumn = new QueryColumn()
