@@ -58,6 +58,13 @@ namespace PelvoNia.EntityFramework
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
+        /// <summary>
+        /// Compiles and runs the member's target, such as a closure or a struct value, boxed. A
+        /// static member has no target, so this gives null. This costs a compile on every call.
+        /// </summary>
+        private static object? GetMemberTarget(MemberExpression memberExpression) =>
+            memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile()();
+
         private string removeCharacter(string value)
         {
             // Keeps letters only, so a declaring type name such as Item2 gives Item. A null input
@@ -172,11 +179,8 @@ namespace PelvoNia.EntityFramework
                 }
                 else
                 {
-                    // Compiles and runs the closure target so the captured field or property can
-                    // be read. This costs a compile on every call. A value-type target is boxed,
-                    // and a static member has no target.
-                    var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
-                    var obj = getter?.Invoke();
+                    // The closure target is run so the captured field or property can be read.
+                    var obj = GetMemberTarget(memberExpression);
 
                     if (memberExpression.Member is FieldInfo)
                     {
@@ -224,8 +228,7 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
-                                var obj = getter?.Invoke();
+                                var obj = GetMemberTarget(memberExpression);
 
                                 if (memberExpression.Member is FieldInfo)
                                 {
@@ -266,8 +269,7 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
-                                var obj = getter?.Invoke();
+                                var obj = GetMemberTarget(memberExpression);
 
                                 if (memberExpression.Member is FieldInfo)
                                 {
@@ -303,8 +305,7 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var getter = memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile();
-                                var obj = getter?.Invoke();
+                                var obj = GetMemberTarget(memberExpression);
 
                                 if (memberExpression.Member is FieldInfo)
                                 {

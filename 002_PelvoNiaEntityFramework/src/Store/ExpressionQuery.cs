@@ -106,10 +106,7 @@ namespace PelvoNia.EntityFramework.Store
                 }
                 else
                 {
-                    // A static member, such as the current time, has no instance to evaluate.
-                    var lambda = memberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(memberExpression.Expression);
-                    var complied = lambda?.Compile();
-                    object memberInstance = complied?.Invoke();
+                    object memberInstance = GetMemberTarget(memberExpression);
                     if (memberExpression.Member is FieldInfo fieldInfo)
                     {
                         var memberInstanceValue = fieldInfo.GetValue(memberInstance);
@@ -140,9 +137,7 @@ namespace PelvoNia.EntityFramework.Store
                         var expNested = exp;
                         if (expNested is MemberExpression expNestedMemberExpression)
                         {
-                            var expNestedMemberExpressionlambda = expNestedMemberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression);
-                            var complied = expNestedMemberExpressionlambda?.Compile();
-                            object expNestedMemberExpressionMemberInstance = complied?.Invoke();
+                            object expNestedMemberExpressionMemberInstance = GetMemberTarget(expNestedMemberExpression);
 
                             if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
                             {
@@ -183,9 +178,7 @@ namespace PelvoNia.EntityFramework.Store
                         var expNested = exp;
                         if (expNested is MemberExpression expNestedMemberExpression)
                         {
-                            var expNestedMemberExpressionlambda = expNestedMemberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression);
-                            var complied = expNestedMemberExpressionlambda?.Compile();
-                            object expNestedMemberExpressionMemberInstance = complied?.Invoke();
+                            object expNestedMemberExpressionMemberInstance = GetMemberTarget(expNestedMemberExpression);
 
                             if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
                             {
@@ -218,9 +211,7 @@ namespace PelvoNia.EntityFramework.Store
                         var expNested = exp;
                         if (expNested is MemberExpression expNestedMemberExpression)
                         {
-                            var expNestedMemberExpressionlambda = expNestedMemberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(expNestedMemberExpression.Expression);
-                            var complied = expNestedMemberExpressionlambda?.Compile();
-                            object expNestedMemberExpressionMemberInstance = complied?.Invoke();
+                            object expNestedMemberExpressionMemberInstance = GetMemberTarget(expNestedMemberExpression);
 
                             if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
                             {
@@ -256,6 +247,13 @@ namespace PelvoNia.EntityFramework.Store
             }
             return expressionNode;
         }
+
+        /// <summary>
+        /// Compiles and runs the member's target, such as a closure. A static member, such as the
+        /// current time, has no target, so this gives null.
+        /// </summary>
+        private static object? GetMemberTarget(MemberExpression memberExpression) =>
+            memberExpression.Expression == null ? null : Expression.Lambda<Func<Object>>(memberExpression.Expression).Compile()();
 
         private string? GetMethodCallerName(MethodCallExpression methodCallExpression)
         {
