@@ -1,5 +1,6 @@
 using System.Data.SqlClient;
 using System.Linq.Expressions;
+using System.Text.RegularExpressions;
 using PelvoNia.EntityFramework;
 using PelvoNia.EntityFramework.Attributes;
 using PelvoNia.EntityFramework.Models;
@@ -69,10 +70,15 @@ namespace Backend.Tests.Orm.Store
         public void Conditions_LikeTestTheCalledColumn()
         {
             string search = "pen";
-            var sql = Write(p => p.Declare().If(x => x.Name.Contains(search) && x.Qty > 2).Then(t => t.Break())
-                .ElseIf(x => x.Name.StartsWith("pe") && x.Qty > 2).Then(t => t.Break()));
-            Assert.Contains("IF  UPPER(@StItem_Name) LIKE UPPER('%pen%')", sql);
-            Assert.Contains("IF @StItem_Name LIKE 'pe%'", sql);
+            var sql = Regex.Replace(Write(p => p.Declare().If(x => x.Name.Contains(search) && x.Qty > 2).Then(t => t.Break())
+                .ElseIf(x => x.Qty > 2 && x.Name.StartsWith("pe")).Then(t => t.Break()).SetFromQuery(x => x.Name.EndsWith(search))), " +", " ");
+            Assert.Contains("IF UPPER(@StItem_Name) LIKE UPPER('%pen%') AND @StItem_Qty > 2", sql);
+            Assert.Contains("IF @StItem_Qty > 2 AND @StItem_Name LIKE 'pe%'", sql);
+            Assert.Contains("FROM StItem WHERE StItem.Name LIKE '%pen';", sql);
+
+            Expression<Func<StItem, bool>> found = x => x.Name.Contains(search) && x.Qty > 2;
+            Assert.StartsWith("UPPER(StItem.Name) LIKE UPPER(@___StItem__Runtime__Name) AND StItem.Qty>",
+                StoreQuery.GetObjectFromExpressionNode("StItem", found.Body, ExpressionUsedType.Declared).whereClause);
         }
 
         [Fact]

@@ -15,7 +15,9 @@ namespace PelvoNia.EntityFramework.Store
         /// <summary>
         /// Each node is paired with the next node's Value as its right-hand side. Node i supplies
         /// the name, operator and join, and node i+1 supplies the value. The final node only
-        /// provides a value. With 0 or 1 nodes the result is empty, which makes "IF " incomplete.
+        /// provides a value. A LIKE node (Contains, StartsWith, EndsWith) is a whole condition:
+        /// it is written with its join wherever it stands, and gives no value to the node before.
+        /// Any other lone node gives an empty result, which makes "IF " incomplete.
         /// </summary>
         public static string GetConditionString(IEnumerable<ExpressionNode> expressionNodes)
         {
@@ -27,9 +29,13 @@ namespace PelvoNia.EntityFramework.Store
             foreach (var node in expressionNodes)
             {
                 index++;
-                if (index < length)
+                if (Helper.IsLike(node))
                 {
-                    var val = Helper.GetValue(nodes[index].Value);
+                    sb.Append($"{node.NameString} {node.Join} ");
+                }
+                else if (index < length)
+                {
+                    var val = Helper.IsLike(nodes[index]) ? null : Helper.GetValue(nodes[index].Value);
                     // The "@Constant" marker is removed from the left-hand name. Join, for example
                     // AND or OR, follows each comparison, so the last comparison's Join ends the
                     // string.

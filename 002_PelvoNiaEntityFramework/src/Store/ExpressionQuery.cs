@@ -274,6 +274,7 @@ namespace PelvoNia.EntityFramework.Store
             {
                 List<ExpressionNode> nodes = new();
                 var expressionNode = GetNode(tableName, expression, nodes, expressionUsedType, null, true);
+                if (expression is MethodCallExpression) nodes.Add(expressionNode); // a lone Contains, StartsWith or EndsWith
                 StringBuilder builder = new();
                 foreach (var node in nodes)
                 {
@@ -292,6 +293,7 @@ namespace PelvoNia.EntityFramework.Store
             {
                 List<ExpressionNode> nodes = new();
                 var expressionNode = GetNode(tableName, expression, nodes, expressionUsedType, null, true);
+                if (expression is MethodCallExpression) nodes.Add(expressionNode); // a lone Contains, StartsWith or EndsWith
                 StringBuilder builder = new();
                 List<Property> classPro = new();
                 foreach (var node in nodes)
@@ -304,7 +306,8 @@ namespace PelvoNia.EntityFramework.Store
                     {
                         if (node.Type != null)
                         {
-                            builder.Append(!string.IsNullOrEmpty(node.Name) ? "@___" + tableName + "__Runtime__" + node.Name : "");
+                            builder.Append(Helper.IsLike(node) ? Helper.GetLikeCondition(node, tableName + "." + node.Name, "@___" + tableName + "__Runtime__" + node.Name) + " "
+                                : !string.IsNullOrEmpty(node.Name) ? "@___" + tableName + "__Runtime__" + node.Name : "");
                             builder.Append(node.Operands);
                             builder.Append(node.Join);
                             builder.Append(" ");

@@ -114,6 +114,19 @@ public class Helper
         }
 
 
+        /// <summary>
+        /// True for a Contains, StartsWith or EndsWith node: its NameString holds the whole LIKE
+        /// condition on the variable, where any other node's holds a name without spaces.
+        /// </summary>
+        public static bool IsLike(ExpressionNode node) => node.NameString?.Contains(" LIKE ") == true;
+
+        /// <summary>
+        /// A LIKE node's condition on the given column and value, with UPPER on both sides where
+        /// the node has it (Contains on a string).
+        /// </summary>
+        public static string GetLikeCondition(ExpressionNode node, string column, object value) =>
+            node.NameString!.StartsWith("UPPER(") ? "UPPER(" + column + ") LIKE UPPER(" + value + ")" : column + " LIKE " + value;
+
         public static string GetConditionStringFromParameter(string tableName, IEnumerable<ExpressionNode> expressionNode)
         {
             StringBuilder conditionString = new StringBuilder(); // @name
@@ -127,6 +140,10 @@ public class Helper
 
                     conditionString.Append(Helper.GetValue(expr.Value)?.ToString()+" ");
                     // keep value as it is
+                }
+                else if (IsLike(expr))
+                {
+                    conditionString.Append(GetLikeCondition(expr, tableName + "." + expr.Name, GetValue(expr.Value)) + " " + expr.Join + " ");
                 }
                 else
                 {
