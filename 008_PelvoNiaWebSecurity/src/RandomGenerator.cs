@@ -69,8 +69,8 @@ namespace PelvoNia.Web.Security
             foreach (var item in numberList)
             {
                 var currentString = dictionary[item].Trim();
-                var amount = GenerateLessThanTen(item);
-                var character = currentString[amount];
+                var position = GenerateLessThanTen(item);
+                var character = currentString[position];
                 builder.Append(character);
             }
             return builder.ToString().Trim();
@@ -106,8 +106,8 @@ namespace PelvoNia.Web.Security
         public string Next(int minCount = 20)
         {
             var min = 10;
-            var isMinCountGreatThanTheElement = minCount % min == 0;
-            if (isMinCountGreatThanTheElement)
+            var isMultipleOfTen = minCount % min == 0;
+            if (isMultipleOfTen)
             {
                 var numberString = GetString(min, minCount);
                 var result = NextString(numberString);
@@ -133,25 +133,25 @@ namespace PelvoNia.Web.Security
             return dictionary;
         }
 
-        private int GenerateLessThanTen(int amount)
+        private int GenerateLessThanTen(int position)
         {
-            if (amount >= 0 && amount <= 5)
+            if (position >= 0 && position <= 5)
             {
-                amount = amount + RandomNumberGenerator.GetInt32(4);
+                position = position + RandomNumberGenerator.GetInt32(4);
             }
-            else if (amount == 6)
+            else if (position == 6)
             {
-                amount = amount + RandomNumberGenerator.GetInt32(-4, 3);
+                position = position + RandomNumberGenerator.GetInt32(-4, 3);
             }
-            else if (amount == 7)
+            else if (position == 7)
             {
-                amount = amount + RandomNumberGenerator.GetInt32(-2, 2);
+                position = position + RandomNumberGenerator.GetInt32(-2, 2);
             }
-            else if (amount == 8)
+            else if (position == 8)
             {
-                amount = amount + RandomNumberGenerator.GetInt32(-4, 1);
+                position = position + RandomNumberGenerator.GetInt32(-4, 1);
             }
-            return amount;
+            return position;
 
         }
 

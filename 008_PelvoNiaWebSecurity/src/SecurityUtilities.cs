@@ -241,7 +241,7 @@ namespace PelvoNia.Web.Security
         public string ConvertToPlainString(object content,char seperator='_')
         {
             var convertedBytes = EncryptObject(content);
-            var convertedString =ReadByte(convertedBytes,seperator);
+            var convertedString =JoinBytes(convertedBytes,seperator);
             return convertedString;
         }
 
@@ -258,7 +258,7 @@ namespace PelvoNia.Web.Security
             var convertedJson=DecryptObject<object>(convertedBytes);
             return convertedJson;
         }
-        private string ReadByte(byte[] bytes,char seperator)
+        private string JoinBytes(byte[] bytes,char seperator)
         {
             StringBuilder stringBuilder = new StringBuilder();
             foreach (var item in bytes)
