@@ -110,8 +110,7 @@ namespace PelvoNia.Web.Security
             if (isMultipleOfTen)
             {
                 var numberString = GetString(min, minCount);
-                var result = NextString(numberString);
-                return result;
+                return NextString(numberString);
             }
             throw new Exception("The min count must be mutiple of 10");
         }

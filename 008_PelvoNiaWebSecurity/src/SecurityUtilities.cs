@@ -151,8 +151,7 @@ namespace PelvoNia.Web.Security
         public T DecryptObject<T>(byte[] encryptedText)
         {
             string json =this.Decrypt(encryptedText);
-             var content = JsonSerializer.Deserialize<T>(json);
-            return content;
+            return JsonSerializer.Deserialize<T>(json);
         }
 
 
@@ -192,8 +191,7 @@ namespace PelvoNia.Web.Security
         public string ConvertToHex(object content)
         {
             var convertedBytes = EncryptObject(content);
-            var convertedHex=Convert.ToHexString(convertedBytes);
-            return convertedHex;
+            return Convert.ToHexString(convertedBytes);
         }
 
         /// <summary>
@@ -204,8 +202,7 @@ namespace PelvoNia.Web.Security
         public string ConvertToBase64(object content)
         {
             var convertedBytes = EncryptObject(content);
-            var convertedBase64 = Convert.ToBase64String(convertedBytes);
-            return convertedBase64;
+            return Convert.ToBase64String(convertedBytes);
         }
 
         /// <summary>
@@ -217,8 +214,7 @@ namespace PelvoNia.Web.Security
         public T ConvertFromBase64<T>(string base64String)
         {
             var convertedBytes = Convert.FromBase64String(base64String);
-            var convertedObject = this.DecryptObject<T>(convertedBytes);
-            return convertedObject;
+            return this.DecryptObject<T>(convertedBytes);
         }
 
         /// <summary>
@@ -229,8 +225,7 @@ namespace PelvoNia.Web.Security
         public object ConvertFromHex(string hexContent)
         {
             var convertedBytes =Convert.FromHexString(hexContent);
-            var convertedJson = DecryptObject<object>(convertedBytes);
-            return convertedJson;
+            return DecryptObject<object>(convertedBytes);
         }
         /// <summary>
         /// Convert object to string
@@ -241,8 +236,7 @@ namespace PelvoNia.Web.Security
         public string ConvertToPlainString(object content,char seperator='_')
         {
             var convertedBytes = EncryptObject(content);
-            var convertedString =JoinBytes(convertedBytes,seperator);
-            return convertedString;
+            return JoinBytes(convertedBytes,seperator);
         }
 
         /// <summary>
@@ -255,8 +249,7 @@ namespace PelvoNia.Web.Security
         {
             
         var convertedBytes=    GetBytes(plainString,seperator);
-            var convertedJson=DecryptObject<object>(convertedBytes);
-            return convertedJson;
+            return DecryptObject<object>(convertedBytes);
         }
         private string JoinBytes(byte[] bytes,char seperator)
         {
