@@ -43,11 +43,11 @@ namespace Web.Service
         /// <summary>
         /// Maps a URL or path to the full path of the same file name inside wwwroot/files.
         /// </summary>
-        private string generateFileName(string pathUrl)
+        private string getFilePath(string pathUrl)
         {
 
-            string generateFileName = Path.GetFileName(pathUrl);
-            string fullPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "files", generateFileName);
+            string fileName = Path.GetFileName(pathUrl);
+            string fullPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "files", fileName);
             return fullPath;
         }
 
