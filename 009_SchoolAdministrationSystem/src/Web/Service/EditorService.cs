@@ -47,8 +47,7 @@ namespace Web.Service
         {
 
             string fileName = Path.GetFileName(pathUrl);
-            string fullPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "files", fileName);
-            return fullPath;
+            return Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "files", fileName);
         }
 
         [Route("/editor/upload", RouteMethod.GET, Method = RouteMethod.POST, EnableAntiforgery = true, EnableAuthorization=true, AccessRole ="")]
