@@ -17,7 +17,7 @@ namespace PelvoNia.Mail
             var email = new Email(emailOptions);
             // The factory returns the same instance for every scope, so it acts as a singleton
             // shared by all requests.
-            services.AddScoped<IEmail, Email>(option => email);
+            services.AddScoped<IEmail, Email>(provider => email);
         }
     }
 
