@@ -183,8 +183,7 @@ namespace PelvoNia.Mail
                 using (var client = new System.Net.Mail.SmtpClient(options.Host, options.Port))
                 {
                     client.UseDefaultCredentials = options.UseDefaultCredentials;
-                    var credentials = new System.Net.NetworkCredential(options.UserName, options.Password);
-                    client.Credentials = credentials;
+                    client.Credentials = new System.Net.NetworkCredential(options.UserName, options.Password);
                     client.EnableSsl = options.EnableSSL;
 
                     client.Send(message);
