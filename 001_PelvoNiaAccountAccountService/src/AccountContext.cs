@@ -677,8 +677,8 @@ namespace PelvoNia.Account.AccountService
         var newPasswordHash = PasswordHasher.HashPassword(userIdentity, password);
 
         // Only an exact Success passes. SuccessRehashNeeded is treated as a wrong password.
-        var hasher = PasswordHasher.VerifyHashedPassword(userIdentity, userIdentity.PasswordHash!, password);
-        if (hasher == PasswordVerificationResult.Success)
+        var verificationResult = PasswordHasher.VerifyHashedPassword(userIdentity, userIdentity.PasswordHash!, password);
+        if (verificationResult == PasswordVerificationResult.Success)
         {
           return true;
         }
@@ -696,10 +696,10 @@ namespace PelvoNia.Account.AccountService
       if (userIdentity != null)
       {
         var newPasswordHash = PasswordHasher.HashPassword(userIdentity, password);
-        var hasher = PasswordHasher.VerifyHashedPassword
+        var verificationResult = PasswordHasher.VerifyHashedPassword
             (userIdentity, userIdentity.PasswordHash!, password);
 
-        if (hasher == PasswordVerificationResult.Success)
+        if (verificationResult == PasswordVerificationResult.Success)
         {
           return true;
         }
@@ -721,9 +721,9 @@ namespace PelvoNia.Account.AccountService
 
       // The old password must match before the new hash is stored. A mismatch throws rather than
       // returning false.
-      var verifyAccount = VerifyPassword(userName, oldPassword).Result;
+      var passwordVerified = VerifyPassword(userName, oldPassword).Result;
 
-      if (verifyAccount)
+      if (passwordVerified)
       {
         TUser userIdentity = (await UserManager.FindByNameAsync(userName))!;
 
@@ -765,11 +765,11 @@ namespace PelvoNia.Account.AccountService
       string commandText = $"SELECT * FROM AspNetUsers WHERE {conditionQuery}";
 
 
-      var itemsHistories = _applicationContext.dbEngine
+      var users = _applicationContext.dbEngine
               .ExecuteReaderToObject<TUser>
               (commandText, expressions);
 
-      return Task.FromResult(itemsHistories);
+      return Task.FromResult(users);
     }
     IEnumerable<int> _pagination(int startIndex, decimal number)
     {
@@ -827,18 +827,18 @@ namespace PelvoNia.Account.AccountService
       decimal currentPageTotal = Math.Abs((recordPerPage * (decimal)currentPageNumber));
 
 
-      IEnumerable<TUser> histories = null!;
+      IEnumerable<TUser> users = null!;
 
       if (expression == null)
       {
         // Rows are numbered over the whole AspNetUsers table by RegisteredDate before TOP limits
         // the page size.
-        histories = _applicationContext.dbEngine.
+        users = _applicationContext.dbEngine.
                 ExecuteReaderToObject<TUser>(
                 $@"SELECT  TOP ({recordPerPage}) * FROM (SELECT ROW_NUMBER() Over(Order By  RegisteredDate) As RowNumber,*  From AspNetUsers) m 
  Where m.RowNumber > {previousPageTotal} ORDER BY m.RowNumber");
 
-        return histories;
+        return users;
       }
       else
       {
@@ -847,8 +847,8 @@ namespace PelvoNia.Account.AccountService
         var command = $@"SELECT  TOP ({recordPerPage}) * FROM (SELECT ROW_NUMBER() Over(Order By  RegisteredDate) As RowNumber,*  From AspNetUsers WHERE {conditionQuery}) m 
  Where m.RowNumber > {previousPageTotal} ORDER BY m.RowNumber";
 
-        histories = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>(command, expressions);
-        return histories;
+        users = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>(command, expressions);
+        return users;
       }
     }
 
@@ -875,22 +875,22 @@ namespace PelvoNia.Account.AccountService
 
     public Task<IEnumerable<TUser>> GetAllUsers(int count, Expression<Func<TUser, bool>> expression = null)
     {
-      IEnumerable<TUser> histories = null!;
+      IEnumerable<TUser> users = null!;
 
       if (expression == null)
       {
         // count goes straight into TOP and returns the newest users first.
-        histories = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>($"SELECT TOP({count}) * FROM AspNetUsers ORDER BY RegisteredDate DESC");
+        users = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>($"SELECT TOP({count}) * FROM AspNetUsers ORDER BY RegisteredDate DESC");
       }
       else
       {
         (List<ExpressionNode> expressions, string conditionQuery) = ExpressionQuery.GetExpressionNode(expression.Body);
 
-        histories = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>
+        users = _applicationContext.dbEngine.ExecuteReaderToObject<TUser>
             ($"SELECT TOP({count}) * FROM AspNetUsers WHERE {conditionQuery} ORDER BY RegisteredDate DESC", expressions);
       }
 
-      return Task.FromResult(histories);
+      return Task.FromResult(users);
     }
 
     public Task<TUser> FirstOrDefault(Expression<Func<TUser, bool>> expression)
