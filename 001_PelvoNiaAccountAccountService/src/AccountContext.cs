@@ -129,17 +129,13 @@ namespace PelvoNia.Account.AccountService
     {
       if (string.IsNullOrEmpty(userName)) throw new ArgumentNullException("The userName can not be null or empty");
 
-      var userIdentity = (await UserManager.FindByNameAsync(userName))!;
-
-      return userIdentity;
+      return (await UserManager.FindByNameAsync(userName))!;
     }
     public async Task<TUser> GetUserById(string userId)
     {
       if (string.IsNullOrEmpty(userId)) throw new ArgumentNullException("The userId can not be null or empty");
 
-      var userIdentity = (await UserManager.FindByIdAsync(userId))!;
-
-      return userIdentity;
+      return (await UserManager.FindByIdAsync(userId))!;
     }
 
 
@@ -185,8 +181,7 @@ namespace PelvoNia.Account.AccountService
     {
       try
       {
-        var signInResult = await Login(login.UserName, login.Password, true);
-        return signInResult;
+        return await Login(login.UserName, login.Password, true);
       }
       catch
       {
@@ -279,8 +274,7 @@ namespace PelvoNia.Account.AccountService
       }
       else
       {
-        var errorMsg = GetError(userResult.Errors);
-        throw new Exception($"{errorMsg}");
+        throw new Exception(GetError(userResult.Errors));
       }
       return true;
     }
@@ -572,8 +566,7 @@ namespace PelvoNia.Account.AccountService
     {
       // Nothing is changed here; the user only receives a code, which ChangePassword then checks
       // before setting the new password.
-      var result = SendCodeByEmail(resetPassword.EmailAddress, subject, bodyHtml);
-      return result;
+      return SendCodeByEmail(resetPassword.EmailAddress, subject, bodyHtml);
     }
 
     public async Task<bool> Update(TUser userIdentity)
@@ -645,8 +638,7 @@ namespace PelvoNia.Account.AccountService
       IdentityResult result = await UserManager.UpdateAsync(userIdentity);
       if (!result.Succeeded)
       {
-        var errorMsg = GetError(result.Errors);
-        throw new Exception(errorMsg);
+        throw new Exception(GetError(result.Errors));
       }
       else
       {
@@ -824,7 +816,6 @@ namespace PelvoNia.Account.AccountService
       // Worked example: recordPerPage 10 and currentPageNumber 3 give previousPageTotal 20, so the
       // query returns rows 21 to 30 in RegisteredDate order. Page 1 starts after row 0.
       decimal previousPageTotal = Math.Abs((recordPerPage * ((decimal)currentPageNumber - 1)));
-      decimal currentPageTotal = Math.Abs((recordPerPage * (decimal)currentPageNumber));
 
 
       IEnumerable<TUser> users = null!;
@@ -856,9 +847,7 @@ namespace PelvoNia.Account.AccountService
     {
       if (string.IsNullOrEmpty(emailAddress)) throw new ArgumentNullException("The emailAddress can not be null or empty");
 
-      var userIdentity = (await UserManager.FindByEmailAsync(emailAddress))!;
-
-      return userIdentity;
+      return (await UserManager.FindByEmailAsync(emailAddress))!;
     }
 
     public Task<TUser> GetUser(Expression<Func<TUser, bool>> expression)
