@@ -48,10 +48,10 @@ namespace PelvoNia.Account.AccountService
       {
         // The code must be verified for this user's id; a wrong or expired code throws instead of
         // returning false.
-        var verify = await VerifyCode(new VerificationCode()
+        var codeVerified = await VerifyCode(new VerificationCode()
         { Code = changePassword.Code, Id = userIdentity.Id });
 
-        if (verify)
+        if (codeVerified)
         {
           // The UserManager sets the password, so its validators run and the security stamp is
           // renewed; a refused password throws with the Identity error descriptions.
@@ -75,10 +75,10 @@ namespace PelvoNia.Account.AccountService
 
       if (userIdentity != null)
       {
-        var verify = await VerifyCode(new VerificationCode()
+        var codeVerified = await VerifyCode(new VerificationCode()
         { Code = changePassword.Code, Id = userIdentity.Id });
 
-        if (verify)
+        if (codeVerified)
         {
           var result = await UserManager.ResetPasswordAsync(userIdentity, await UserManager.GeneratePasswordResetTokenAsync(userIdentity), changePassword.Password);
           if (!result.Succeeded) throw new Exception(GetError(result.Errors));
@@ -622,9 +622,9 @@ namespace PelvoNia.Account.AccountService
 
       if (userIdentity == null) throw new Exception("The specified User does not exist in the system");
 
-      var validateCode = await VerifyCode(userIdentity, verificationCode.Code);
+      var codeVerified = await VerifyCode(userIdentity, verificationCode.Code);
 
-      if (validateCode)
+      if (codeVerified)
       {
         // Both flags are set together, which is what VerifyUser requires to report User.Verify.
         userIdentity.EmailConfirmed = true;
@@ -763,16 +763,16 @@ namespace PelvoNia.Account.AccountService
 
       return Task.FromResult(users);
     }
-    IEnumerable<int> _pagination(int startIndex, decimal number)
+    IEnumerable<int> _pagination(int startIndex, decimal lastPage)
     {
-      List<int> listNumbers = new List<int>();
+      List<int> pageNumbers = new List<int>();
       // The upper bound is inclusive and compared as a decimal, so a total of 3 yields 1 through
       // 3.
-      for (int i = startIndex; i <= number; i++)
+      for (int i = startIndex; i <= lastPage; i++)
       {
-        listNumbers.Add(i);
+        pageNumbers.Add(i);
       }
-      return listNumbers;
+      return pageNumbers;
     }
 
     public IEnumerable<int> Pagination(int recordPerPage, Expression<Func<TUser, bool>> expression = null)
