@@ -25,11 +25,11 @@ public static class TokenAuthExtension
     /// <param name="accountConfigurationOptions"><see cref="AccountConfigurationOptions"/></param>
     /// <param name="options"></param>
     /// <typeparam name="TUser"><see cref="UserIdentity"/></typeparam>
-    /// <typeparam name="PayloadToken"><see cref="PayloadToken"/></typeparam>
+    /// <typeparam name="TPayload"><see cref="Payload.PayloadToken"/></typeparam>
     /// <returns><see cref="IServiceCollection"/></returns>
-    public static IServiceCollection AddTokenAuthentication<TUser, PayloadToken>(this IServiceCollection services,
+    public static IServiceCollection AddTokenAuthentication<TUser, TPayload>(this IServiceCollection services,
         IConfiguration configuration,
-        AccountConfigurationOptions? accountConfigurationOptions, Action<AuthorizationOptions, IServiceProvider> options) where TUser : UserIdentity where PayloadToken : Payload.PayloadToken
+        AccountConfigurationOptions? accountConfigurationOptions, Action<AuthorizationOptions, IServiceProvider> options) where TUser : UserIdentity where TPayload : Payload.PayloadToken
     {
         // Without "Cookies.Name" the cookie is called "TELLETIX_Auth", and it is always marked
         // HttpOnly.
@@ -50,17 +50,17 @@ public static class TokenAuthExtension
         // Returns this single instance from every scope, and it is the same object handed to the
         // token configuration below.
         services.AddScoped<AccountConfigurationOptions>(option => accountConfigurationOptions);
-        services.AddScoped<TokenContext<PayloadToken>>();
+        services.AddScoped<TokenContext<TPayload>>();
         services.AddScoped<JwtToken>();
-        services.AddScoped<IJwtToken, JwtTokenService<PayloadToken>>();
-        services.AddScoped<IPayloadToken<PayloadToken>, PayloadService<PayloadToken>>();
+        services.AddScoped<IJwtToken, JwtTokenService<TPayload>>();
+        services.AddScoped<IPayloadToken<TPayload>, PayloadService<TPayload>>();
         // Read before the token configuration, which needs the mail options; a missing section
         // throws.
         var mailOptions = configuration.Get<EmailOptions>(".EmailOption");
         if (mailOptions == null)
             throw  new Exception("the email option can not be found in appsettings.json file. include email option to enable email service");
         // configure token authentication
-        TokenConfiguration.ConfigureToken<TUser, PayloadToken>(services, accountConfigurationOptions, mailOptions, options);
+        TokenConfiguration.ConfigureToken<TUser, TPayload>(services, accountConfigurationOptions, mailOptions, options);
 
         // configure identity context
         services.AddDbContext<ApplicationContext<TUser>>((serviceProvider, optionsAction) =>
@@ -79,8 +79,8 @@ public static class TokenAuthExtension
     /// configure jwt token authorization middleware;
     /// </summary>
     /// <param name="builder"><see cref="IApplicationBuilder"/></param>
-    /// <typeparam name="PayloadToken"><see cref="PayloadToken"/></typeparam>
+    /// <typeparam name="TPayload"><see cref="Payload.PayloadToken"/></typeparam>
     /// <returns><see cref="IApplicationBuilder"/></returns>
-    public static IApplicationBuilder UseGlobalToken<PayloadToken>(this IApplicationBuilder builder) where PayloadToken: Payload.PayloadToken
-        => builder.UseMiddleware<GlobalTokenMiddleware<PayloadToken>>();
+    public static IApplicationBuilder UseGlobalToken<TPayload>(this IApplicationBuilder builder) where TPayload: Payload.PayloadToken
+        => builder.UseMiddleware<GlobalTokenMiddleware<TPayload>>();
 }

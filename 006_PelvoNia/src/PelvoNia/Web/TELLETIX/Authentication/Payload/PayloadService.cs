@@ -5,15 +5,15 @@ using System;
 
 namespace PelvoNia.Web.TELLETIX.Authentication.Payload
 {
-    public class PayloadService<PayloadToken> : IPayloadToken<PayloadToken> where PayloadToken : PelvoNia.Web.TELLETIX.Authentication.Payload.PayloadToken
+    public class PayloadService<TPayload> : IPayloadToken<TPayload> where TPayload : PayloadToken
     {
 
 
-        private TokenContext<PayloadToken> tokenContext;
+        private TokenContext<TPayload> tokenContext;
         private DateFormatter _dateFormatter;
        
 
-        public PayloadService(TokenContext<PayloadToken> _tokenContext, DateFormatter dateFormatter)
+        public PayloadService(TokenContext<TPayload> _tokenContext, DateFormatter dateFormatter)
         {
             tokenContext = _tokenContext;
             _dateFormatter = dateFormatter;
@@ -32,7 +32,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Payload
             return true;
         }
 
-        public PayloadToken GenerateToken(PayloadToken payload)
+        public TPayload GenerateToken(TPayload payload)
         {
 
             if (!string.IsNullOrEmpty(payload.TokenID)) {
@@ -55,7 +55,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Payload
 
         }
 
-        public PayloadToken  GetToken(string tokenID)
+        public TPayload  GetToken(string tokenID)
         {
             if (string.IsNullOrEmpty(tokenID)) throw new AuthException("tokenID can not be null or empty", "");
 
@@ -87,7 +87,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Payload
             return true;
         }
 
-        public TokenContext<PayloadToken> GetContext()
+        public TokenContext<TPayload> GetContext()
         {
             return tokenContext;
         }

@@ -5,15 +5,15 @@ using System;
 
 namespace PelvoNia.Web.TELLETIX.Authentication.Token
 {
-    public class JwtTokenService<PayloadToken> : IJwtToken where PayloadToken : PelvoNia.Web.TELLETIX.Authentication.Payload.PayloadToken
+    public class JwtTokenService<TPayload> : IJwtToken where TPayload : PayloadToken
     {
 
 
-        private TokenContext<PayloadToken> tokenContext;
+        private TokenContext<TPayload> tokenContext;
         private DateFormatter _dateFormatter;
        
 
-        public JwtTokenService(TokenContext<PayloadToken> _tokenContext, DateFormatter dateFormatter)
+        public JwtTokenService(TokenContext<TPayload> _tokenContext, DateFormatter dateFormatter)
         {
             tokenContext = _tokenContext;
             _dateFormatter = dateFormatter;
