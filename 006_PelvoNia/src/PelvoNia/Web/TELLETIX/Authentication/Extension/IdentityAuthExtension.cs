@@ -35,7 +35,7 @@ public static class IdentityAuthExtension
         var connectionString = databaseOptions.ConnectionString;
         if (name != null)
         {
-            cookieName = name.ToString();
+            cookieName = name;
         }
 
         // The passed options object is changed in place, so its Cookies value is always replaced

@@ -37,7 +37,7 @@ public static class TokenAuthExtension
         var cookieName = "TELLETIX_Auth";
         if (name != null)
         {
-            cookieName = name.ToString();
+            cookieName = name;
         }
 
         accountConfigurationOptions ??= new AccountConfigurationOptions();

@@ -28,7 +28,7 @@ public static class WebApiAuthExtension
         var cookieName = "TELLETIX_Auth";
         if (name != null)
         {
-            cookieName = name.ToString();
+            cookieName = name;
         }
 
         accountOptions.Cookies = new CookiesConfiguration()
