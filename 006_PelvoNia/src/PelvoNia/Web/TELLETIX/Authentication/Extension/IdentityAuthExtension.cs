@@ -48,7 +48,7 @@ public static class IdentityAuthExtension
         
         // The factory returns this one instance, so every scope shares the same options object
         // despite the scoped lifetime.
-        services.AddScoped<AccountConfigurationOptions>(option => accountConfigurationOptions);
+        services.AddScoped<AccountConfigurationOptions>(serviceProvider => accountConfigurationOptions);
 
         var configurationOption = new AccountConfiguration<ApplicationContext<TUser>, TUser>();
         // Checked before anything else is registered, so a missing e-mail section stops startup
@@ -56,11 +56,11 @@ public static class IdentityAuthExtension
         var mailOptions = configuration.Get<EmailOptions>(".EmailOption");
         if (mailOptions == null)
             throw  new Exception("the email option can not be found in appsettings.json file. include email option to enable email service");
-        services.AddDbContext<ApplicationContext<TUser>>(optionsAction =>
+        services.AddDbContext<ApplicationContext<TUser>>(optionsBuilder =>
         {
             
             // The command timeout is in seconds, so 50000 is close to fourteen hours.
-            optionsAction.UseSqlServer(connectionString, 
+            optionsBuilder.UseSqlServer(connectionString, 
                 builder => builder.CommandTimeout(50000));
         }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
         //account service

@@ -49,7 +49,7 @@ public static class TokenAuthExtension
         
         // Returns this single instance from every scope, and it is the same object handed to the
         // token configuration below.
-        services.AddScoped<AccountConfigurationOptions>(option => accountConfigurationOptions);
+        services.AddScoped<AccountConfigurationOptions>(serviceProvider => accountConfigurationOptions);
         services.AddScoped<TokenContext<TPayload>>();
         services.AddScoped<JwtToken>();
         services.AddScoped<IJwtToken, JwtTokenService<TPayload>>();
@@ -63,13 +63,13 @@ public static class TokenAuthExtension
         TokenConfiguration.ConfigureToken<TUser, TPayload>(services, accountConfigurationOptions, mailOptions, options);
 
         // configure identity context
-        services.AddDbContext<ApplicationContext<TUser>>((serviceProvider, optionsAction) =>
+        services.AddDbContext<ApplicationContext<TUser>>((serviceProvider, optionsBuilder) =>
         {
             // Runs each time the context options are built and reads DatabaseOptions from the
             // scope building them, so it must be registered or this line throws.
             var connectionString = serviceProvider.GetService<DatabaseOptions>().ConnectionString;
             // 500000 seconds is almost six days, ten times the identity setup's timeout.
-            optionsAction.UseSqlServer(connectionString, 
+            optionsBuilder.UseSqlServer(connectionString, 
                 builder => builder.CommandTimeout(500000));
         }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
         return services;

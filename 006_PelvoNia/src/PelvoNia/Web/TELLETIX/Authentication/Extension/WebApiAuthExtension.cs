@@ -37,7 +37,7 @@ public static class WebApiAuthExtension
             HttpOnly = true
         };
         
-        services.AddScoped<AccountConfigurationOptions>(option => accountOptions);
+        services.AddScoped<AccountConfigurationOptions>(serviceProvider => accountOptions);
         // A missing e-mail section throws before the API configuration runs.
         var mailOptions = configuration.Get<EmailOptions>(".EmailOption");
         if (mailOptions == null)

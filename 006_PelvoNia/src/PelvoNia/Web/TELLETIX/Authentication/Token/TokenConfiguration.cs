@@ -80,7 +80,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Token
             services.AddAuthentication(option => {
                 option.DefaultAuthenticateScheme = JwtTokenAuthentication<TUser, TPayload>.Schema;
                 option.DefaultChallengeScheme = JwtTokenAuthentication<TUser, TPayload>.Schema;
-            }).AddScheme<JwtTokenAuthenticationOption,JwtTokenAuthentication<TUser,TPayload>>(JwtTokenAuthentication<TUser,TPayload>.Schema, cs => {
+            }).AddScheme<JwtTokenAuthenticationOption,JwtTokenAuthentication<TUser,TPayload>>(JwtTokenAuthentication<TUser,TPayload>.Schema, schemeOptions => {
                 new JwtTokenAuthenticationOption();
             });
 
