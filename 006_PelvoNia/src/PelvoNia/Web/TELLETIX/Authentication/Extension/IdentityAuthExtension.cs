@@ -50,7 +50,7 @@ public static class IdentityAuthExtension
         // despite the scoped lifetime.
         services.AddScoped<AccountConfigurationOptions>(serviceProvider => accountConfigurationOptions);
 
-        var configurationOption = new AccountConfiguration<ApplicationContext<TUser>, TUser>();
+        var accountConfiguration = new AccountConfiguration<ApplicationContext<TUser>, TUser>();
         // Checked before anything else is registered, so a missing e-mail section stops startup
         // early.
         var mailOptions = configuration.Get<EmailOptions>(".EmailOption");

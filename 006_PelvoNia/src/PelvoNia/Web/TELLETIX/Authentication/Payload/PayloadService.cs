@@ -13,9 +13,9 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Payload
         private DateFormatter _dateFormatter;
        
 
-        public PayloadService(TokenContext<TPayload> _tokenContext, DateFormatter dateFormatter)
+        public PayloadService(TokenContext<TPayload> tokenContext, DateFormatter dateFormatter)
         {
-            tokenContext = _tokenContext;
+            this.tokenContext = tokenContext;
             _dateFormatter = dateFormatter;
         }
 

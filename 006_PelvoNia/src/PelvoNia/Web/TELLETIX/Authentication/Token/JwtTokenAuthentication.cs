@@ -147,8 +147,8 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Token
             claims.Add(new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", role));
 
             var identity = new ClaimsIdentity(claims, JwtTokenAuthentication<TUser,TPayload>.Schema);
-            GenericPrincipal principle = new GenericPrincipal(identity,new string[] { role });
-            var ticket = new AuthenticationTicket(principle, Scheme.Name);
+            GenericPrincipal principal = new GenericPrincipal(identity,new string[] { role });
+            var ticket = new AuthenticationTicket(principal, Scheme.Name);
             return AuthenticateResult.Success(ticket);
         }
     }

@@ -13,9 +13,9 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Token
         private DateFormatter _dateFormatter;
        
 
-        public JwtTokenService(TokenContext<TPayload> _tokenContext, DateFormatter dateFormatter)
+        public JwtTokenService(TokenContext<TPayload> tokenContext, DateFormatter dateFormatter)
         {
-            tokenContext = _tokenContext;
+            this.tokenContext = tokenContext;
             _dateFormatter = dateFormatter;
         }
 
