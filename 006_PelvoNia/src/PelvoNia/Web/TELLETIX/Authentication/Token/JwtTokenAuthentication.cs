@@ -4,6 +4,7 @@ using PelvoNia.Web.TELLETIX.Authentication.Extension;
 using PelvoNia.Web.TELLETIX.Authentication.Payload;
 using PelvoNia.Web.TELLETIX.Http;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -120,7 +121,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Token
 
         protected override Task HandleChallengeAsync(AuthenticationProperties properties)
         {
-            Context.Response.StatusCode = 401;
+            Context.Response.StatusCode = StatusCodes.Status401Unauthorized;
            
             return Task.FromResult(0);
         }
@@ -129,7 +130,7 @@ namespace PelvoNia.Web.TELLETIX.Authentication.Token
         {
            
             
-            Context.Response.StatusCode = 403;
+            Context.Response.StatusCode = StatusCodes.Status403Forbidden;
 
             return Task.FromResult(0);
         }
