@@ -49,15 +49,15 @@ namespace PelvoNia.Web.Extension.EntityFramewrok
 
             if (httpContext != null)
             {
-                var testModeMode = Configuration.Get<TestMode>(".TestMode");
+                var testMode = Configuration.Get<TestMode>(".TestMode");
 
-                if (testModeMode != null)
+                if (testMode != null)
                 {
-                    if (testModeMode.Enabled && httpContext.User.IsInRole("Test"))
+                    if (testMode.Enabled && httpContext.User.IsInRole("Test"))
                     {
                         if (string.IsNullOrEmpty(options.ConnectionString))
                         {
-                            options.ConnectionString = testModeMode.ConnectionString;
+                            options.ConnectionString = testMode.ConnectionString;
                         }
 
                         return options;
