@@ -84,11 +84,9 @@ namespace PelvoNia.Web.Extension.EntityFramewrok
 
             if (connectionString == null) throw new EntityFramework.DatabaseException("the connectionstring can not be found in appsettings.json file.{ConnectionStrings.ConnectionString} ");
 
-            var connectionStringValue = connectionString.ToString();
+            if (string.IsNullOrEmpty(connectionString)) throw new EntityFramework.DatabaseException("the connectionString value can not be null or empty");
 
-            if (string.IsNullOrEmpty(connectionStringValue)) throw new EntityFramework.DatabaseException("the connectionString value can not be null or empty");
-
-            return connectionStringValue;
+            return connectionString;
         }
     }
 
