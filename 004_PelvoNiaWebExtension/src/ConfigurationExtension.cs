@@ -27,7 +27,7 @@ namespace PelvoNia.Web.Extension
             }
 
             // Every scope gets this same instance.
-            services.AddScoped(option =>
+            services.AddScoped(provider =>
             {
                 return optionValue;
             });

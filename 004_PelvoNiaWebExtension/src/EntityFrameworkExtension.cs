@@ -24,7 +24,7 @@ namespace PelvoNia.Web.Extension
             {
                 if (lifeTime == LifeTime.Transient)
                 {
-                    services.AddTransient<T>(option =>
+                    services.AddTransient<T>(provider =>
                     {
                         return item;
 
@@ -32,7 +32,7 @@ namespace PelvoNia.Web.Extension
                 }
                 else if (lifeTime == LifeTime.Scope)
                 {
-                    services.AddScoped<T>(option =>
+                    services.AddScoped<T>(provider =>
                     {
                         return item;
 
@@ -43,7 +43,7 @@ namespace PelvoNia.Web.Extension
             {
                 if (lifeTime == LifeTime.Transient)
                 {
-                    services.Replace(ServiceDescriptor.Transient<T>(option =>
+                    services.Replace(ServiceDescriptor.Transient<T>(provider =>
                     {
                         return item;
 
@@ -51,7 +51,7 @@ namespace PelvoNia.Web.Extension
                 }
                 else if (lifeTime == LifeTime.Scope)
                 {
-                    services.Replace(ServiceDescriptor.Scoped<T>(option =>
+                    services.Replace(ServiceDescriptor.Scoped<T>(provider =>
                     {
                         return item;
 
@@ -119,18 +119,18 @@ namespace PelvoNia.Web.Extension
             // key.
             services.AddDatabaseOption(null, LifeTime.Transient);
 
-            var dbContext = GetContextFromAssembly(assembly);
+            var dbContextType = GetContextFromAssembly(assembly);
 
-            if (dbContext == null) throw new EntityFramework.DatabaseException("DbContext can not be found in the calling assembly");
+            if (dbContextType == null) throw new EntityFramework.DatabaseException("DbContext can not be found in the calling assembly");
 
 
             if (lifeTime == LifeTime.Transient)
             {
-                services.AddTransient(dbContext);
+                services.AddTransient(dbContextType);
             }
             else if (lifeTime == LifeTime.Scope)
             {
-                services.AddScoped(dbContext);
+                services.AddScoped(dbContextType);
             }
 
             return services;
