@@ -25,9 +25,9 @@ namespace PelvoNia.Web.TELLETIX
         /// <summary>
         /// Registers routes from the assembly that contains the given type.
         /// </summary>
-        public void RegisterServiceAsRoute(Type serviceAssemble, IEndpointRouteBuilder endpoint)
+        public void RegisterServiceAsRoute(Type serviceType, IEndpointRouteBuilder endpoint)
         {
-            RegisterServiceAsRoute(serviceAssemble.Assembly, endpoint);
+            RegisterServiceAsRoute(serviceType.Assembly, endpoint);
         }
         public void RegisterServiceAsRoute(Assembly assembly, IEndpointRouteBuilder endpoint)
         {
@@ -144,10 +144,10 @@ namespace PelvoNia.Web.TELLETIX
         /// </summary>
         private object _invokeServiceMethod(object instance, MethodInfo methodInfo, TELLETIXContext? telleTixContext, Route route)
         {
-            var methodInfos = methodInfo.GetParameters();
-            Type methodInfosType = methodInfos[0].ParameterType;
-            Type jsonResponseType = methodInfos[1].ParameterType;
-            object data = ModelActivity.GetData(telleTixContext.HttpContext.Request, methodInfosType);
+            var parameters = methodInfo.GetParameters();
+            Type modelType = parameters[0].ParameterType;
+            Type jsonResponseType = parameters[1].ParameterType;
+            object data = ModelActivity.GetData(telleTixContext.HttpContext.Request, modelType);
             var jsonResponse = Activator.CreateInstance(jsonResponseType);
             if (jsonResponse == null)
             {
@@ -156,14 +156,14 @@ namespace PelvoNia.Web.TELLETIX
             var jsonResponseObject = (JsonResponse)jsonResponse;
             BindingFlags bindings = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static  |
                                     BindingFlags.CreateInstance;
-            object[]? parameter = new[] { data, jsonResponseObject, telleTixContext };
-            var method = methodInfo.Invoke(instance, bindings, null, parameter, CultureInfo.InvariantCulture);
-            if (method == null)
+            object[]? arguments = new[] { data, jsonResponseObject, telleTixContext };
+            var returnValue = methodInfo.Invoke(instance, bindings, null, arguments, CultureInfo.InvariantCulture);
+            if (returnValue == null)
             {
                 throw new WebException("the method return type must be JsonResponse Object", "");
             }
 
-            return method;
+            return returnValue;
         }
         private JsonResponse InvokeMethod(object instance, MethodInfo methodInfo, HttpContext context, Route route)
         {
