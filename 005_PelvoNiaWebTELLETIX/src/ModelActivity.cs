@@ -40,7 +40,7 @@ namespace PelvoNia.Web.TELLETIX
             }
             return fileCollections;
         }
-        private static object GetJsonData(HttpRequest httpRequest, Type modalType)
+        private static object GetJsonData(HttpRequest httpRequest, Type modelType)
         {
             // Buffering lets the body be read again later, hence the rewind to 0 after reading.
             httpRequest.EnableBuffering();
@@ -50,21 +50,21 @@ namespace PelvoNia.Web.TELLETIX
                 // Read asynchronously, as the server refuses synchronous body reads.
                 string bodyContent = reader.ReadToEndAsync().GetAwaiter().GetResult();
                 httpRequest.Body.Position = 0;
-                return JsonConvert.DeserializeObject(bodyContent, modalType);
+                return JsonConvert.DeserializeObject(bodyContent, modelType);
             }
         }
-        public static object GetData(HttpRequest request, Type modalType)
+        public static object GetData(HttpRequest request, Type modelType)
         {
             // A known but unsupported content type gives null, whereas a missing one throws.
             if (!string.IsNullOrEmpty(request.ContentType))
             {
                 if (request.ContentType.Contains(HttpContentType.Json))
                 {
-                    return GetJsonData(request, modalType);
+                    return GetJsonData(request, modelType);
                 }
                 else if (request.ContentType.Contains(HttpContentType.Form) || request.ContentType.Contains(HttpContentType.FileUpload))
                 {
-                    return GetFormData(request.Form, modalType, request.Cookies);
+                    return GetFormData(request.Form, modelType, request.Cookies);
                 }
             }
             else
@@ -73,15 +73,15 @@ namespace PelvoNia.Web.TELLETIX
             }
             return null;
         }
-        private static object GetFormData(IFormCollection formCollections, Type modalType, IRequestCookieCollection cookiesCollection)
+        private static object GetFormData(IFormCollection formCollections, Type modelType, IRequestCookieCollection cookiesCollection)
         {
-            PropertyInfo[] properties = modalType.GetProperties();
-            object ModelObject = Activator.CreateInstance(modalType);
+            PropertyInfo[] properties = modelType.GetProperties();
+            object ModelObject = Activator.CreateInstance(modelType);
             // Guards against binding the same property name twice.
-            HashSet<string> hashSet = new HashSet<string>();
+            HashSet<string> boundNames = new HashSet<string>();
             if (ModelObject == null)
             {
-                throw new WebException("the object instance can not be created. make the anonymous type parameterless : " + modalType.FullName, "");
+                throw new WebException("the object instance can not be created. make the anonymous type parameterless : " + modelType.FullName, "");
             }
             foreach (PropertyInfo prop in properties)
             {
@@ -93,16 +93,16 @@ namespace PelvoNia.Web.TELLETIX
                     prop.SetValue(ModelObject, fileCollections);
                     continue;
                 }
-                var fomData = formCollections.TryGetValue(prop.Name, out Microsoft.Extensions.Primitives.StringValues values);
-                if (fomData && !hashSet.Contains(prop.Name))
+                var hasFormValue = formCollections.TryGetValue(prop.Name, out Microsoft.Extensions.Primitives.StringValues values);
+                if (hasFormValue && !boundNames.Contains(prop.Name))
                 {
                     // Repeated form values are joined by StringValues.ToString with commas before
                     // conversion.
                     var value = Utilities.StringConverter.Convert(values.ToString(), prop.PropertyType);
                     prop.SetValue(ModelObject, value);
-                    hashSet.Add(prop.Name);
+                    boundNames.Add(prop.Name);
                 }
-                if (modalType == typeof(ButtonRequest) && prop.Name == "CookieData")
+                if (modelType == typeof(ButtonRequest) && prop.Name == "CookieData")
                 {
                     string cookieKeyValue = cookiesCollection["_buttonRequestCookie"]?.ToString() ?? string.Empty;
                     prop.SetValue(ModelObject, cookieKeyValue);
@@ -181,8 +181,8 @@ namespace PelvoNia.Web.TELLETIX
             var properties = type.GetProperties();
             foreach (var item in properties)
             {
-                var notNull = item.GetCustomAttribute<NullAttribute>();
-                if (notNull == null)
+                var nullAttribute = item.GetCustomAttribute<NullAttribute>();
+                if (nullAttribute == null)
                 {
                     if (item.PropertyType == typeof(string))
                     {
