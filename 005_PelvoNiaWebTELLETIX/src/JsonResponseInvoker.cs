@@ -16,8 +16,7 @@ namespace PelvoNia.Web.TELLETIX
 
             try
             {
-                var data = func.Invoke();
-                apiResponse.Data = data;
+                apiResponse.Data = func.Invoke();
                 apiResponse.Status = true;
             }
             catch (Exception ex)
@@ -34,8 +33,7 @@ namespace PelvoNia.Web.TELLETIX
 
             try
             {
-                var data = func.Invoke();
-                apiResponse.Data = data;
+                apiResponse.Data = func.Invoke();
                 apiResponse.Status = true;
             }
             catch (Exception ex)

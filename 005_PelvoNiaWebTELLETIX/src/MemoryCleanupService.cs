@@ -22,7 +22,7 @@ namespace PelvoNia.Web.TELLETIX
         public MemoryLimit(IServiceProvider serviceProvider) {
             var configuration = serviceProvider.CreateScope().ServiceProvider
                                                .GetRequiredService<PelvoNia.Configuration.IConfiguration>();
-            string memoryLimitValue= configuration["MemoryLimit"]?.ToString();
+            string memoryLimitValue= configuration["MemoryLimit"];
             long memoryLimit = 0;
             // A missing setting is written back to the configuration with the default, while an
             // unparsable one only uses the default for this instance.

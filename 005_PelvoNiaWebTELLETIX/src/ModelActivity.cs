@@ -104,7 +104,7 @@ namespace PelvoNia.Web.TELLETIX
                 }
                 if (modelType == typeof(ButtonRequest) && prop.Name == "CookieData")
                 {
-                    string cookieKeyValue = cookiesCollection["_buttonRequestCookie"]?.ToString() ?? string.Empty;
+                    string cookieKeyValue = cookiesCollection["_buttonRequestCookie"] ?? string.Empty;
                     prop.SetValue(ModelObject, cookieKeyValue);
                 }
             }
@@ -117,8 +117,7 @@ namespace PelvoNia.Web.TELLETIX
             // The bound model is passed through CopyRuntimeObject to produce the T that callers
             // get.
             var model = GetFormData(formCollections, typeof(T),cookiesCollection);
-            var result = RuntimeLoader. CopyRuntimeObject<T>(model, false);
-            return result;
+            return RuntimeLoader.CopyRuntimeObject<T>(model, false);
         }
 
         /// <summary>

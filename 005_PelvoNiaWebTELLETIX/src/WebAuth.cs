@@ -15,8 +15,7 @@ namespace PelvoNia.Web.TELLETIX
         /// </summary>
         public static string GetRole(ClaimsPrincipal user)
         {
-            var role = user.Claims.First(x => x.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role").Value;
-            return role;
+            return user.Claims.First(x => x.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role").Value;
         }
 
     }

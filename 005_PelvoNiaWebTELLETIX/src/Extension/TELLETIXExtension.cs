@@ -168,13 +168,10 @@ public static class TELLETIXExtension
     }
 
     /// <summary>
-    /// Creates the account tables only, without registering routes. The entryAssembly value is
-    /// unused.
+    /// Creates the account tables only, without registering routes.
     /// </summary>
     public static IEndpointRouteBuilder UseAuth<TUser>(this IEndpointRouteBuilder endpoint) where TUser : UserIdentity
     {
-        var entryAssembly = Assembly.GetEntryAssembly();
-
         var applicationContext = endpoint.ServiceProvider.CreateScope().ServiceProvider.GetRequiredService<ApplicationContext<TUser>>();
 
         applicationContext.CreateAccountTables();
