@@ -15,7 +15,7 @@ namespace PelvoNia.Web.TELLETIX
         /// </summary>
         public static string GetRole(ClaimsPrincipal user)
         {
-            return user.Claims.First(x => x.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role").Value;
+            return user.Claims.First(x => x.Type == ClaimTypes.Role).Value;
         }
 
     }
