@@ -16,21 +16,21 @@ namespace PelvoNia.Web.TELLETIX.Services
         {
             // GetTypes throws ReflectionTypeLoadException if any type in the assembly fails to
             // load. Where never returns null, so the following null check always passes.
-            var currentServiceAssembly = assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
+            var serviceTypes = assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
 
-            if (currentServiceAssembly != null)
+            if (serviceTypes != null)
             {
-                foreach (var service in currentServiceAssembly)
+                foreach (var service in serviceTypes)
                 {
-                    var serviceProperties = service.GetCustomAttribute<Service>();
+                    var serviceAttribute = service.GetCustomAttribute<Service>();
 
                     // Only the first interface returned by GetInterfaces is used, and that order
                     // is not guaranteed. A class with no interface gets a null interface type.
                     var interfaceType = service.GetInterfaces().FirstOrDefault();
 
-                    if (serviceProperties != null)
+                    if (serviceAttribute != null)
                     {
-                        switch (serviceProperties.LifeTime)
+                        switch (serviceAttribute.LifeTime)
                         {
                             case LifeTime.Transient:
                                 // The container takes the class first and the interface second,
@@ -56,19 +56,19 @@ namespace PelvoNia.Web.TELLETIX.Services
         /// </summary>
         public IServiceContainer AddToServiceContainer(IServiceContainer servicesCollection, Type destinationType)
         {
-            var currentServiceAssembly = destinationType.Assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
+            var serviceTypes = destinationType.Assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
 
-            if (currentServiceAssembly != null)
+            if (serviceTypes != null)
             {
-                foreach (var service in currentServiceAssembly)
+                foreach (var service in serviceTypes)
                 {
-                    var serviceProperties = service.GetCustomAttribute<Service>();
+                    var serviceAttribute = service.GetCustomAttribute<Service>();
 
                     var interfaceType = service.GetInterfaces().FirstOrDefault();
 
-                    if (serviceProperties != null)
+                    if (serviceAttribute != null)
                     {
-                        switch (serviceProperties.LifeTime)
+                        switch (serviceAttribute.LifeTime)
                         {
                             case LifeTime.Transient:
                                 servicesCollection.AddTransient(service, interfaceType);
@@ -150,19 +150,19 @@ namespace PelvoNia.Web.TELLETIX.Services
         /// </summary>
         public IServiceCollection AddToServiceCollection(IServiceCollection servicesCollection, Assembly assembly, bool updateIfExist = false)
         {
-            var currentServiceAssembly = assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
+            var serviceTypes = assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
 
-            if (currentServiceAssembly != null)
+            if (serviceTypes != null)
             {
-                foreach (var service in currentServiceAssembly)
+                foreach (var service in serviceTypes)
                 {
-                    var serviceProperties = service.GetCustomAttribute<Service>();
+                    var serviceAttribute = service.GetCustomAttribute<Service>();
 
                     var interfaceType = service.GetInterfaces().FirstOrDefault();
 
-                    if (serviceProperties != null)
+                    if (serviceAttribute != null)
                     {
-                        AddOrUpdate(servicesCollection, interfaceType, service, serviceProperties.LifeTime);
+                        AddOrUpdate(servicesCollection, interfaceType, service, serviceAttribute.LifeTime);
                     }
                 }
             }
@@ -172,19 +172,19 @@ namespace PelvoNia.Web.TELLETIX.Services
 
         public IServiceCollection AddToServiceCollection(IServiceCollection servicesCollection, Type destinationType)
         {
-            var currentServiceAssembly = destinationType.Assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
+            var serviceTypes = destinationType.Assembly.GetTypes().Where(x => x.GetCustomAttribute<Service>() is not null);
 
-            if (currentServiceAssembly != null)
+            if (serviceTypes != null)
             {
-                foreach (var service in currentServiceAssembly)
+                foreach (var service in serviceTypes)
                 {
-                    var serviceProperties = service.GetCustomAttribute<Service>();
+                    var serviceAttribute = service.GetCustomAttribute<Service>();
 
                     var interfaceType = service.GetInterfaces().FirstOrDefault();
 
-                    if (serviceProperties != null)
+                    if (serviceAttribute != null)
                     {
-                        AddOrUpdate(servicesCollection, interfaceType, service, serviceProperties.LifeTime);
+                        AddOrUpdate(servicesCollection, interfaceType, service, serviceAttribute.LifeTime);
                     }
                 }
             }

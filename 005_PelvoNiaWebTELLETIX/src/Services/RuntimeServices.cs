@@ -57,11 +57,11 @@ public class ServiceContainer : IServiceContainer
         var ClassType = typeof(TClass);
 
         // Removes the first entry whose class exactly matches TClass. Derived types do not match.
-        var currentItems = RuntimeServices.FirstOrDefault(x => x.Class == ClassType);
+        var currentItem = RuntimeServices.FirstOrDefault(x => x.Class == ClassType);
 
         if (RuntimeServices != null)
         {
-            RuntimeServices.Remove(currentItems);
+            RuntimeServices.Remove(currentItem);
         }
     }
 
@@ -72,11 +72,11 @@ public class ServiceContainer : IServiceContainer
     {
         var ClassType = item.GetType();
 
-        var currentItems = RuntimeServices.FirstOrDefault(x => x.Class == ClassType);
+        var currentItem = RuntimeServices.FirstOrDefault(x => x.Class == ClassType);
 
-        if(currentItems != null)
+        if(currentItem != null)
         {
-            RuntimeServices.Remove(currentItems);
+            RuntimeServices.Remove(currentItem);
         }
     }
 
@@ -90,9 +90,9 @@ public class ServiceContainer : IServiceContainer
         // instance is then discarded and the factory is not stored.
         if (option != null)
         {
-            var result = option();
+            var instance = option();
 
-            ClassType = result.GetType();
+            ClassType = instance.GetType();
         }
 
         var service = RuntimeServices.FirstOrDefault(x => x.Class == ClassType);
@@ -108,9 +108,9 @@ public class ServiceContainer : IServiceContainer
     {
         if (option != null)
         {
-            var result = option();
+            var instance = option();
 
-            ClassType = result.GetType();
+            ClassType = instance.GetType();
         }
 
         var service = RuntimeServices.FirstOrDefault(x => x.Class == ClassType);
