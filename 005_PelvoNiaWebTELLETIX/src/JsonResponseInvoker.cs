@@ -29,19 +29,19 @@ namespace PelvoNia.Web.TELLETIX
 
         public static JsonResponse JsonInvoke(Func<object> func)
         {
-            JsonResponse apiResponse = new JsonResponse();
+            JsonResponse jsonResponse = new JsonResponse();
 
             try
             {
-                apiResponse.Data = func.Invoke();
-                apiResponse.Status = true;
+                jsonResponse.Data = func.Invoke();
+                jsonResponse.Status = true;
             }
             catch (Exception ex)
             {
-                apiResponse.Message = ex.Message;
-                apiResponse.Status = false;
+                jsonResponse.Message = ex.Message;
+                jsonResponse.Status = false;
             }
-            return apiResponse;
+            return jsonResponse;
         }
         /// <summary>
         /// The outer catch only sees exceptions thrown outside GetResponse, which already turns
