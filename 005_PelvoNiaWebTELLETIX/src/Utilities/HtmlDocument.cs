@@ -17,8 +17,8 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         private string _htmlString;
         public string HtmlString => this._htmlString;
 
-        private bool _isUpadating;
-        public bool Updating => this._isUpadating;
+        private bool _isUpdating;
+        public bool Updating => this._isUpdating;
 
         /// <summary>
         /// The fileExtension argument is accepted but not read; it only keeps this signature apart
@@ -27,7 +27,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         public HtmlDocument(string htmlFilePath,bool isUpdating,string fileExtension="")
         {
             this.Document = new global::HtmlAgilityPack.HtmlDocument();
-            this._isUpadating = isUpdating;
+            this._isUpdating = isUpdating;
             this.Document.DisableServerSideCode = false;
 
             // Load reads the file from disk, so htmlFilePath must be a readable path rather than
@@ -40,7 +40,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         public HtmlDocument(string htmlContent,bool isUpdating)
         {
             this.Document = new global::HtmlAgilityPack.HtmlDocument();
-            this._isUpadating = isUpdating;
+            this._isUpdating = isUpdating;
             this.Document.DisableServerSideCode = false;
             this.Document.LoadHtml(htmlContent);
             this._htmlString = this.Document.DocumentNode.OuterHtml;
@@ -60,7 +60,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         /// </summary>
         private void Update(string htmlContent)
         {
-            if (this._isUpadating)
+            if (this._isUpdating)
             {
                 this.Document.LoadHtml(htmlContent);
             }
