@@ -88,9 +88,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 // Content is parsed inside a throwaway "temp" element so that a fragment with
                 // several top-level nodes can be added one by one.
                 var doc = new global::HtmlAgilityPack.HtmlDocument();
-                var nodee = doc.CreateElement("temp");
-                nodee.InnerHtml = Content;
-                foreach (var node in nodee.ChildNodes)
+                var container = doc.CreateElement("temp");
+                container.InnerHtml = Content;
+                foreach (var node in container.ChildNodes)
                 {
                     htmlNode.ChildNodes.Add(node);
                 }
@@ -103,9 +103,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             if (HtmlContent != null)
             {
                 var doc = new global::HtmlAgilityPack.HtmlDocument();
-                var nodee = doc.CreateElement("temp");
-                nodee.InnerHtml = HtmlContent;
-                foreach (var node in nodee.ChildNodes)
+                var container = doc.CreateElement("temp");
+                container.InnerHtml = HtmlContent;
+                foreach (var node in container.ChildNodes)
                 {
                     htmlNode.ChildNodes.Add(node);
                 }
@@ -133,14 +133,14 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             // This text check is only a quick exit; the XPath query below decides the match.
             if (this._htmlString.Contains(Id))
             {
-                var nodes = this.Document.DocumentNode.SelectSingleNode("//*[@id='" + Id + "']");
-                if (nodes != null)
+                var node = this.Document.DocumentNode.SelectSingleNode("//*[@id='" + Id + "']");
+                if (node != null)
                 {
                     // The live node is cloned so the tree is left untouched and its original
                     // OuterHtml is still available as the search text for the replacement.
-                    var OriginalNodes = nodes.Clone();
-                    var Html = this.ChangeContent(OriginalNodes, Content);
-                    this._htmlString = this._htmlString.Replace(nodes.OuterHtml, Html);
+                    var clone = node.Clone();
+                    var Html = this.ChangeContent(clone, Content);
+                    this._htmlString = this._htmlString.Replace(node.OuterHtml, Html);
                 }
             }
         }
@@ -155,12 +155,12 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             {
                 // Matches the first element whose attributeName attribute equals the value 1, not
                 // an element that merely has the attribute.
-                var nodes = this.Document.DocumentNode.SelectSingleNode("//*[@"+attributeName+"='"+1+"']");
-                if (nodes != null)
+                var node = this.Document.DocumentNode.SelectSingleNode("//*[@"+attributeName+"='"+1+"']");
+                if (node != null)
                 {
-                    var OriginalNodes = nodes.Clone();
-                    var Html = this.ChangeContent(OriginalNodes, Content);
-                    this._htmlString = this._htmlString.Replace(nodes.OuterHtml, Html);
+                    var clone = node.Clone();
+                    var Html = this.ChangeContent(clone, Content);
+                    this._htmlString = this._htmlString.Replace(node.OuterHtml, Html);
                 }
             }
         }
@@ -175,12 +175,12 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             {
                 // TagName is inserted into the XPath as is, so it may also carry a path or
                 // predicate.
-                var nodes = this.Document.DocumentNode.SelectSingleNode("//"+TagName);
-                if (nodes != null)
+                var node = this.Document.DocumentNode.SelectSingleNode("//"+TagName);
+                if (node != null)
                 {
-                    var OriginalNodes = nodes.Clone();
-                    var Html = this.ChangeContent(OriginalNodes, Content);
-                    this._htmlString = this._htmlString.Replace(nodes.OuterHtml, Html);
+                    var clone = node.Clone();
+                    var Html = this.ChangeContent(clone, Content);
+                    this._htmlString = this._htmlString.Replace(node.OuterHtml, Html);
                 }
             }
         }
@@ -193,12 +193,12 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             Update(this._htmlString);
             if (this._htmlString.Contains(ParentId))
             {
-                var nodes = this.Document.DocumentNode.SelectSingleNode("//*[@id='" + ParentId+"']");
-                if (nodes != null)
+                var node = this.Document.DocumentNode.SelectSingleNode("//*[@id='" + ParentId+"']");
+                if (node != null)
                 {
-                    var OriginalNodes = nodes.Clone();
-                    var Html = this.AppendContent(OriginalNodes, HtmlContent);
-                    this._htmlString = this._htmlString.Replace(nodes.OuterHtml, Html);
+                    var clone = node.Clone();
+                    var Html = this.AppendContent(clone, HtmlContent);
+                    this._htmlString = this._htmlString.Replace(node.OuterHtml, Html);
                 }
             }
         }
@@ -211,12 +211,12 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             this.Update(this._htmlString);
             if (this._htmlString.Contains(TagName))
             {
-                var nodes = this.Document.DocumentNode.SelectSingleNode("//"+TagName);
-                if (nodes != null)
+                var node = this.Document.DocumentNode.SelectSingleNode("//"+TagName);
+                if (node != null)
                 {
-                    var OriginalNodes = nodes.Clone();
-                    var Html = this.AppendContent(OriginalNodes, HtmlContent);
-                    this._htmlString = this._htmlString.Replace(nodes.OuterHtml, Html);
+                    var clone = node.Clone();
+                    var Html = this.AppendContent(clone, HtmlContent);
+                    this._htmlString = this._htmlString.Replace(node.OuterHtml, Html);
                 }
             }
         }
@@ -280,9 +280,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         private HtmlNode ConvertHtmlStringToNode(string HtmlContent)
         {
             var doc = new global::HtmlAgilityPack.HtmlDocument();
-            var nodee = doc.CreateElement("temp");
-            nodee.InnerHtml = HtmlContent;
-            return nodee;
+            var container = doc.CreateElement("temp");
+            container.InnerHtml = HtmlContent;
+            return container;
         }
 
         /// <summary>
@@ -301,12 +301,12 @@ namespace PelvoNia.Web.TELLETIX.Utilities
             if (this._htmlString.Contains(TagName,StringComparison.OrdinalIgnoreCase) && this._htmlString.Contains(AttributeName,StringComparison.OrdinalIgnoreCase) && this._htmlString.Contains(AttributeValue,StringComparison.OrdinalIgnoreCase))
             {
                 var node = this.Document.DocumentNode.SelectSingleNode("//"+TagName+"[@"+AttributeName+"='"+AttributeValue+"']");
-                var allNode = this.Document.DocumentNode;
+                var documentNode = this.Document.DocumentNode;
                 if (node != null)
                 {
                     // The matched node itself is taken out of the tree, wherever it is nested.
                     node.Remove();
-                    output = allNode.OuterHtml;
+                    output = documentNode.OuterHtml;
                 }
             }
             return output;
@@ -396,7 +396,7 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         public IEnumerable<string> GetChildrenTagNameBySelf(string parentTagName=null)
         {
             HtmlNode[] htmlNodes = null;
-            string[] html = null;
+            string[] tagNames = null;
             if (parentTagName == null || this._htmlString.Contains(parentTagName))
             {
                 if (parentTagName==null)
@@ -408,14 +408,14 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                     htmlNodes = this.Document.DocumentNode.SelectSingleNode("//" + parentTagName)?.DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray();
                 }
                 // OriginalName keeps the tag's casing from the source markup.
-                html = htmlNodes == null ? null : Array.ConvertAll(htmlNodes, b => b.OriginalName);
+                tagNames = htmlNodes == null ? null : Array.ConvertAll(htmlNodes, b => b.OriginalName);
             }
-            return html;
+            return tagNames;
         }
         public IEnumerable<string> GetChildrenTagName(string parentTagName=null)
         {
             HtmlNode[] htmlNodes = null;
-            string[] html = null;
+            string[] tagNames = null;
             if (parentTagName == null || this._htmlString.Contains(parentTagName))
             {
                 if (parentTagName==null)
@@ -426,9 +426,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 {
                     htmlNodes = this.Document.DocumentNode.SelectSingleNode("//" + parentTagName)?.DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray();
                 }
-                html = htmlNodes == null ? null : Array.ConvertAll(htmlNodes,b=>b.OriginalName);
+                tagNames = htmlNodes == null ? null : Array.ConvertAll(htmlNodes,b=>b.OriginalName);
             }
-            return html;
+            return tagNames;
         }
 
         /// <summary>
@@ -437,20 +437,20 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         /// </summary>
         public IEnumerable<string> GetImageLinks(string defaultValue)
         {
-            var decendentImages = new List<string>();
+            var imageLinks = new List<string>();
             if (this._htmlString.Contains("<img"))
             {
                 var nodes = (this.Document.DocumentNode.SelectNodes("//img"))?.ToArray();
                 if (nodes!=null)
                 {
-                    decendentImages = nodes.Select(b => b.GetAttributeValue("src", defaultValue)).ToList();
+                    imageLinks = nodes.Select(b => b.GetAttributeValue("src", defaultValue)).ToList();
                 }
             }
             else
             {
-                decendentImages.Add(defaultValue);
+                imageLinks.Add(defaultValue);
             }
-            return decendentImages;
+            return imageLinks;
         }
 
         /// <summary>
@@ -461,16 +461,16 @@ namespace PelvoNia.Web.TELLETIX.Utilities
         {
             this._htmlString = htmlContent;
             this.Document.LoadHtml(htmlContent);
-            string[] decendentImages = null;
+            string[] imageLinks = null;
             if (_htmlString.Contains("<img"))
             {
                 var nodes = this.Document.DocumentNode.SelectNodes("//img")?.ToArray();
                 if (nodes!=null)
                 {
-                    decendentImages = Array.ConvertAll(nodes,b=>b.GetAttributeValue("src",defaultValue));
+                    imageLinks = Array.ConvertAll(nodes,b=>b.GetAttributeValue("src",defaultValue));
                 }
             }
-            return decendentImages;
+            return imageLinks;
         }
 
         public void SetAttribute(string id,string name,string value)
@@ -485,9 +485,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 var node = this.Document.DocumentNode.SelectSingleNode("//*[@id='"+id+"']");
                 if (node!=null)
                 {
-                    var originalNode = node.Clone();
-                    originalNode.SetAttributeValue(name,value);
-                    this._htmlString = this._htmlString.Replace(node.OuterHtml, originalNode.OuterHtml);
+                    var clone = node.Clone();
+                    clone.SetAttributeValue(name,value);
+                    this._htmlString = this._htmlString.Replace(node.OuterHtml, clone.OuterHtml);
                 }
             }
         }
@@ -503,9 +503,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 var node = Document.DocumentNode.SelectSingleNode("//*[@"+attributeName+"='"+1+"']");
                 if (node!=null)
                 {
-                    var originalNode = node.Clone();
-                    originalNode.SetAttributeValue(name, value);
-                    _htmlString = _htmlString.Replace(node.OuterHtml, originalNode.OuterHtml);
+                    var clone = node.Clone();
+                    clone.SetAttributeValue(name, value);
+                    _htmlString = _htmlString.Replace(node.OuterHtml, clone.OuterHtml);
                 }
             }
         }
@@ -517,9 +517,9 @@ namespace PelvoNia.Web.TELLETIX.Utilities
                 var node = Document.DocumentNode.SelectSingleNode("//"+TagName+"[@"+findName+"='"+findValue+"']");
                 if (node != null)
                 {
-                    var originalNode = node.Clone();
-                    originalNode.SetAttributeValue(name, value);
-                    _htmlString = _htmlString.Replace(node.OuterHtml, originalNode.OuterHtml);
+                    var clone = node.Clone();
+                    clone.SetAttributeValue(name, value);
+                    _htmlString = _htmlString.Replace(node.OuterHtml, clone.OuterHtml);
                 }
             }
         }
