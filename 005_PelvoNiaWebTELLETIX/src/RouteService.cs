@@ -54,7 +54,7 @@ namespace PelvoNia.Web.TELLETIX
             // Each request resolves the service from its own scope, under the type registered at startup.
             instance = _context.RequestServices.GetRequiredService(instance.GetType().GetInterfaces().FirstOrDefault() ?? instance.GetType());
             JsonResponse jsonResponse = ThreadSafeInvoke(instance, methodInfo, _context, route);
-            _context.Response.ContentType = "application/json";
+            _context.Response.ContentType = HttpContentType.Json;
             // The literal "undefined" from a client is also cleared to an empty redirect.
             if(string.IsNullOrEmpty(jsonResponse.RedirectUrl) || jsonResponse.RedirectUrl == "undefined")
             {
