@@ -31,8 +31,8 @@ namespace PelvoNia.Web.TELLETIX
 
             if (value is ValueType)
             {
-                decimal v = Convert.ToDecimal(value);
-                if (v == 0)
+                decimal number = Convert.ToDecimal(value);
+                if (number == 0)
                 {
                     return true;
                 }

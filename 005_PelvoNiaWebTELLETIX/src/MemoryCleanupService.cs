@@ -34,8 +34,8 @@ namespace PelvoNia.Web.TELLETIX
             else
             {
                 long numericValue;
-                var result = long.TryParse(memoryLimitValue, out numericValue);
-                if (!result)
+                var parsed = long.TryParse(memoryLimitValue, out numericValue);
+                if (!parsed)
                 {
                     memoryLimit = defaultMemoryLimit;
                 }
