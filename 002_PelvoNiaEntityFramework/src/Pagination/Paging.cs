@@ -3,7 +3,6 @@ namespace PelvoNia.EntityFramework.Pagination
     using PelvoNia.EntityFramework.Engine;
     using PelvoNia.EntityFramework.Helpers;
     using PelvoNia.EntityFramework.Models;
-    using PelvoNia.EntityFramework.Pagination.Models;
     using PelvoNia.EntityFramework.SQLQuery;
     using PelvoNia.EntityFramework.TableDesign;
     using System;

@@ -1,4 +1,3 @@
-using PelvoNia.EntityFramework.Domains;
 using PelvoNia.EntityFramework.EntityConnection;
 using PelvoNia.EntityFramework.TableDesign;
 using PelvoNia.Web.Security;

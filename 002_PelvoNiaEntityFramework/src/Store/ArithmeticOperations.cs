@@ -1,4 +1,3 @@
-using PelvoNia.Data.Expression;
 using PelvoNia.EntityFramework.Helpers;
 using System;
 using System.Linq.Expressions;

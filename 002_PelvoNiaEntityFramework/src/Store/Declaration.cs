@@ -1,5 +1,4 @@
 using PelvoNia.EntityFramework.Store.Models;
-using Lordetix;
 using System.Collections.Generic;
 using System.Text;
 

@@ -1,6 +1,5 @@
 using PelvoNia.EntityFramework.Helpers;
 using PelvoNia.EntityFramework.Store.Models;
-using Lordetix;
 using System.Linq;
 using System.Reflection;
 

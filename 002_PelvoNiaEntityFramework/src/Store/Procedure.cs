@@ -1,7 +1,5 @@
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
-using Microsoft.EntityFrameworkCore;
-using PelvoNia.EntityFramework.Functions;
 using PelvoNia.EntityFramework.Helpers;
 using PelvoNia.EntityFramework.Store.Functions;
 using PelvoNia.EntityFramework.Store.Models;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using PelvoNia.EntityFramework.Attributes;
 
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 

@@ -1,8 +1,6 @@
 using System.Text;
 
 using PelvoNia.EntityFramework.EntityConnection;
-using PelvoNia.Web.Security.Assets;
-using PelvoNia.Web.Security.Helpers;
 
 #nullable disable
 namespace PelvoNia.EntityFramework.Store;

@@ -1,5 +1,4 @@
 using PelvoNia.EntityFramework.Helpers;
-using PelvoNia.EntityFramework.V3.Helpers;
 using System.Data.SqlClient;
 using PelvoNia.EntityFramework.V3.Query;
 
