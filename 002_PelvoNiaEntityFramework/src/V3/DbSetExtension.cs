@@ -46,12 +46,12 @@ namespace PelvoNia.EntityFramework.V3
 
 
 
-            var result1 = ExpressionQuery.GetExpressionNode(columnExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(columnExpression.Body);
 
-            string queryString = CountQuery.CountWhile(DbTableHelper.GetTableName(typeof(T)), result1.queryString);
+            string queryString = CountQuery.CountWhile(DbTableHelper.GetTableName(typeof(T)), condition.queryString);
 
 
-            var result = dbSet._engine.ExecuteReaderToObject<decimal>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<decimal>(queryString, condition.paramNodes, false);
             return result?.FirstOrDefault() ?? decimal.Zero;
         }
 
@@ -94,11 +94,11 @@ namespace PelvoNia.EntityFramework.V3
         {
             if (conditonExpression == null) return dbSet.Min<T>(columnExpression);
 
-            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
 
-            string queryString = MinQuery.MinWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), result1.queryString);
+            string queryString = MinQuery.MinWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), condition.queryString);
 
-            var result = dbSet._engine.ExecuteReaderToObject<object>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<object>(queryString, condition.paramNodes, false);
             return result?.FirstOrDefault() ?? default(object);
         }
         #endregion
@@ -114,12 +114,12 @@ namespace PelvoNia.EntityFramework.V3
         {
             if (conditonExpression == null) return Max<T>(dbSet, columnExpression);
 
-            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
 
 
-            string queryString = MaxQuery.MaxWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), result1.queryString);
+            string queryString = MaxQuery.MaxWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), condition.queryString);
 
-            var result = dbSet._engine.ExecuteReaderToObject<object>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<object>(queryString, condition.paramNodes, false);
             return result?.FirstOrDefault() ?? default(object);
         }
         #endregion
@@ -134,10 +134,10 @@ namespace PelvoNia.EntityFramework.V3
         public static decimal Avg<T>(this DbSet<T> dbSet, Expression<Func<T, object>> columnExpression, Expression<Func<T, bool>> conditonExpression) where T : class
         {
             if (conditonExpression == null) return Avg(dbSet, columnExpression);
-            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
 
-            string queryString = AVGQuery.AVGWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), result1.queryString);
-            var result = dbSet._engine.ExecuteReaderToObject<decimal>(queryString, result1.paramNodes, false);
+            string queryString = AVGQuery.AVGWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), condition.queryString);
+            var result = dbSet._engine.ExecuteReaderToObject<decimal>(queryString, condition.paramNodes, false);
             return result?.FirstOrDefault() ?? 0M;
         }
         #endregion
@@ -153,12 +153,12 @@ namespace PelvoNia.EntityFramework.V3
         {
             if (conditonExpression == null) return dbSet.Sum(columnExpression);
 
-            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
 
-            string queryString = SumQuery.SumWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), result1.queryString);
+            string queryString = SumQuery.SumWhile(DbTableHelper.GetTableName(typeof(T)), columnExpression.GetNameFromExpression(), condition.queryString);
 
 
-            var result = dbSet._engine.ExecuteReaderToObject<decimal>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<decimal>(queryString, condition.paramNodes, false);
             return result?.FirstOrDefault() ?? default(decimal);
         }
         #endregion
@@ -175,12 +175,12 @@ namespace PelvoNia.EntityFramework.V3
         {
 
             if (columnExpression == null) return dbSet.Take(number);
-            var result1 = ExpressionQuery.GetExpressionNode(columnExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(columnExpression.Body);
 
-            string queryString = TakeQuery.TakeWhile<T>(DbTableHelper.GetTableName(typeof(T)), number, result1.queryString);
+            string queryString = TakeQuery.TakeWhile<T>(DbTableHelper.GetTableName(typeof(T)), number, condition.queryString);
 
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
             return result;
         }
         public static IEnumerable<T> TakeOrderBy<T>(this DbSet<T> dbSet, int number, Expression<Func<T, object>> orderByExpression, OrderBy orderBy = OrderBy.Descending) where T : class
@@ -198,11 +198,11 @@ namespace PelvoNia.EntityFramework.V3
             if (conditonExpression == null) return dbSet.TakeOrderBy(number, orderByExpression, orderBy);
             string resultOrderBy = orderBy == OrderBy.Ascending ? "ASC" : "DESC";
 
-            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
 
-            string queryString = TakeQuery.TakeWhileOrder<T>(DbTableHelper.GetTableName(typeof(T)), number, result1.queryString, orderByExpression.GetNameFromExpression(), resultOrderBy);
+            string queryString = TakeQuery.TakeWhileOrder<T>(DbTableHelper.GetTableName(typeof(T)), number, condition.queryString, orderByExpression.GetNameFromExpression(), resultOrderBy);
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
             return result;
         }
         #endregion
@@ -211,13 +211,13 @@ namespace PelvoNia.EntityFramework.V3
 
         public static IEnumerable<T> Where<T>(this DbSet<T> dbSet, Expression<Func<T, bool>> columnExpression) where T : class
         {
-            var result1 = ExpressionQuery.GetExpressionNode(columnExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(columnExpression.Body);
 
 
-            string queryString = WhereQuery.Where<T>(DbTableHelper.GetTableName(typeof(T)), result1.queryString);
+            string queryString = WhereQuery.Where<T>(DbTableHelper.GetTableName(typeof(T)), condition.queryString);
 
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
             return result;
 
         }
@@ -227,13 +227,13 @@ namespace PelvoNia.EntityFramework.V3
 
             string resultOrderByString = orderBy == OrderBy.Ascending ? "ASC" : "DESC";
 
-            var result1 = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
-            string whereString = result1.queryString;
+            var condition = ExpressionQuery.GetExpressionNode(conditonExpression.Body);
+            string whereString = condition.queryString;
 
 
             string queryString = WhereQuery.WhereOrder<T>(DbTableHelper.GetTableName(typeof(T)), whereString, orderByExpression.GetNameFromExpression(), resultOrderByString);
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
             return result;
 
 
@@ -248,13 +248,13 @@ namespace PelvoNia.EntityFramework.V3
 
             if (columnExpression == null) return dbSet.FirstOrDefault();
 
-            var result1 = ExpressionQuery.GetExpressionNode(columnExpression.Body);
+            var condition = ExpressionQuery.GetExpressionNode(columnExpression.Body);
 
 
-            string queryString = TakeQuery.TakeWhile<T>(DbTableHelper.GetTableName(typeof(T)), 1, result1.queryString);
+            string queryString = TakeQuery.TakeWhile<T>(DbTableHelper.GetTableName(typeof(T)), 1, condition.queryString);
 
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, result1.paramNodes, false);
+            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
 
             return result?.FirstOrDefault() ?? default(T);
 
