@@ -190,13 +190,11 @@ namespace PelvoNia.EntityFramework
         /// </summary>
         public IEnumerable<int> GetPagination(int recordPerPage, Expression<Func<T,bool>> expression=null,string extralColumnValue="")
         {
-            var result= paging.GetPagination<T>(recordPerPage, expression, extralColumnValue, 1);
-            return result;
+            return paging.GetPagination<T>(recordPerPage, expression, extralColumnValue, 1);
         }
         public IEnumerable<T> GetPerPage(int recordPerPage, int currentPageNumber,Expression<Func<T,bool>> columnExpression=null,string extralColumnValue="",bool isDescendingOrder = false)
         {
-            var result= paging.GetPerPage<T>(recordPerPage, currentPageNumber, extralColumnValue, columnExpression, isDescendingOrder);
-            return result;
+            return paging.GetPerPage<T>(recordPerPage, currentPageNumber, extralColumnValue, columnExpression, isDescendingOrder);
         }
 
         public IEnumerable<Treturn> GetInnerJoinPerPage<Table1, Table2, Treturn>(int recordPerPage,int currentPageNumber,Expression<Func<Table1,bool>> table1Expression,Expression<Func<Table2,bool>> table2Expression,

@@ -68,8 +68,7 @@ namespace PelvoNia.EntityFramework
         {
             ReStructuring(typeof(T));
             var instance = BuildAnonymousClass(typeof(T), mainDictionary, isRestructuring);
-            T o = (T)instance;
-            return o;
+            return (T)instance;
         }
 
         internal bool IsForeignProperty(PropertyInfo propertyInfo)

@@ -40,8 +40,7 @@ namespace PelvoNia.EntityFramework
         
 
             // Drops the trailing comma. A type with no mapped properties gives an empty string.
-            var result = item.ToString().Trim().TrimEnd(',');
-            return result;
+            return item.ToString().Trim().TrimEnd(',');
         }// End GetColumnsAsString
         /// <summary>
         /// Get Data Columns as string 
@@ -79,8 +78,7 @@ namespace PelvoNia.EntityFramework
                 }
            
             
-            var result = isFileExist ? item.ToString().Trim().TrimEnd(',') : "*";
-            return result;
+            return isFileExist ? item.ToString().Trim().TrimEnd(',') : "*";
         } // End GetColumnsAsString
         /// <summary>
         /// Get Data Columns as string 
@@ -106,8 +104,7 @@ namespace PelvoNia.EntityFramework
             }
             
 
-            var result = item.ToString().Trim().TrimEnd(',');
-            return result;
+            return item.ToString().Trim().TrimEnd(',');
         } // End GetColumnsAsString
         /// <summary>
         /// The name match is exact and case-sensitive. An unknown name returns null, the same as a

@@ -396,17 +396,13 @@ namespace PelvoNia.EntityFramework
             // columns.
             Type currentType = type!.GetType();
 
-            IEnumerable<T> items = ConvertDbDataReaderType<T>(currentType,reader,handlingDatabaseProcess);
-
-            return items;
+            return ConvertDbDataReaderType<T>(currentType,reader,handlingDatabaseProcess);
         }
         public static IEnumerable<T> ConvertDbDataReader<T>(DbDataReader? reader, HandlingDatabaseProcess? handlingDatabaseProcess) where T : class
         {
             Type currentType = typeof(T);
 
-            IEnumerable<T> items = ConvertDbDataReaderType<T>(currentType, reader, handlingDatabaseProcess);
-
-            return items;
+            return ConvertDbDataReaderType<T>(currentType, reader, handlingDatabaseProcess);
         }
         //this method help to convert row value into the classes
         private static void MapToObject(Type type, object? instance, string propertyName,object? propertyValue)

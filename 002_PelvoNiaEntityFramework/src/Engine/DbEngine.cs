@@ -98,8 +98,7 @@ namespace PelvoNia.EntityFramework.Engine
                     _command.CommandText = sql;
                     _command.CommandType = CommandType.Text;
                     Console.WriteLine(sql);
-                    var result = await _command.ExecuteScalarAsync();
-                    return result;
+                    return await _command.ExecuteScalarAsync();
                 }
             }
             catch (Exception ex) { throw IsPoolRelatedException(ex); }
@@ -326,8 +325,7 @@ namespace PelvoNia.EntityFramework.Engine
             {
                 using (var result = this.ExecuteReader(sql, nodes, isArithAbortOn).Result)
                 {
-                    var list = DbReader.GetReader<T>(result, null);
-                    return list;
+                    return DbReader.GetReader<T>(result, null);
                 }
             }
             catch (Exception ex) { throw new DatabaseException(ex.Message); }
@@ -339,8 +337,7 @@ namespace PelvoNia.EntityFramework.Engine
             {
                 using (var result = this.ExecuteStoreProcedureReader(storeProcedure, nodes, isArithAbortOn).Result)
                 {
-                    var list = DbReader.GetReader<T>(result, null);
-                    return list;
+                    return DbReader.GetReader<T>(result, null);
                 }
             }
             catch (Exception ex) { throw new DatabaseException(ex.Message); }
@@ -353,8 +350,7 @@ namespace PelvoNia.EntityFramework.Engine
             {
                 using (var result = this.ExecuteReader(sql, isArithAbortOn).Result)
                 {
-                    var list = DbReader.GetReader<T>(result, null);
-                    return list;
+                    return DbReader.GetReader<T>(result, null);
                 }
             }
             catch (Exception ex) { throw new DatabaseException(ex.Message); }

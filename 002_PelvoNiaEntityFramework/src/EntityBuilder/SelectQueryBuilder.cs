@@ -195,9 +195,7 @@ namespace PelvoNia.EntityFramework.EntityBuilder
                 }
 
             }
-            string Query = stringBuilder.ToString().Trim().TrimEnd(',');
-
-            return Query;
+            return stringBuilder.ToString().Trim().TrimEnd(',');
         }
         private static string BuildColumns(params string[] columns)
         {

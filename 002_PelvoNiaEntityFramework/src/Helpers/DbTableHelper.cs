@@ -152,8 +152,7 @@ namespace PelvoNia.EntityFramework.Helpers
                 stringBuilder.Append(row + (ignore ? " AS " + dbTable.Name + "_" + item.Name : "") + ",");
             }
 
-            var value = stringBuilder.ToString().Trim().Trim(',');
-            return value;
+            return stringBuilder.ToString().Trim().Trim(',');
         }
 
 

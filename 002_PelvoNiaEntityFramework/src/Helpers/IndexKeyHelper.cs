@@ -47,8 +47,7 @@ namespace PelvoNia.EntityFramework.Helpers
 
             }
 
-            var value = stringBuilder.ToString().Trim().Trim(',');
-            return value;
+            return stringBuilder.ToString().Trim().Trim(',');
         }
 
 

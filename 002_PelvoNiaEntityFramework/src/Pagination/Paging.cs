@@ -250,9 +250,7 @@ namespace PelvoNia.EntityFramework.Pagination
                 $" ORDER BY CreatedAt DESC " +
                 $" OFFSET {lowerNumber} ROWS FETCH NEXT {recordPerPage} ROW ONLY " +
                 $"OPTION (RECOMPILE)";
-            var list = _engine.ExecuteReaderToObject<T>(query, nodes.Item4, true);
-
-            return list;
+            return _engine.ExecuteReaderToObject<T>(query, nodes.Item4, true);
         }
 
         public IEnumerable<Treturn> _getInnerJoinPerPage<Table1, Table2, Treturn>(int recordPerPage, int currentPageNumber,
@@ -294,9 +292,7 @@ namespace PelvoNia.EntityFramework.Pagination
                 $" ORDER BY CreatedAt DESC " +
                 $" OFFSET {lowerNumber} ROWS FETCH NEXT {recordPerPage} ROW ONLY " +
                 $"OPTION (RECOMPILE)";
-            var list = _engine.ExecuteReaderToObject<Treturn>(query2, nodes.Item4, true);
-
-            return list;
+            return _engine.ExecuteReaderToObject<Treturn>(query2, nodes.Item4, true);
         }
         #endregion
 

@@ -33,8 +33,7 @@ namespace PelvoNia.EntityFramework.Query
             }
             // Each item appends a trailing comma, so the final one is trimmed off. For columns A
             // and B the result is "[A],[B]".
-            var res = sb.ToString().Trim().Trim(',');
-            return res;
+            return sb.ToString().Trim().Trim(',');
         }
 
         private string GetStoreColumnString(IEnumerable<DbColumn> columns)
@@ -46,8 +45,7 @@ namespace PelvoNia.EntityFramework.Query
                 // is "@___Order_Id".
                 sb.Append("@___"+_table.Name +"_" + item.Name + ",");
             }
-            var res = sb.ToString().Trim().Trim(',');
-            return res;
+            return sb.ToString().Trim().Trim(',');
         }
 
         private string GetColumnAndAssignString(IEnumerable<DbColumn> columns)
@@ -63,8 +61,7 @@ namespace PelvoNia.EntityFramework.Query
                 if (isInclude)
                 sb.Append("[" + item.Name + "]=@" + item.Name + ",");
             }
-            var res = sb.ToString().Trim().Trim(',');
-            return res;
+            return sb.ToString().Trim().Trim(',');
         }
         private string GetStoreColumnAndAssignString(IEnumerable<DbColumn> columns)
         {
@@ -77,8 +74,7 @@ namespace PelvoNia.EntityFramework.Query
                 if (isInclude)
                     sb.Append(item.Name + "=@___"+_table.Name+"_" + item.Name + ",");
             }
-            var res = sb.ToString().Trim().Trim(',');
-            return res;
+            return sb.ToString().Trim().Trim(',');
         }
 
         private (string column, string value) GetColumnAndValueString(IEnumerable<DbColumn> columns)
@@ -264,8 +260,7 @@ namespace PelvoNia.EntityFramework.Query
                     indexColumns.Append("["+item.Name + "],");
                 }
             }
-            var res = indexColumns.ToString().Trim().Trim(',');
-            return res;
+            return indexColumns.ToString().Trim().Trim(',');
         }
 
         /// <summary>

@@ -25,13 +25,11 @@ namespace PelvoNia.EntityFramework.SQLQuery
 
         public string DistinctSQL()
         {
-            string sQL = SelectKeyword + DistinctKeyword + _queryTable?.LeftColumn?.Name + FromKeyword + _queryTable?.Name;
-            return sQL;
+            return SelectKeyword + DistinctKeyword + _queryTable?.LeftColumn?.Name + FromKeyword + _queryTable?.Name;
         }
         public string CountDistimctSQL()
         {
-            string sQL = SelectKeyword + CountKeyword + "(" + DistinctKeyword + _queryTable?.LeftColumn?.Name + ")" + FromKeyword + _queryTable?.Name;
-            return sQL;
+            return SelectKeyword + CountKeyword + "(" + DistinctKeyword + _queryTable?.LeftColumn?.Name + ")" + FromKeyword + _queryTable?.Name;
         }
         public string CountSQL()
         {
@@ -50,8 +48,7 @@ namespace PelvoNia.EntityFramework.SQLQuery
         }
         public override string ToString()
         {
-            string sQL = SelectKeyword + " * " + FromKeyword + " " + _queryTable.Name;
-            return sQL;
+            return SelectKeyword + " * " + FromKeyword + " " + _queryTable.Name;
         }
     }
 }

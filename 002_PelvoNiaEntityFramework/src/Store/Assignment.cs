@@ -161,8 +161,7 @@ namespace PelvoNia.EntityFramework.Store
             }
             // Removes the trailing " ," left by the loop. If nothing is included, the result is
             // empty and the caller's SELECT has no column list.
-            var text = sb.ToString().Trim().Trim(',');
-            return text;
+            return sb.ToString().Trim().Trim(',');
         }
 
 
@@ -195,8 +194,7 @@ namespace PelvoNia.EntityFramework.Store
 
                 }
             }
-            var text = sb.ToString().Trim().Trim(',');
-            return text;
+            return sb.ToString().Trim().Trim(',');
         }
 
         

@@ -41,8 +41,7 @@ namespace PelvoNia.EntityFramework.Store
             }
             // Drops the trailing comma of the last line; an empty or null input gives an empty
             // string.
-            var result = builder.ToString().Trim().Trim(',');
-            return result;
+            return builder.ToString().Trim().Trim(',');
         }
 
         /// <summary>
@@ -112,8 +111,7 @@ namespace PelvoNia.EntityFramework.Store
                     keys.Add(node.Name);
                 }
             }
-            string results = sb.ToString().Trim().Trim(',');
-            return results;
+            return sb.ToString().Trim().Trim(',');
         }
 
         private string generate(string tableName, string parameterName, string parameterDataType)

@@ -325,8 +325,7 @@ namespace PelvoNia.EntityFramework.V2
             // Only the first named column of each expression is used as a join key.
             var sqlQueryCopy = DbQueryStore.JoinQuery(fromTable, joinTable, queryTable1.LeftColumn.Name, queryTable2.LeftColumn.Name);
             // An empty QueryTable is passed because the join has no filter parameters to bind.
-            var objectOut = dbSet._engine.ExecuteReaderToObject<T>(sqlQueryCopy, new QueryTable(), false);
-            return objectOut;
+            return dbSet._engine.ExecuteReaderToObject<T>(sqlQueryCopy, new QueryTable(), false);
         }
 
         /// <summary>
@@ -356,8 +355,7 @@ namespace PelvoNia.EntityFramework.V2
         /// <returns></returns>
         public static DbSet<T> OrderByDescending<T>(this DbSet<T> dbSet, Expression<Func<T, object>> columnExpression) where T : class
         {
-            var dbSetOut = OrderBy(dbSet, columnExpression, PelvoNia.EntityFramework.OrderBy.Descending);
-            return dbSetOut;
+            return OrderBy(dbSet, columnExpression, PelvoNia.EntityFramework.OrderBy.Descending);
         }
 
         private static string querySQL<T>(DbSet<T> dbSet) where T : class

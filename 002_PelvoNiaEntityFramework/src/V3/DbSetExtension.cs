@@ -168,8 +168,7 @@ namespace PelvoNia.EntityFramework.V3
         public static IEnumerable<T> Take<T>(this DbSet<T> dbSet, int number) where T : class
         {
             string queryString = TakeQuery.Take<T>(DbTableHelper.GetTableName(typeof(T)), number);
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, false);
         }
         public static IEnumerable<T> Take<T>(this DbSet<T> dbSet, int number, Expression<Func<T, bool>> columnExpression) where T : class
         {
@@ -180,8 +179,7 @@ namespace PelvoNia.EntityFramework.V3
             string queryString = TakeQuery.TakeWhile<T>(DbTableHelper.GetTableName(typeof(T)), number, condition.queryString);
 
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
         }
         public static IEnumerable<T> TakeOrderBy<T>(this DbSet<T> dbSet, int number, Expression<Func<T, object>> orderByExpression, OrderBy orderBy = OrderBy.Descending) where T : class
         {
@@ -190,8 +188,7 @@ namespace PelvoNia.EntityFramework.V3
 
             string queryString = TakeQuery.TakeOrder<T>(DbTableHelper.GetTableName(typeof(T)), number, orderByExpression.GetNameFromExpression(), resultOrderBy);
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, false);
         }
         public static IEnumerable<T> TakeOrderBy<T>(this DbSet<T> dbSet, int number, Expression<Func<T, bool>> conditonExpression, Expression<Func<T, object>> orderByExpression, OrderBy orderBy = OrderBy.Descending) where T : class
         {
@@ -202,8 +199,7 @@ namespace PelvoNia.EntityFramework.V3
 
             string queryString = TakeQuery.TakeWhileOrder<T>(DbTableHelper.GetTableName(typeof(T)), number, condition.queryString, orderByExpression.GetNameFromExpression(), resultOrderBy);
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
         }
         #endregion
 
@@ -217,8 +213,7 @@ namespace PelvoNia.EntityFramework.V3
             string queryString = WhereQuery.Where<T>(DbTableHelper.GetTableName(typeof(T)), condition.queryString);
 
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
 
         }
 
@@ -233,8 +228,7 @@ namespace PelvoNia.EntityFramework.V3
 
             string queryString = WhereQuery.WhereOrder<T>(DbTableHelper.GetTableName(typeof(T)), whereString, orderByExpression.GetNameFromExpression(), resultOrderByString);
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, condition.paramNodes, false);
 
 
         }
@@ -347,8 +341,7 @@ namespace PelvoNia.EntityFramework.V3
             string queryString = BetweenQuery.Between<T>(DbTableHelper.GetTableName(typeof(T)),
                 column.GetNameFromExpression(), tempQuery, take);
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, nodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, nodes, false);
         }
         public static IEnumerable<T> BetweenOrderBy<T>(this DbSet<T> dbSet, Expression<Func<T, object>> column,
             object value1, object value2, int take, Expression<Func<T, bool>> columnExpression, Expression<Func<T, object>> orderByExpression, OrderBy orderBy = OrderBy.Descending) where T : class
@@ -370,14 +363,12 @@ namespace PelvoNia.EntityFramework.V3
             string queryString = BetweenQuery.BetweenOrder<T>(DbTableHelper.GetTableName(typeof(T)),
                 column.GetNameFromExpression(), tempQuery, take, orderByExpression.GetNameFromExpression(), resultOrderByString);
 
-            var result = dbSet._engine.ExecuteReaderToObject<T>(queryString, nodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>(queryString, nodes, false);
         }
         #endregion
         public static IEnumerable<T> ToIEnumerable<T>(this DbSet<T> dbSet) where T : class
         {
-            var result = dbSet._engine.ExecuteReaderToObject<T>($"SELECT * FROM  {DbTableHelper.GetTableName(typeof(T))}", false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<T>($"SELECT * FROM  {DbTableHelper.GetTableName(typeof(T))}", false);
         }
     }
 }

@@ -37,8 +37,7 @@ namespace PelvoNia.EntityFramework.V3
 
             string queryString = InnerJoinQuery.Take<Treturn>(number, tableName, _tableName, tableNameB, _tableNameB, Helper.ConvertToInnerJoinString(joinExpressionQueries.paramNodes, _tableName, _tableNameB), tableExpressionQueries.queryString, replaceColumnValues, _returnTableName);
 
-            var result = dbSet._engine.ExecuteReaderToObject<Treturn>(queryString, tableExpressionQueries.paramNodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<Treturn>(queryString, tableExpressionQueries.paramNodes, false);
 
         }
         public static IEnumerable<Treturn> TakeInnerJoinOrderBy<TableA, TableB, Treturn>(
@@ -61,8 +60,7 @@ namespace PelvoNia.EntityFramework.V3
             string _returnTableName = "_" + returnTableName.ToLower();
             string queryString = InnerJoinQuery.TakeOrder<Treturn>(number, tableName, _tableName, tableNameB, _tableNameB, Helper.ConvertToInnerJoinString(joinExpressionQueries.paramNodes, _tableName, _tableNameB), tableExpressionQueries.queryString, orderByExpression.GetNameFromExpression(), resultOrderBy, replaceColumnValues, _returnTableName);
 
-            var result = dbSet._engine.ExecuteReaderToObject<Treturn>(queryString, tableExpressionQueries.paramNodes, false);
-            return result;
+            return dbSet._engine.ExecuteReaderToObject<Treturn>(queryString, tableExpressionQueries.paramNodes, false);
         }
         public static Treturn FirstOrDefaultInnerJoin<TableA, TableB, Treturn>(
             this DbSet<TableA> dbSet,
