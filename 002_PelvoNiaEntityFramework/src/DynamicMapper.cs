@@ -25,19 +25,19 @@ namespace PelvoNia.EntityFramework
             {
                 // Only the first two parts are used, so "a_b_c" is stored as group "a", key "b".
                 var splitted = fieldName.Split("_");
-                dictionaryList.TryGetValue(splitted[0], out var val);
-                if (val == null)
+                dictionaryList.TryGetValue(splitted[0], out var group);
+                if (group == null)
                 {
-                    val = new Dictionary<string, object?>();
-                    val.Add(splitted[1], value);
-                    dictionaryList.Add(splitted[0], val);
+                    group = new Dictionary<string, object?>();
+                    group.Add(splitted[1], value);
+                    dictionaryList.Add(splitted[0], group);
                 }
                 else
                 {
                     // Add throws if the same child key comes twice for one group.
-                    val.Add(splitted[1], value);
+                    group.Add(splitted[1], value);
                     dictionaryList.Remove(splitted[0]);
-                    dictionaryList.Add(splitted[0], val);
+                    dictionaryList.Add(splitted[0], group);
                 }
             }
             else
@@ -87,22 +87,22 @@ namespace PelvoNia.EntityFramework
         {
             var newObj = Activator.CreateInstance(type);
             if (newObj == null) throw new DatabaseException("the instance can not be created");
-            var deptProperties = type.GetProperties();
-            foreach (var depti in deptProperties)
+            var properties = type.GetProperties();
+            foreach (var property in properties)
             {
                 //check if the dictionary holds a value for the property
-                bool hasvalue = dictionary.TryGetValue(depti.Name, out var value);
+                bool hasvalue = dictionary.TryGetValue(property.Name, out var value);
                 if (hasvalue)
                 {
-                    var convert = DbReader.ChangeType(DbReader.ConvertDBNull<object>(value, value?.GetType(), false), depti.PropertyType);
-                    var isFore = IsForeignProperty(depti);
+                    var convert = DbReader.ChangeType(DbReader.ConvertDBNull<object>(value, value?.GetType(), false), property.PropertyType);
+                    var isFore = IsForeignProperty(property);
                     if (!isFore)
                     {
-                        depti.SetValue(newObj, convert);
+                        property.SetValue(newObj, convert);
                     }
                     else if (isFore && ignoreForeignKey)
                     {
-                        depti.SetValue(newObj, convert);
+                        property.SetValue(newObj, convert);
                     }
 
                 }
