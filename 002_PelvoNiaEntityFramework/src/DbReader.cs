@@ -21,9 +21,9 @@ namespace PelvoNia.EntityFramework
         {
             var list = new List<T?>();
             var tableName = DbTableHelper.GetTableName(typeof(T));
-            // currentBit starts at 1, so the check after the loop never returns null. An empty
+            // rowCount starts at 1, so the check after the loop never returns null. An empty
             // result set gives an empty list.
-            int currentBit = 1;
+            int rowCount = 1;
             using (reader)
             {
                 while (reader.Read())
@@ -67,9 +67,9 @@ namespace PelvoNia.EntityFramework
                         list.Add(instanceCast);
                     }
 
-                    currentBit++;
+                    rowCount++;
                 }
-                if (currentBit == 0) return null;
+                if (rowCount == 0) return null;
                 return list;
             }
         }
@@ -80,7 +80,7 @@ namespace PelvoNia.EntityFramework
         public static IEnumerable<dynamic?> GetReader(string tableName, DbDataReader reader, HandlingDatabaseProcess? handlingDatabaseProcess)
         {
             List<dynamic?> list = new List<dynamic?>();
-            int currentBit = 0;
+            int rowCount = 0;
             using (reader)
             {
 
@@ -105,19 +105,19 @@ namespace PelvoNia.EntityFramework
                     }
                     else if (totalColumn == 1)
                     {
-                        var _type = reader.GetValue(0);
+                        var firstValue = reader.GetValue(0);
                         // The field type is taken from the value itself, so a null value becomes
                         // DBNull and comes back as null.
-                        var value = (object)ConvertDBNull<object>(reader.GetValue(0), _type.GetType(), true);
+                        var value = ConvertDBNull<object>(reader.GetValue(0), firstValue.GetType(), true);
                         list.Add(value);
                     }
 
-                    currentBit++;
+                    rowCount++;
                 }
             }
 
             // Unlike the typed overload, an empty result set gives null here.
-            if (currentBit == 0) return null;
+            if (rowCount == 0) return null;
             return list;
         }
 
@@ -139,7 +139,7 @@ namespace PelvoNia.EntityFramework
         /// </summary>
         private static IDictionary<string, List<(Type, PropertyInfo)>> ResolveTypeToDictionary(Type type)
         {
-            var objtype = new Dictionary<string, List<(Type, PropertyInfo)>>();
+            var propertiesByName = new Dictionary<string, List<(Type, PropertyInfo)>>();
             var properties = type.GetProperties();
             foreach (var property in properties)
             {
@@ -149,16 +149,16 @@ namespace PelvoNia.EntityFramework
                 var colAttr = property.GetCustomAttribute<ColumnAttribute>();
                 if (colAttr != null)
                     name = colAttr.Name;
-                objtype.TryAdd(name.Trim(), list);
+                propertiesByName.TryAdd(name.Trim(), list);
             }
-            return objtype;
+            return propertiesByName;
         }
 
         /// <summary>
         /// Returns true, which stops the column loop, once every property has been filled. Unknown
         /// columns are skipped.
         /// </summary>
-        private static bool MapToObject<T>(IDictionary<string, List<(Type, PropertyInfo)>> propertiesDictionary, object? mainInstnace, string mainTableName, string propertyName, Type? propertyType, object? propertyValue)
+        private static bool MapToObject<T>(IDictionary<string, List<(Type, PropertyInfo)>> propertiesDictionary, object? mainInstance, string mainTableName, string propertyName, Type? propertyType, object? propertyValue)
         {
             if (propertiesDictionary.Count > 0)
             {
@@ -176,14 +176,14 @@ namespace PelvoNia.EntityFramework
                             // File or Image key.
                             if (value.GetType() == typeof(byte[]))
                             {
-                                value = DbFileCompressor.DecompressIfDbFileExist(item.Item2, mainInstnace, value);
+                                value = DbFileCompressor.DecompressIfDbFileExist(item.Item2, mainInstance, value);
                             }
                             else if (value.GetType() == typeof(DateTime))
                             {
-                                var objValue = (DateTime)value;
+                                var dateTime = (DateTime)value;
                                 // Rebuilding the DateTime drops the sub-second part but keeps the
                                 // Kind.
-                                value = new DateTime(objValue.Year, objValue.Month, objValue.Day, objValue.Hour, objValue.Minute, objValue.Second, objValue.Kind);
+                                value = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Kind);
                             }
                             else
                             {
@@ -201,13 +201,12 @@ namespace PelvoNia.EntityFramework
                         }
 
 
-                        item.Item2.SetValue(mainInstnace, value);
+                        item.Item2.SetValue(mainInstance, value);
                         // Removing the entry makes a later column with the same name do nothing.
                         propertiesDictionary.Remove(name);
                     }
                     else
                     {
-                        int xs = 0;
                         // For dotted names only the last segment is compared, for example
                         // "Address.City" gives "City".
                         childPropertyName = propertyName.Split('.').Last();
@@ -218,14 +217,12 @@ namespace PelvoNia.EntityFramework
                             if (propColAttr != null) propName = propColAttr.Name.Trim();
                             if (propName.Split('.').Last() == childPropertyName)
                             {
-                                var childObejct = mainInstnace;
-                                if (childObejct == null) throw new DatabaseException("the inner object with virtual keyword must be a parameterless object");
-                                var obj = ConvertDBNull<T>(propertyValue, propertyValue.GetType(), false);
-                                obj = ChangeType(obj, item.Item2.PropertyType);
-                                item.Item2.SetValue(childObejct, obj);
+                                if (mainInstance == null) throw new DatabaseException("the inner object with virtual keyword must be a parameterless object");
+                                var value = ConvertDBNull<T>(propertyValue, propertyValue.GetType(), false);
+                                value = ChangeType(value, item.Item2.PropertyType);
+                                item.Item2.SetValue(mainInstance, value);
                                 propertiesDictionary[name].Remove(item);
                             }
-                            xs++;
                         }
                     }
                     return false;
@@ -281,8 +278,7 @@ namespace PelvoNia.EntityFramework
                 {
                     if (convertType)
                     {
-                        var convObj = propertyValue;
-                        propertyValue = ChangeType(convObj, typeof(T));
+                        propertyValue = ChangeType(propertyValue, typeof(T));
                     }
                 }
             }
