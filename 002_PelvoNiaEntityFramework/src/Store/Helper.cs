@@ -109,7 +109,7 @@ public class Helper
                 return "'" + strVal.Replace("'", "''") + "'";  // Properly wrap the string in quotes
             }
             if (value is DateTime date) return FormattableString.Invariant($"'{date:yyyy-MM-ddTHH:mm:ss.fff}'");
-            if (value is bool flag) return flag ? 1 : 0;
+            if (value is bool boolean) return boolean ? 1 : 0;
             return value;  // Return any other value as is
         }
 
@@ -178,15 +178,15 @@ public class Helper
         /// True when the last dot-separated segment of the namespace is "Models" or "Model", in any
         /// case.
         /// </summary>
-        private static bool IsModelNamespace(string _nameSpaceName)
+        private static bool IsModelNamespace(string namespaceName)
         {
-            if (!String.IsNullOrEmpty(_nameSpaceName))
+            if (!String.IsNullOrEmpty(namespaceName))
             {
-                string[] parts = _nameSpaceName.Split('.');
+                string[] parts = namespaceName.Split('.');
                 if (parts.Length > 0)
                 {
-                    string lower = parts[parts.Length - 1].Trim(); // take the last
-                    if (lower.Equals("Models", StringComparison.OrdinalIgnoreCase) || lower.Equals("Model", StringComparison.OrdinalIgnoreCase))
+                    string lastPart = parts[parts.Length - 1].Trim(); // take the last
+                    if (lastPart.Equals("Models", StringComparison.OrdinalIgnoreCase) || lastPart.Equals("Model", StringComparison.OrdinalIgnoreCase))
                     {
                         return true;
                     }
@@ -224,13 +224,13 @@ public class Helper
             // names still find their property.
             PropertyInfo? propertyInfo = type.GetProperties().FirstOrDefault(x => x.Name.Equals(propertyName.Replace("_Runtime__","").Trim(), StringComparison.OrdinalIgnoreCase));
             if (propertyInfo == null) return DbType.FixedString;  // return default type
-            DbType type_Name = DbTypeHelper.GetDbType(propertyInfo.PropertyType);
-            var key = DbTableHelper.GetDbKeyType(propertyInfo, type_Name);
+            DbType dbType = DbTypeHelper.GetDbType(propertyInfo.PropertyType);
+            var key = DbTableHelper.GetDbKeyType(propertyInfo, dbType);
             if (key.Item1 != DbKeyType.NONE)
             {
                 return key.Item2;
             }
-            return type_Name;
+            return dbType;
         }
 
 }
