@@ -21,12 +21,12 @@ namespace PelvoNia.EntityFramework.Store
         {
             // Strings are quoted, with embedded single quotes doubled and outer whitespace
             // trimmed. Other values are written as Helper.GetValue renders them, and null as NULL.
-            var _val=Helper.GetValue(value) ?? "NULL";
-            if (value is string val)
+            var literal=Helper.GetValue(value) ?? "NULL";
+            if (value is string text)
             {
-                _val = $"'{val.Trim().Replace("'", "''")}'";
+                literal = $"'{text.Trim().Replace("'", "''")}'";
             }
-            return $"-- SET  @{name} value\r\nSET @{name} ={_val};";
+            return $"-- SET  @{name} value\r\nSET @{name} ={literal};";
         }
         /// <summary>
         /// eg. // SET @bid = @bid + 100
@@ -46,13 +46,13 @@ namespace PelvoNia.EntityFramework.Store
             // Here the key is the bare property name. It is used in the comment line, and Helper
             // maps it to a declared or parameter name for the SET target.
             var key = expression.GetNameFromExpression();            
-            var _val=Helper.GetValue(value) ?? "NULL";
-            if (value is string val)
+            var literal=Helper.GetValue(value) ?? "NULL";
+            if (value is string text)
             {
-                _val = $"'{val.Trim().Replace("'", "''")}'";
+                literal = $"'{text.Trim().Replace("'", "''")}'";
             }
             
-            return $"-- SET  {key} value\r\nSET {Helper.GetByExpressionUsedType(expressionUsedType, tableName, key)} ={_val};";
+            return $"-- SET  {key} value\r\nSET {Helper.GetByExpressionUsedType(expressionUsedType, tableName, key)} ={literal};";
         }
 
         /// <summary>
@@ -153,8 +153,8 @@ namespace PelvoNia.EntityFramework.Store
             {
                 // Exclusions match OriginalName without regard to case. A null exclusion array
                 // excludes nothing.
-                var rs = excludeProperties != null ? excludeProperties.FirstOrDefault(x => x.Equals(data.OriginalName, StringComparison.OrdinalIgnoreCase)) : null;
-                if (rs is null)
+                var excluded = excludeProperties != null ? excludeProperties.FirstOrDefault(x => x.Equals(data.OriginalName, StringComparison.OrdinalIgnoreCase)) : null;
+                if (excluded is null)
                 {
                     sb.Append(data.Name + "=" + tableName + "." + Helper.extractLastValue(data.Name) + " ,");
                 }
@@ -174,19 +174,19 @@ namespace PelvoNia.EntityFramework.Store
             Helper.validatePropertyName<T>(excludeProperties);
             for (int i = 0; i < dataInfos.Length; i++)
             {
-                var _value = dataInfos[i];
-                var rs = excludeProperties != null ? excludeProperties.FirstOrDefault(x => x.Equals(_value.OriginalName, StringComparison.OrdinalIgnoreCase)) : null;
-                if (rs is null)
+                var dataInfo = dataInfos[i];
+                var excluded = excludeProperties != null ? excludeProperties.FirstOrDefault(x => x.Equals(dataInfo.OriginalName, StringComparison.OrdinalIgnoreCase)) : null;
+                if (excluded is null)
                 {
                     // Declared copies parameter into declared variable, and Parameter copies the
                     // other way. Any other enum value adds nothing for that property.
                     switch (expressionUsedType)
                     {
                         case ExpressionUsedType.Declared:
-                            sb.Append(Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, tableName, _value.OriginalName) + "=" + Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, tableName, _value.OriginalName) + " ,");
+                            sb.Append(Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, tableName, dataInfo.OriginalName) + "=" + Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, tableName, dataInfo.OriginalName) + " ,");
                             break;
                         case ExpressionUsedType.Parameter:
-                            sb.Append(Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, tableName, _value.OriginalName) + "=" + Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, tableName, _value.OriginalName) + " ,");
+                            sb.Append(Helper.GetByExpressionUsedType(ExpressionUsedType.Parameter, tableName, dataInfo.OriginalName) + "=" + Helper.GetByExpressionUsedType(ExpressionUsedType.Declared, tableName, dataInfo.OriginalName) + " ,");
                             break;
 
                     }

@@ -21,9 +21,9 @@ public class StoreValue
     internal static string GetValue(params object[] values)
     {
         StringBuilder sb = new StringBuilder();
-        foreach (object val in values)
+        foreach (object value in values)
         {
-            if (val is string strVal)
+            if (value is string strVal)
             {
                 if (!System.Text.RegularExpressions.Regex.IsMatch(strVal, @"^@\w+$")) // meaning it is not a declared variable's name
                 {
@@ -32,14 +32,14 @@ public class StoreValue
                 }
                 else
                 {
-                    sb.Append(val!+" + ");
+                    sb.Append(value!+" + ");
                 }
                 
             }
             else 
             {
                 
-                sb.Append(Helper.GetValue(val)+" + ");
+                sb.Append(Helper.GetValue(value)+" + ");
             }
         }
         return sb.ToString().Trim().Trim('+');
