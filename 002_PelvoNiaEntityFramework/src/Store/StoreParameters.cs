@@ -50,43 +50,43 @@ namespace PelvoNia.EntityFramework.Store
         /// </summary>
         public static IEnumerable<ExpressionNode> GetParameters(IEnumerable<Object> parameters)
         {
-            var _storeParameters = new StoreParameters(parameters);
-            var paraString = _storeParameters.GetStringParameter();
-            return _storeParameters.ExpressionNodes;
+            var storeParameters = new StoreParameters(parameters);
+            storeParameters.GetStringParameter();
+            return storeParameters.ExpressionNodes;
         }
 
-        private string generate(Object obj, HashSet<string> keys)
+        private string generate(Object entity, HashSet<string> keys)
         {
-            var type = obj.GetType();
-            var newObj = EntityConnection.EntityConnection.Switch(type, obj, SwitchType.Create);
+            var type = entity.GetType();
+            var table = EntityConnection.EntityConnection.Switch(type, entity, SwitchType.Create);
             var sb = new StringBuilder();
-            foreach (var item in newObj.Columns)
+            foreach (var column in table.Columns)
             {
                 var node = new ExpressionNode();
-                node.Type = item.PropertyInfo.PropertyType;
+                node.Type = column.PropertyInfo.PropertyType;
 
                 // Image and File columns are bound as byte arrays whatever the property type is.
-                if (item.Type == DbType.Image || item.Type == DbType.File)
+                if (column.Type == DbType.Image || column.Type == DbType.File)
                     node.Type = typeof(byte[]);
 
 
                 // A Guid primary key with no value gets a fresh Guid, so the parameter never goes
                 // in empty; e.g. an unset Id on table Users becomes "@___Users_Id" holding a new
                 // Guid. An unset Guid foreign key goes in as NULL, so it links to no row.
-                if ((item.KeyType == DbKeyType.PRIMARY && item.Type == DbType.Guid) && string.IsNullOrEmpty(item.Value?.ToString()))
+                if ((column.KeyType == DbKeyType.PRIMARY && column.Type == DbType.Guid) && string.IsNullOrEmpty(column.Value?.ToString()))
                 {
-                    node.Name = "@___" + newObj.Name + "_" + item.Name;
+                    node.Name = "@___" + table.Name + "_" + column.Name;
                     node.Value = Guid.NewGuid();
                 }
-                else if ((item.KeyType == DbKeyType.FOREIGN && item.Type == DbType.Guid) && string.IsNullOrEmpty(item.Value?.ToString()))
+                else if ((column.KeyType == DbKeyType.FOREIGN && column.Type == DbType.Guid) && string.IsNullOrEmpty(column.Value?.ToString()))
                 {
-                    node.Name = "@___" + newObj.Name + "_" + item.Name;
+                    node.Name = "@___" + table.Name + "_" + column.Name;
                     node.Value = null;
                 }
                 else
                 {
-                    node.Name = "@___" + newObj.Name + "_" + item.Name;
-                    node.Value = item.Value;
+                    node.Name = "@___" + table.Name + "_" + column.Name;
+                    node.Value = column.Value;
                 }
                 // A name seen before keeps its first node and value; later duplicates are skipped
                 // entirely.
@@ -97,15 +97,15 @@ namespace PelvoNia.EntityFramework.Store
                     // time only the nodes are collected.
                     if (ExecuteStore.IsExecuted)
                     {
-                        var parameterType = DbTypeHelper.GetDbTypeString(item.Type);
+                        var parameterType = DbTypeHelper.GetDbTypeString(column.Type);
                         // Types without a namespace take the column type from the existing store,
                         // and NVARCHAR(max) is narrowed to NVARCHAR(450).
                         if (string.IsNullOrEmpty(type.Namespace))
                         {
-                            parameterType = DbTypeHelper.GetDbTypeString(Helper.GetDbTypeFromStore(newObj.Name, item.Name));
+                            parameterType = DbTypeHelper.GetDbTypeString(Helper.GetDbTypeFromStore(table.Name, column.Name));
                             parameterType = parameterType.Equals("NVARCHAR(max)") ? "NVARCHAR(450)" : parameterType;
                         }
-                        sb.AppendLine(generate(newObj.Name, item.Name, parameterType) + ",");
+                        sb.AppendLine(generate(table.Name, column.Name, parameterType) + ",");
                     }
                     ExpressionNodes.Add(node);
                     keys.Add(node.Name);
