@@ -47,25 +47,25 @@ namespace PelvoNia.EntityFramework.Store
     {
         public static string Error(string message)
         {
-            var eval = "-- Throw error";
-            eval += "\r\n  BEGIN ";                 
+            var sql = "-- Throw error";
+            sql += "\r\n  BEGIN ";                 
             // Severity 16 raises an error that can be caught, then rolls back and exits. ROLLBACK
             // fails if no transaction is open when this runs. Single quotes in the message are
             // doubled, and a null message produces an empty string.
-            eval += $"\r\n  RAISERROR('{message?.Replace("'", "''")}',16,1); ROLLBACK TRANSACTION; RETURN;";                
-            eval += "\r\n  END ";
-            return eval;
+            sql += $"\r\n  RAISERROR('{message?.Replace("'", "''")}',16,1); ROLLBACK TRANSACTION; RETURN;";                
+            sql += "\r\n  END ";
+            return sql;
         }
         public static string Error(string message,params string[] args)
         {
-            var eval = "-- Throw error";
-            eval += "\r\n  BEGIN ";
-            eval += "\r\n  DECLARE @ErrorMsg NVARCHAR(4000); ";
+            var sql = "-- Throw error";
+            sql += "\r\n  BEGIN ";
+            sql += "\r\n  DECLARE @ErrorMsg NVARCHAR(4000); ";
 
-            eval += $"\r\n  SET  @ErrorMsg={formatString(message,args)};";
-            eval += "\r\n  RAISERROR(@ErrorMsg,16,1); ROLLBACK TRANSACTION; RETURN;";
-            eval += "\r\n  END ";
-            return eval;
+            sql += $"\r\n  SET  @ErrorMsg={formatString(message,args)};";
+            sql += "\r\n  RAISERROR(@ErrorMsg,16,1); ROLLBACK TRANSACTION; RETURN;";
+            sql += "\r\n  END ";
+            return sql;
         }
 
         #region Helper Methods
@@ -85,11 +85,11 @@ namespace PelvoNia.EntityFramework.Store
 
             if (args != null)
             {
-                foreach (var val in args)
+                foreach (var arg in args)
                 {
-                    if (!string.IsNullOrEmpty(val))
+                    if (!string.IsNullOrEmpty(arg))
                     {
-                        sbEval.Append(val.ToString() + ",");
+                        sbEval.Append(arg + ",");
                     }
                 }
             }
@@ -103,27 +103,27 @@ namespace PelvoNia.EntityFramework.Store
         /// </summary>
         private static string rewriteString(string text)
         {
-            System.Text.StringBuilder str = new System.Text.StringBuilder();
-            bool opnSqr = false;
-            foreach (var k in text)
+            System.Text.StringBuilder builder = new System.Text.StringBuilder();
+            bool insideBraces = false;
+            foreach (var character in text)
             {
-                switch (k)
+                switch (character)
                 {
                     case '{':
-                        opnSqr = true;
-                        str.Append("%s");
+                        insideBraces = true;
+                        builder.Append("%s");
                         break;
                     case '}':
-                        opnSqr = false;
+                        insideBraces = false;
                         break;
 
                     default:
-                        if (!opnSqr)
-                            str.Append(k);
+                        if (!insideBraces)
+                            builder.Append(character);
                         break;
                 }
             }
-            return str.ToString();
+            return builder.ToString();
         }
 
         #endregion Helper Methods
