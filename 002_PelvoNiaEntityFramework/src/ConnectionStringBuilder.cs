@@ -85,8 +85,7 @@ namespace PelvoNia.EntityFramework
         {
             // Delegates to the static overload; because this is never null here, the result is
             // never null.
-            string? connectionStr = BuildConnectionString(this);
-            return connectionStr;
+            return BuildConnectionString(this);
         }
 
         /// <summary>
@@ -159,7 +158,7 @@ namespace PelvoNia.EntityFramework
     {
         public static ConnectionStringBuilder UseDefaultBuilder(string databaseName, string instanceName = "SQLEXPRESS")
         {
-            ConnectionStringBuilder connectionStringBuilder = new ConnectionStringBuilder()
+            return new ConnectionStringBuilder()
             {
                 DatabaseName = databaseName,
                 DataSource = @".\" + instanceName,
@@ -168,7 +167,6 @@ namespace PelvoNia.EntityFramework
                 IntegratedSecurity = true,
                 TrustServerCertificate = true
             };
-            return connectionStringBuilder;
         }
     }
 

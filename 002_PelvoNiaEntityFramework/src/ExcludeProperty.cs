@@ -37,7 +37,6 @@ namespace PelvoNia.EntityFramework
         {
             var type = obj.GetType();
             var propertyNames = new List<string>();
-            var paramFileListName = fileOrImageNames != null ? fileOrImageNames.ToList() : null;
 
             var customAttribute = type.GetCustomAttribute<AlterValueAttribute>();
             var properties = type.GetProperties();
