@@ -34,8 +34,8 @@ namespace PelvoNia.EntityFramework
                 if (expressionBody.NodeType == ExpressionType.OrElse || expressionBody.NodeType == ExpressionType.AndAlso)
                 {
 
-                    (string? memberName, object? value, string? nodeTypee) left = GetFromExpression<T>(expressionBody.Left, objectValue);
-                    (string? memberName, object? value, string? nodeTypee) right= GetFromExpression<T>(expressionBody.Right, objectValue);
+                    (string? memberName, object? value, string? comparisonOperator) left = GetFromExpression<T>(expressionBody.Left, objectValue);
+                    (string? memberName, object? value, string? comparisonOperator) right= GetFromExpression<T>(expressionBody.Right, objectValue);
                     // GetOperatorType maps only AndAlso and OrElse; the bitwise & and | operators
                     // do not enter this branch.
                     operatorType = GetOperatorType(expressionBody.NodeType);
@@ -46,7 +46,7 @@ namespace PelvoNia.EntityFramework
                 {
                     if (nodeType != null)
                     {
-                        (string? memberName, object? value, string? nodeTypee) node = GetFromExpression<T>(expressionBody, objectValue);
+                        (string? memberName, object? value, string? comparisonOperator) node = GetFromExpression<T>(expressionBody, objectValue);
                     
                         ((List<(string?, object?, string?)>)expressionNodes).Add(node);
                     }
@@ -59,7 +59,7 @@ namespace PelvoNia.EntityFramework
             return (operatorType,expressionNodes);
         }
 
-        public static (string? memberName, object? value, string? nodeTypee) GetFromExpression<T>(Expression expression,
+        public static (string? memberName, object? value, string? comparisonOperator) GetFromExpression<T>(Expression expression,
             object? objectValue = null)
         {
             // A bare boolean member such as x => x.IsActive, or a negation, is rejected; the
@@ -100,7 +100,7 @@ namespace PelvoNia.EntityFramework
                             throw new DatabaseException("the expression does not support method compile at the moment. wait for later version");
                         }
                     }
-                    (string? nodeTypeExpr, string? nodeType, object? value) rightNode = GetMemeberFromExpression(right, objectValue);
+                    (string? nodeTypeExpr, string? nodeType, object? value) rightNode = GetMemberFromExpression(right, objectValue);
                     // Only the value from the right side is kept; its member name and node type
                     // are discarded.
                     value = rightNode.value;
@@ -128,9 +128,9 @@ namespace PelvoNia.EntityFramework
         /// to a nullable column's type, is returned directly; a member is read by reflection from the object found by GetObjectInstance. If
         /// no object can be found, the value stays null.
         /// </summary>
-        private static (string? nodeTypee, string? nodeTypes, object? value) GetMemeberFromExpression(Expression expression, object? objectInstance)
+        private static (string? comparisonOperator, string? nodeTypes, object? value) GetMemberFromExpression(Expression expression, object? objectInstance)
         {
-            string? nodeTypee = null;
+            string? comparisonOperator = null;
             string? nodeTypes = null;
             object? value = null;
             ConstantExpression? constExpression = (expression is UnaryExpression unary ? unary.Operand : expression) as ConstantExpression;
@@ -138,7 +138,7 @@ namespace PelvoNia.EntityFramework
             {
                 nodeTypes = "Null";
                 value = constExpression.Value;
-                return (nodeTypee, nodeTypes, value);
+                return (comparisonOperator, nodeTypes, value);
             }
             else
             {
@@ -151,12 +151,12 @@ namespace PelvoNia.EntityFramework
                         (string nodeTypes, object value)  nodeTypeValue = GetMemberInfo(memberExpression.Member, targetObj);
                         // GetNodeType does not map MemberAccess, so this element is always null
                         // here.
-                        nodeTypee = GetNodeType(memberExpression.NodeType);
+                        comparisonOperator = GetNodeType(memberExpression.NodeType);
                         nodeTypes = nodeTypeValue.nodeTypes;
                         value = nodeTypeValue.value;
                     }
                 }
-                return (nodeTypee, nodeTypes!, value);
+                return (comparisonOperator, nodeTypes!, value);
             }
         }
 
