@@ -132,109 +132,103 @@ namespace PelvoNia.EntityFramework.Store
                     var methodName = methodCallExpression.Method.Name;
                     if (methodName == "Contains")
                     {
-                        var exp = methodCallExpression.Arguments[0];
-
-                        var expNested = exp;
-                        if (expNested is MemberExpression expNestedMemberExpression)
+                        var argument = methodCallExpression.Arguments[0];
+                        if (argument is MemberExpression argumentMember)
                         {
-                            object expNestedMemberExpressionMemberInstance = GetMemberTarget(expNestedMemberExpression);
+                            object target = GetMemberTarget(argumentMember);
 
-                            if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
+                            if (argumentMember.Member is FieldInfo fieldInfo)
                             {
-                                var expNestedMemberExpressionMemberInstanceValue = expNestedMemberExpressionfieldInfo.GetValue(expNestedMemberExpressionMemberInstance);
-                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "") + "%";
+                                var value = fieldInfo.GetValue(target);
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(value, fieldInfo.FieldType) ?? "") + "%";
                                 expressionNode.Name = callerName;
                                 expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                                expressionNode.Type = expNestedMemberExpressionfieldInfo.FieldType;
-                                if (expNestedMemberExpressionfieldInfo.FieldType == typeof(string))
+                                expressionNode.Type = fieldInfo.FieldType;
+                                if (fieldInfo.FieldType == typeof(string))
                                 {
                                     expressionNode.NameString = "UPPER(" + Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + ") LIKE UPPER(" + Helper.GetValue(expressionNode.Value) + ")";
                                 }
                             }
-                            else if (expNestedMemberExpression.Member is PropertyInfo expNestedMemberExpressionpropertyInfo)
+                            else if (argumentMember.Member is PropertyInfo propertyInfo)
                             {
-                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "") + "%";
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(propertyInfo.GetValue(target), propertyInfo.PropertyType) ?? "") + "%";
                                 expressionNode.Name = callerName;
                                 expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                                expressionNode.Type = expNestedMemberExpressionpropertyInfo.PropertyType;
-                                if (expNestedMemberExpressionpropertyInfo.PropertyType == typeof(string))
+                                expressionNode.Type = propertyInfo.PropertyType;
+                                if (propertyInfo.PropertyType == typeof(string))
                                 {
                                     expressionNode.NameString = "UPPER(" + Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + ") LIKE UPPER(" + Helper.GetValue(expressionNode.Value) + ")";
                                 }
                             }
                         }
-                        else if (expNested is ConstantExpression expNestedConstantExpression)
+                        else if (argument is ConstantExpression constant)
                         {
-                            expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "") + "%";
+                            expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(constant.Value, constant.Value?.GetType()) ?? "") + "%";
                             expressionNode.Name = callerName;
                             expressionNode.NameString = "UPPER(" + Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + ") LIKE UPPER(" + Helper.GetValue(expressionNode.Value) + ")";
-                            expressionNode.Type = expNestedConstantExpression.Value?.GetType();
+                            expressionNode.Type = constant.Value?.GetType();
                         }
                     }
                     else if (methodName == "StartsWith")
                     {
-                        var exp = methodCallExpression.Arguments[0];
-
-                        var expNested = exp;
-                        if (expNested is MemberExpression expNestedMemberExpression)
+                        var argument = methodCallExpression.Arguments[0];
+                        if (argument is MemberExpression argumentMember)
                         {
-                            object expNestedMemberExpressionMemberInstance = GetMemberTarget(expNestedMemberExpression);
+                            object target = GetMemberTarget(argumentMember);
 
-                            if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
+                            if (argumentMember.Member is FieldInfo fieldInfo)
                             {
-                                var expNestedMemberExpressionMemberInstanceValue = expNestedMemberExpressionfieldInfo.GetValue(expNestedMemberExpressionMemberInstance);
-                                expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "") + "%";
+                                var value = fieldInfo.GetValue(target);
+                                expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(value, fieldInfo.FieldType) ?? "") + "%";
                                 expressionNode.Name = callerName;
                                 expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                                expressionNode.Type = expNestedMemberExpressionfieldInfo.FieldType;
+                                expressionNode.Type = fieldInfo.FieldType;
                             }
-                            else if (expNestedMemberExpression.Member is PropertyInfo expNestedMemberExpressionpropertyInfo)
+                            else if (argumentMember.Member is PropertyInfo propertyInfo)
                             {
-                                expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "") + "%";
+                                expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(propertyInfo.GetValue(target), propertyInfo.PropertyType) ?? "") + "%";
                                 expressionNode.Name = callerName;
                                 expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                                expressionNode.Type = expNestedMemberExpressionpropertyInfo.PropertyType;
+                                expressionNode.Type = propertyInfo.PropertyType;
                             }
                         }
-                        else if (expNested is ConstantExpression expNestedConstantExpression)
+                        else if (argument is ConstantExpression constant)
                         {
-                            expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "") + "%";
+                            expressionNode.Value = (PelvoNia.EntityFramework.Helper.GetObject(constant.Value, constant.Value?.GetType()) ?? "") + "%";
                             expressionNode.Name = callerName;
                             expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                            expressionNode.Type = expNestedConstantExpression.Value?.GetType();
+                            expressionNode.Type = constant.Value?.GetType();
                         }
                     }
                     else if (methodName == "EndsWith")
                     {
-                        var exp = methodCallExpression.Arguments[0];
-
-                        var expNested = exp;
-                        if (expNested is MemberExpression expNestedMemberExpression)
+                        var argument = methodCallExpression.Arguments[0];
+                        if (argument is MemberExpression argumentMember)
                         {
-                            object expNestedMemberExpressionMemberInstance = GetMemberTarget(expNestedMemberExpression);
+                            object target = GetMemberTarget(argumentMember);
 
-                            if (expNestedMemberExpression.Member is FieldInfo expNestedMemberExpressionfieldInfo)
+                            if (argumentMember.Member is FieldInfo fieldInfo)
                             {
-                                var expNestedMemberExpressionMemberInstanceValue = expNestedMemberExpressionfieldInfo.GetValue(expNestedMemberExpressionMemberInstance);
-                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionMemberInstanceValue, expNestedMemberExpressionfieldInfo.FieldType) ?? "");
+                                var value = fieldInfo.GetValue(target);
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(value, fieldInfo.FieldType) ?? "");
                                 expressionNode.Name = callerName;
                                 expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                                expressionNode.Type = expNestedMemberExpressionfieldInfo.FieldType;
+                                expressionNode.Type = fieldInfo.FieldType;
                             }
-                            else if (expNestedMemberExpression.Member is PropertyInfo expNestedMemberExpressionpropertyInfo)
+                            else if (argumentMember.Member is PropertyInfo propertyInfo)
                             {
-                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedMemberExpressionpropertyInfo.GetValue(expNestedMemberExpressionMemberInstance), expNestedMemberExpressionpropertyInfo.PropertyType) ?? "");
+                                expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(propertyInfo.GetValue(target), propertyInfo.PropertyType) ?? "");
                                 expressionNode.Name = callerName;
                                 expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                                expressionNode.Type = expNestedMemberExpressionpropertyInfo.PropertyType;
+                                expressionNode.Type = propertyInfo.PropertyType;
                             }
                         }
-                        else if (expNested is ConstantExpression expNestedConstantExpression)
+                        else if (argument is ConstantExpression constant)
                         {
-                            expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(expNestedConstantExpression.Value, expNestedConstantExpression.Value?.GetType()) ?? "");
+                            expressionNode.Value = "%" + (PelvoNia.EntityFramework.Helper.GetObject(constant.Value, constant.Value?.GetType()) ?? "");
                             expressionNode.Name = callerName;
                             expressionNode.NameString = Helper.GetByExpressionUsedType(expressionUsedType, tableName, expressionNode.Name) + " LIKE " + Helper.GetValue(expressionNode.Value);
-                            expressionNode.Type = expNestedConstantExpression.Value?.GetType();
+                            expressionNode.Type = constant.Value?.GetType();
                         }
                     }
                 }
