@@ -327,8 +327,8 @@ public class Procedure<T> where T : class
         // into the parameter variables, Declared does the reverse.
         if (ExecuteStore.IsExecuted)
         {
-            string _string = Assignment.SwapData<T>(tableName, ExpressionUsedType.Parameter, excludeProperties);
-            _writer.WriteLine(_string);
+            string swapString = Assignment.SwapData<T>(tableName, ExpressionUsedType.Parameter, excludeProperties);
+            _writer.WriteLine(swapString);
         }
         return this;
     }
@@ -343,8 +343,8 @@ public class Procedure<T> where T : class
         {
             // Excluded properties come from the given type, so only columns not listed by it are
             // copied.
-            string _string = Assignment.SwapData<T>(tableName, ExpressionUsedType.Parameter, ExcludeProperty.GetFromType(alterValuesType));
-            _writer.WriteLine(_string);
+            string swapString = Assignment.SwapData<T>(tableName, ExpressionUsedType.Parameter, ExcludeProperty.GetFromType(alterValuesType));
+            _writer.WriteLine(swapString);
         }
         return this;
     }
@@ -357,8 +357,8 @@ public class Procedure<T> where T : class
     {
         if (ExecuteStore.IsExecuted)
         {
-            string _string = Assignment.SwapData<T>(tableName, ExpressionUsedType.Declared, excludeProperties);
-            _writer.WriteLine(_string);
+            string swapString = Assignment.SwapData<T>(tableName, ExpressionUsedType.Declared, excludeProperties);
+            _writer.WriteLine(swapString);
         }
         return this;
     }
@@ -371,8 +371,8 @@ public class Procedure<T> where T : class
     {
         if (ExecuteStore.IsExecuted)
         {
-            string _string = Assignment.SwapData<T>(tableName, ExpressionUsedType.Declared, ExcludeProperty.GetFromType(alterValuesType));
-            _writer.WriteLine(_string);
+            string swapString = Assignment.SwapData<T>(tableName, ExpressionUsedType.Declared, ExcludeProperty.GetFromType(alterValuesType));
+            _writer.WriteLine(swapString);
         }
         return this;
     }
