@@ -34,11 +34,11 @@ namespace PelvoNia.EntityFramework.Store
                 }
                 else if (index < length)
                 {
-                    var val = Helper.IsLike(nodes[index]) ? null : Helper.GetValue(nodes[index].Value);
+                    var value = Helper.IsLike(nodes[index]) ? null : Helper.GetValue(nodes[index].Value);
                     // The "@Constant" marker is removed from the left-hand name. Join, for example
                     // AND or OR, follows each comparison, so the last comparison's Join ends the
                     // string.
-                    sb.Append($"{node.NameString.ToString().Replace("@Constant", "").Trim()} {GetOperator(node.Operands, val)} {val} {node.Join} ");
+                    sb.Append($"{node.NameString.Replace("@Constant", "").Trim()} {GetOperator(node.Operands, value)} {value} {node.Join} ");
                 }
             }
 
@@ -52,18 +52,18 @@ namespace PelvoNia.EntityFramework.Store
         public static string IF<T>(string tableName, Expression<Func<T, bool>> expression, ExpressionUsedType expressionUsedType)
         {
 
-            var ifEval = "-- IF Condition";
-            ifEval += "\r\nIF  " + Conditions.GetConditionString(ExpressionQuery.GetExpressionNode(tableName,expression.Body,expressionUsedType).Item1);
-            return ifEval;
+            var sql = "-- IF Condition";
+            sql += "\r\nIF  " + Conditions.GetConditionString(ExpressionQuery.GetExpressionNode(tableName,expression.Body,expressionUsedType).Item1);
+            return sql;
         }
         /// <summary>
         /// eg. // ELSE IF This col=10
         /// </summary>
         public static string ElseIf<T>(string tableName,Expression<Func<T, bool>> expression, ExpressionUsedType expressionUsedType)
         {
-            var elsifEval = "-- Else If Condition";
-            elsifEval += "\r\nELSE  IF " + Conditions.GetConditionString(ExpressionQuery.GetExpressionNode(tableName,expression.Body,expressionUsedType).Item1);
-            return elsifEval;
+            var sql = "-- Else If Condition";
+            sql += "\r\nELSE  IF " + Conditions.GetConditionString(ExpressionQuery.GetExpressionNode(tableName,expression.Body,expressionUsedType).Item1);
+            return sql;
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace PelvoNia.EntityFramework.Store
         /// </summary>
         public static string Else()
         {
-            var elsifEval = "-- Else Condition";
-            elsifEval += "\r\nELSE ";
-            return elsifEval;
+            var sql = "-- Else Condition";
+            sql += "\r\nELSE ";
+            return sql;
         }
 
         /// <summary>
