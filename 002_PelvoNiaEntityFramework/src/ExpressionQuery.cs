@@ -54,17 +54,17 @@ namespace PelvoNia.EntityFramework
             return items;
         }
         /// <summary>
-        /// Removes all non-letter characters from a string
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        /// <summary>
         /// Compiles and runs the member's target, such as a closure or a struct value, boxed. A
         /// static member has no target, so this gives null. This costs a compile on every call.
         /// </summary>
         private static object? GetMemberTarget(MemberExpression memberExpression) =>
             memberExpression.Expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(memberExpression.Expression, typeof(object))).Compile()();
 
+        /// <summary>
+        /// Removes all non-letter characters from a string
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
         private string removeCharacter(string value)
         {
             // Keeps letters only, so a declaring type name such as Item2 gives Item. A null input
@@ -180,13 +180,13 @@ namespace PelvoNia.EntityFramework
                 else
                 {
                     // The closure target is run so the captured field or property can be read.
-                    var obj = GetMemberTarget(memberExpression);
+                    var target = GetMemberTarget(memberExpression);
 
                     if (memberExpression.Member is FieldInfo)
                     {
                         FieldInfo fieldInfo = (FieldInfo)memberExpression.Member;
 
-                        var value = fieldInfo.GetValue(obj);
+                        var value = fieldInfo.GetValue(target);
                         node.Value = Helper.GetObject(value, fieldInfo.FieldType);
                         // A random suffix keeps two captures of the same name from colliding as
                         // parameters. Random.Next can repeat, so uniqueness is likely but not
@@ -198,7 +198,7 @@ namespace PelvoNia.EntityFramework
                     else if (memberExpression.Member is PropertyInfo)
                     {
                         PropertyInfo propertyInfo = (PropertyInfo)memberExpression.Member;
-                        node.Value = Helper.GetObject(propertyInfo.GetValue(obj), propertyInfo.PropertyType);
+                        node.Value = Helper.GetObject(propertyInfo.GetValue(target), propertyInfo.PropertyType);
                         // Property parameters also carry the letters-only declaring type name, for
                         // example @Filter_Name_123.
                         node.Name = "@" + this.removeCharacter(propertyInfo.DeclaringType?.Name) + "_" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
@@ -228,13 +228,13 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var obj = GetMemberTarget(memberExpression);
+                                var target = GetMemberTarget(memberExpression);
 
                                 if (memberExpression.Member is FieldInfo)
                                 {
                                     FieldInfo fieldInfo = (FieldInfo)memberExpression.Member;
 
-                                    var value = fieldInfo.GetValue(obj);
+                                    var value = fieldInfo.GetValue(target);
                                     // The wild cards wrap the stored value itself, not the SQL
                                     // text, so the parameter carries them.
                                     node.Value = $"%{Helper.GetObject(value, fieldInfo.FieldType) ?? ""}%";
@@ -245,7 +245,7 @@ namespace PelvoNia.EntityFramework
                                 else if (memberExpression.Member is PropertyInfo)
                                 {
                                     PropertyInfo propertyInfo = (PropertyInfo)memberExpression.Member;
-                                    node.Value = $"%{Helper.GetObject(propertyInfo.GetValue(obj), propertyInfo.PropertyType) ?? ""}%";
+                                    node.Value = $"%{Helper.GetObject(propertyInfo.GetValue(target), propertyInfo.PropertyType) ?? ""}%";
                                     node.Name = "@" + this.removeCharacter(propertyInfo.DeclaringType.Name) + "_" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
                                     node.NameString = "UPPER([" + callerName + "]) LIKE  UPPER(" + node.Name + ")";
                                     node.Type = propertyInfo.PropertyType;
@@ -269,13 +269,13 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var obj = GetMemberTarget(memberExpression);
+                                var target = GetMemberTarget(memberExpression);
 
                                 if (memberExpression.Member is FieldInfo)
                                 {
                                     FieldInfo fieldInfo = (FieldInfo)memberExpression.Member;
 
-                                    var value = fieldInfo.GetValue(obj);
+                                    var value = fieldInfo.GetValue(target);
                                     node.Value = $"{Helper.GetObject(value, fieldInfo.FieldType) ?? ""}%";
                                     node.Name = "@" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
                                     node.NameString = " [" + callerName + "] LIKE (" + node.Name + ")";
@@ -284,7 +284,7 @@ namespace PelvoNia.EntityFramework
                                 else if (memberExpression.Member is PropertyInfo)
                                 {
                                     PropertyInfo propertyInfo = (PropertyInfo)memberExpression.Member;
-                                    node.Value = $"{Helper.GetObject(propertyInfo.GetValue(obj), propertyInfo.PropertyType) ?? ""}%";
+                                    node.Value = $"{Helper.GetObject(propertyInfo.GetValue(target), propertyInfo.PropertyType) ?? ""}%";
                                     node.Name = "@" + this.removeCharacter(propertyInfo.DeclaringType.Name) + "_" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
                                     node.NameString = "[" + callerName + "] LIKE (" + node.Name + ")";
                                     node.Type = propertyInfo.PropertyType;
@@ -305,13 +305,13 @@ namespace PelvoNia.EntityFramework
                         switch (argument)
                         {
                             case MemberExpression memberExpression:
-                                var obj = GetMemberTarget(memberExpression);
+                                var target = GetMemberTarget(memberExpression);
 
                                 if (memberExpression.Member is FieldInfo)
                                 {
                                     FieldInfo fieldInfo = (FieldInfo)memberExpression.Member;
 
-                                    var value = fieldInfo.GetValue(obj);
+                                    var value = fieldInfo.GetValue(target);
                                     node.Value = $"%{Helper.GetObject(value, fieldInfo.FieldType) ?? ""}";
                                     node.Name = "@" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
                                     node.NameString = " [" + callerName + "] LIKE (" + node.Name + ")";
@@ -320,7 +320,7 @@ namespace PelvoNia.EntityFramework
                                 else if (memberExpression.Member is PropertyInfo)
                                 {
                                     PropertyInfo propertyInfo = (PropertyInfo)memberExpression.Member;
-                                    node.Value = $"%{Helper.GetObject(propertyInfo.GetValue(obj), propertyInfo.PropertyType) ?? ""}";
+                                    node.Value = $"%{Helper.GetObject(propertyInfo.GetValue(target), propertyInfo.PropertyType) ?? ""}";
                                     node.Name = "@" + this.removeCharacter(propertyInfo.DeclaringType.Name) + "_" + memberExpression.Member.Name + "_" + new Random().Next().ToString();
                                     node.NameString = "[" + callerName + "] LIKE (" + node.Name + ")";
                                     node.Type = propertyInfo.PropertyType;
