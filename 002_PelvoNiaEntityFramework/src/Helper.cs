@@ -308,9 +308,9 @@ namespace PelvoNia.EntityFramework
             if (handlingDatabaseProcess != null)
             {
                 // The cast throws InvalidCastException if the built instance is not a T.
-                bool addOrNot = handlingDatabaseProcess((T)instance); //cast the instance to Type object into the type
+                bool keep = handlingDatabaseProcess((T)instance); //cast the instance to Type object into the type
 
-                if (addOrNot)
+                if (keep)
                 {
                     items.Add((T)instance);
                 }
@@ -328,9 +328,9 @@ namespace PelvoNia.EntityFramework
 
             if (handlingDatabaseProcess != null)
             {
-                bool addOrNot = handlingDatabaseProcess(instance);
+                bool keep = handlingDatabaseProcess(instance);
 
-                if (addOrNot)
+                if (keep)
                 {
                     items.Add(instance);
                 }
@@ -418,11 +418,11 @@ namespace PelvoNia.EntityFramework
 
             foreach (PropertyInfo info in properties)
             {
-                var foreignKey = info.GetCustomAttribute<ColumnAttribute>();
+                var columnAttribute = info.GetCustomAttribute<ColumnAttribute>();
 
-                if (foreignKey != null)
+                if (columnAttribute != null)
                 {
-                    if (foreignKey.Name == propertyName)
+                    if (columnAttribute.Name == propertyName)
                     {
                         propertyInfo = info;
                     }
@@ -513,14 +513,14 @@ namespace PelvoNia.EntityFramework
 
             List<(string key, string value)> keyValues = new List<(string key, string value)>();
 
-            foreach (string value in splitedConnectionString)
+            foreach (string segment in splitedConnectionString)
             {
-                string[] splitedValue = value.Split('=', 2, StringSplitOptions.TrimEntries);
+                string[] splitedValue = segment.Split('=', 2, StringSplitOptions.TrimEntries);
                 if (splitedValue.Length == 2)
                 {
                     string key = splitedValue[0].Trim();
-                    string val = splitedValue[1].Trim();
-                    keyValues.Add(new(key, val));
+                    string value = splitedValue[1].Trim();
+                    keyValues.Add(new(key, value));
                 }
             }
             return keyValues;
