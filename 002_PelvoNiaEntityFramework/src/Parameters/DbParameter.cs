@@ -41,18 +41,18 @@ namespace PelvoNia.EntityFramework.Parameters
         private static void SetObject(DbColumn dbColumn, System.Data.Common.DbParameter dbParameter)
         {
 
-            var _value = dbColumn.Value as string;
-            if (_value != null)
+            var text = dbColumn.Value as string;
+            if (text != null)
             {
-                _value = _value.Trim();
-                if (Guid.TryParse(_value, out Guid _guid) && dbColumn.Type == DbType.Guid)
+                text = text.Trim();
+                if (Guid.TryParse(text, out Guid guid) && dbColumn.Type == DbType.Guid)
                 {
                     dbParameter.DbType = System.Data.DbType.Guid;
-                    dbParameter.Value = _guid;
+                    dbParameter.Value = guid;
                 }
                 else
                 {
-                    dbParameter.Value = _value;
+                    dbParameter.Value = text;
                 }
 
             }
@@ -142,11 +142,11 @@ namespace PelvoNia.EntityFramework.Parameters
                                 strValue = strValue.Trim();
                                 // Any string that parses as a Guid is sent as a Guid, whatever the
                                 // target column's type.
-                                var check = Guid.TryParse(strValue, out Guid _guid);
-                                if (check)
+                                var isGuid = Guid.TryParse(strValue, out Guid guid);
+                                if (isGuid)
                                 {
                                     dbParameter.DbType = System.Data.DbType.Guid;
-                                    dbParameter.Value = _guid;
+                                    dbParameter.Value = guid;
                                 }
                                 else
                                 {
@@ -157,10 +157,10 @@ namespace PelvoNia.EntityFramework.Parameters
                         else if(member?.Value is DateTime)
                         {
 
-                            var strValue = member?.Value;
-                            if (strValue is DateTime)
+                            var value = member?.Value;
+                            if (value is DateTime)
                             {
-                                var time = (DateTime)strValue;
+                                var time = (DateTime)value;
                                 dbParameter.DbType = System.Data.DbType.DateTime;
                                 // DateTime.MinValue is replaced by the current local time, since
                                 // it falls outside the SQL Server datetime range.
@@ -193,19 +193,19 @@ namespace PelvoNia.EntityFramework.Parameters
                     dbParameter.Value = queryColumn.Value;
 
 
-                    var _value = queryColumn.Value as string;
-                    if (_value != null)
+                    var text = queryColumn.Value as string;
+                    if (text != null)
                     {
-                        _value = _value.Trim();
-                        var check = Guid.TryParse(_value, out Guid _guid);
-                        if (check)
+                        text = text.Trim();
+                        var isGuid = Guid.TryParse(text, out Guid guid);
+                        if (isGuid)
                         {
                             dbParameter.DbType = System.Data.DbType.Guid;
-                            dbParameter.Value = _guid;
+                            dbParameter.Value = guid;
                         }
                         else
                         {
-                            dbParameter.Value = _value;
+                            dbParameter.Value = text;
                         }
 
                     }
