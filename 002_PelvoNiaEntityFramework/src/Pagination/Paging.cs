@@ -184,9 +184,9 @@ namespace PelvoNia.EntityFramework.Pagination
             var query = "";
             if (columnExpression != null)
             {
-                var eq = ExpressionQuery.GetExpressionNode(columnExpression.Body);
-                query = eq.Item2;
-                queryExpressionNode = eq.Item1;
+                var condition = ExpressionQuery.GetExpressionNode(columnExpression.Body);
+                query = condition.Item2;
+                queryExpressionNode = condition.Item1;
             }
             else { queryExpressionNode = new List<ExpressionNode>(); }
 
@@ -267,7 +267,7 @@ namespace PelvoNia.EntityFramework.Pagination
 
             var table = DbTableHelper.GetTableName(typeof(Table1));
             var table2 = DbTableHelper.GetTableName(typeof(Table2));
-            var resturnTable = DbTableHelper.GetTableName(typeof(Treturn));
+            var returnTable = DbTableHelper.GetTableName(typeof(Treturn));
 
 
             // The second expression supplies the join condition, not a filter. Its body is read
@@ -281,9 +281,9 @@ namespace PelvoNia.EntityFramework.Pagination
             var tableAliasQuery = "_" + table.ToLower();
             var table2AliasQuery = "_" + table2.ToLower();
 
-            var resturnTableAliasQuery = "_" + resturnTable.ToLower();
+            var returnTableAliasQuery = "_" + returnTable.ToLower();
 
-            var columns = EntityHelper.GetColumnsAsString<Treturn>(replaceColumnValues, resturnTableAliasQuery, EntityHelper.GetReplacedTableAlias(tableAliasQuery, table2AliasQuery, resturnTableAliasQuery));
+            var columns = EntityHelper.GetColumnsAsString<Treturn>(replaceColumnValues, returnTableAliasQuery, EntityHelper.GetReplacedTableAlias(tableAliasQuery, table2AliasQuery, returnTableAliasQuery));
 
             var query2 = $"SELECT {columns} " +
                 $" FROM [{table}] {tableAliasQuery} " +

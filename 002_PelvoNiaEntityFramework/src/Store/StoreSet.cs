@@ -133,15 +133,15 @@ namespace PelvoNia.EntityFramework.Store
                 // Frame 2 is the method that called ExecuteReader, because this method is reached
                 // through ExecuteReader; adding or removing a wrapper layer changes the procedure
                 // name.
-                var sf = st.GetFrame(2)?.GetMethod();
-                if (sf != null)
+                var callingMethod = st.GetFrame(2)?.GetMethod();
+                if (callingMethod != null)
                 {
-                    if (sf.DeclaringType != null)
+                    if (callingMethod.DeclaringType != null)
                         {
                         // Name is the declaring type's name passed through removeCharacter, an
                         // underscore, and the method name, for example "Repo_GetUser"; the same
                         // rule must hold in _executeReader or lookups fail.
-                        string storeName = ExpressionQuery.removeCharacter(sf.DeclaringType.Name) + "_" + sf.Name;
+                        string storeName = ExpressionQuery.removeCharacter(callingMethod.DeclaringType.Name) + "_" + callingMethod.Name;
                         Console.WriteLine(storeName);
                         if (ExecuteStore.IsExecuted)
                         {
@@ -175,12 +175,12 @@ namespace PelvoNia.EntityFramework.Store
             try
             {
                 var st = new StackTrace();
-                var sf = st.GetFrame(2)?.GetMethod();
-                if (sf != null)
+                var callingMethod = st.GetFrame(2)?.GetMethod();
+                if (callingMethod != null)
                 {
-                    if (sf.DeclaringType != null)
+                    if (callingMethod.DeclaringType != null)
                     {
-                        string storeName = ExpressionQuery.removeCharacter(sf.DeclaringType.Name) + "_" + sf.Name;
+                        string storeName = ExpressionQuery.removeCharacter(callingMethod.DeclaringType.Name) + "_" + callingMethod.Name;
                         // Must list parameters in the same order and with the same names as at
                         // creation time, or the binding fails.
                         var expressionNodes = StoreParameters.GetParameters(_parameters);
