@@ -153,8 +153,8 @@ namespace PelvoNia.EntityFramework
             {
                 if (propertyInfo.PropertyType == typeof(string))
                 {
-                    var validate = validateSize(value?.ToString());
-                    return Compress(validate);
+                    var validBytes = validateSize(value?.ToString());
+                    return Compress(validBytes);
                 }
                 else if (propertyInfo.PropertyType == typeof(byte[]))
                 {
@@ -180,8 +180,8 @@ namespace PelvoNia.EntityFramework
                     if (bytes.Length == 0)
                         return string.Empty;
 
-                    var createBytes = Decompress(bytes);
-                    return isImage == true ? "data:image/png;base64," + Convert.ToBase64String(createBytes ?? new byte[] { }) : Convert.ToBase64String(createBytes ?? new byte[] { });
+                    var decompressed = Decompress(bytes);
+                    return isImage == true ? "data:image/png;base64," + Convert.ToBase64String(decompressed ?? new byte[] { }) : Convert.ToBase64String(decompressed ?? new byte[] { });
                 }
 
                 return Decompress(bytes);

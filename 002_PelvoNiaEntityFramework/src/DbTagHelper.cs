@@ -30,10 +30,10 @@ namespace PelvoNia.EntityFramework
             switch (dbKeyType)
             {
                 case DbKeyType.FOREIGN:
-                    var csKey = propertyInfo.GetCustomAttribute<KeyAttribute>();
-                    if (csKey != null)
+                    var keyAttribute = propertyInfo.GetCustomAttribute<KeyAttribute>();
+                    if (keyAttribute != null)
                     {
-                        var referenceType = csKey.ReferenceType;
+                        var referenceType = keyAttribute.ReferenceType;
                         if (referenceType == null) throw new DatabaseException("the reference type can not be null for foreign Key (Foreign KeyName)");
                         // The referenced type must have a public parameterless constructor.
                         return Activator.CreateInstance(referenceType);
