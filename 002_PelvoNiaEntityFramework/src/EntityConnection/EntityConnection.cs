@@ -51,10 +51,10 @@ namespace PelvoNia.EntityFramework.EntityConnection
 
         private static IEnumerable<DbColumn> GetColumns(object instance,Type type, SwitchType switchType)
         {
-            var propertys = type.GetProperties();
+            var properties = type.GetProperties();
             List<DbColumn> columns = new List<DbColumn>();
 
-            foreach (var property in propertys)
+            foreach (var property in properties)
             {
                 var dbColumn = GetDbColumn(instance, property, type);
 
@@ -81,10 +81,10 @@ namespace PelvoNia.EntityFramework.EntityConnection
         }
         private static IEnumerable<DbColumn> GetColumns(object instance, Type type)
         {
-            var propertys = type.GetProperties();
+            var properties = type.GetProperties();
             List<DbColumn> columns = new List<DbColumn>();
 
-            foreach (var property in propertys)
+            foreach (var property in properties)
             {
                 var dbColumn = GetDbColumn(instance, property,type);
 

@@ -90,12 +90,12 @@ namespace PelvoNia.EntityFramework.Query
                     uniqueColumns.Append(item.Name + ",");
                 }
             }
-            var res = uniqueColumns.ToString().Trim().Trim(',');
-            if (!string.IsNullOrEmpty(res))
+            var columnList = uniqueColumns.ToString().Trim().Trim(',');
+            if (!string.IsNullOrEmpty(columnList))
             {
                 // One composite UNIQUE constraint spans all UNIQUE and PRIMARY columns together,
                 // on top of the per-column UNIQUE that GetUnique emits.
-                return "CONSTRAINT UQ_" + tableName + " UNIQUE (" + res + "),";
+                return "CONSTRAINT UQ_" + tableName + " UNIQUE (" + columnList + "),";
             }
             else
             {
@@ -158,9 +158,9 @@ namespace PelvoNia.EntityFramework.Query
                 sqlBuilder.Append(" " + GetNull(item.DbNull) + ",");
             }
             // Keeps the comma after the last column, because the primary key constraint always follows.
-            var res = sqlBuilder.ToString().Trim();
+            var columnLines = sqlBuilder.ToString().Trim();
             sqlBuilder.Clear();
-            sqlBuilder.AppendLine(res);
+            sqlBuilder.AppendLine(columnLines);
             sqlBuilder.AppendLine(GetCONSTRAINT(tableName, keyColumns));
             return sqlBuilder.ToString();
         }
